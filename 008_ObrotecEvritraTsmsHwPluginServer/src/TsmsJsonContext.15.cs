@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Accessories.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Bulk.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Error.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Events.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Functions.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Metadata.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Power.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Reset.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Api.Status.JsonModels;
+using Obrotec.Evritra.Tsms.HwPluginServer.Manifest;
+
+namespace Obrotec.Evritra.Tsms.HwPluginServer
+{
+    // Source-generated System.Text.Json context for every message and manifest type the plugin
+    // exchanges, so serialization needs no runtime reflection and stays usable under trimming or
+    // native AOT. A type missing from this list has no generated metadata, and serializing it
+    // through this context fails at runtime, so any new model, and any List<T> of one that is sent
+    // directly, must be added here. Null properties are left out on write, so receivers must treat
+    // an absent field as null. UseStringEnumConverter is false, so enums such as UpdateMode and
+    // HardwareReturnCode go over the wire as their numeric values; renaming a member keeps the
+    // JSON the same, but reordering members or changing their values alters it. Output is compact,
+    // with no indentation. The primitive and Dictionary<string, double> entries allow bare values
+    // and numeric maps to be written or read with this same context.
+    [JsonSourceGenerationOptions(
+        DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull,
+        UseStringEnumConverter = false,
+        WriteIndented = false
+    )]
+    [JsonSerializable(typeof(AccessoryEvent))]
+    [JsonSerializable(typeof(AccessoryFunction))]
+    [JsonSerializable(typeof(AccessoryFunctionResponse))]
+    [JsonSerializable(typeof(AccessoryInfo))]
+    [JsonSerializable(typeof(AccessoryMetadata))]
+    [JsonSerializable(typeof(AccessorySetting))]
+    [JsonSerializable(typeof(AccessorySettingParam))]
+    [JsonSerializable(typeof(AccessorySettingParamLimits))]
+    [JsonSerializable(typeof(AccessoryStatus))]
+    [JsonSerializable(typeof(BulkUpdateResponse))]
+    [JsonSerializable(typeof(BulkUpdateSetting))]
+    [JsonSerializable(typeof(BulkUpdateSettings))]
+    [JsonSerializable(typeof(BulkUpdateSettingParam))]
+    [JsonSerializable(typeof(ConnectedDevice))]
+    [JsonSerializable(typeof(ErrorInfo))]
+    [JsonSerializable(typeof(EventNames))]
+    [JsonSerializable(typeof(ExecuteFunctionParam))]
+    [JsonSerializable(typeof(ExecuteFunctionResponse))]
+    [JsonSerializable(typeof(GenericResponse))]
+    [JsonSerializable(typeof(GetAccessoriesResponse))]
+    [JsonSerializable(typeof(GetErrorResponse))]
+    [JsonSerializable(typeof(GetEventsResponse))]
+    [JsonSerializable(typeof(GetFunctionsResponse))]
+    [JsonSerializable(typeof(GetMetadataResponse))]
+    [JsonSerializable(typeof(GetStatusResponse))]
+    [JsonSerializable(typeof(HardwareId))]
+    [JsonSerializable(typeof(HardwareReturnCode))]
+    [JsonSerializable(typeof(ListenToEventResponse))]
+    [JsonSerializable(typeof(PowerOffResponse))]
+    [JsonSerializable(typeof(PowerOnResponse))]
+    [JsonSerializable(typeof(ResetResponse))]
+    [JsonSerializable(typeof(SetFunctionResponse))]
+    [JsonSerializable(typeof(StopListenToEventResponse))]
+    [JsonSerializable(typeof(UpdateMode))]
+    [JsonSerializable(typeof(List<AccessoryEvent>))]
+    [JsonSerializable(typeof(List<AccessoryFunction>))]
+    [JsonSerializable(typeof(List<AccessoryFunctionResponse>))]
+    [JsonSerializable(typeof(List<AccessoryInfo>))]
+    [JsonSerializable(typeof(List<AccessoryMetadata>))]
+    [JsonSerializable(typeof(List<AccessorySetting>))]
+    [JsonSerializable(typeof(List<AccessorySettingParam>))]
+    [JsonSerializable(typeof(List<AccessoryStatus>))]
+    [JsonSerializable(typeof(List<BulkUpdateSetting>))]
+    [JsonSerializable(typeof(List<BulkUpdateSettingParam>))]
+    [JsonSerializable(typeof(List<ConnectedDevice>))]
+    [JsonSerializable(typeof(List<ErrorInfo>))]
+    [JsonSerializable(typeof(List<HardwareId>))]
+    [JsonSerializable(typeof(List<HardwareReturnCode>))]
+    [JsonSerializable(typeof(HwPluginManifest))]
+    [JsonSerializable(typeof(HwPluginFunction))]
+    [JsonSerializable(typeof(HwPluginEvent))]
+    [JsonSerializable(typeof(HwPluginFunctionRequirements))]
+    [JsonSerializable(typeof(HwPluginParameter))]
+    [JsonSerializable(typeof(HwPluginRequiredParamCondition))]
+    [JsonSerializable(typeof(HwPluginFunctionResponse))]
+    [JsonSerializable(typeof(HwPluginFunctionErrorInfo))]
+    [JsonSerializable(typeof(List<HwPluginFunction>))]
+    [JsonSerializable(typeof(List<HwPluginEvent>))]
+    [JsonSerializable(typeof(List<HwPluginParameter>))]
+    [JsonSerializable(typeof(List<HwPluginRequiredParamCondition>))]
+    [JsonSerializable(typeof(List<HwPluginFunctionErrorInfo>))]
+    [JsonSerializable(typeof(int))]
+    [JsonSerializable(typeof(double))]
+    [JsonSerializable(typeof(bool))]
+    [JsonSerializable(typeof(string))]
+    [JsonSerializable(typeof(Dictionary<string, double>))]
+    public partial class TsmsJsonContext : System.Text.Json.Serialization.JsonSerializerContext;
+}

@@ -1,0 +1,161 @@
+using Semver;
+using Obrotec.Device.Model;
+using Obrotec.Sdk.Models;
+
+namespace Obrotec.Sdk.Devices;
+
+internal static partial class FirmwareFeatureSupportVersion
+{
+    // Device
+    public static readonly SemVersion IqAutoZoomSet = new SemVersion(1, 3, 1);
+    public static readonly SemVersion IqErrorLoggerReadSimple = new SemVersion(1, 3, 11);
+    public static readonly SemVersion IqGetSetPtz = new SemVersion(1, 3, 22);
+    public static readonly SemVersion IqFaceBasedExposure = new SemVersion(1, 4, 20);
+    public static readonly SemVersion IqGetPtzMinMax = new SemVersion(1, 5, 0); 
+    public static readonly SemVersion IqGetImageSettings = new SemVersion(1, 5, 1);
+    public static readonly SemVersion IqAutoZoomMode = new SemVersion(1, 6, 0);
+    public static readonly SemVersion IqGalleryView = new SemVersion(1, 6, 0);
+    public static readonly SemVersion CanvasGetAutozoomStatus = new SemVersion(1, 5, 6);
+    
+    // Falcon specific features - all funcitons specific to falcon supported, as per device release-notes.
+    public static readonly SemVersion FalconAddFeatureOption = new SemVersion(1, 5, 1);
+    public static readonly SemVersion FalconGetDeviceFeatures = new SemVersion(1, 5, 10);
+    public static readonly SemVersion FalconGalleryView = new SemVersion(1, 5, 30);
+    public static readonly SemVersion FalconNewFwImageFormat = new SemVersion(1, 6, 0);
+    public static readonly SemVersion FalconNormalizedPtzApi = new SemVersion(1, 9, 0);
+
+    // Smartbase
+    public static readonly SemVersion SmartbaseMinFalconFwUpdate = new SemVersion(1, 3, 0);
+    public static readonly SemVersion SmartbaseStreamStatus = new SemVersion(1, 7, 3);
+    public static readonly SemVersion SmartbaseGetSetTime = new SemVersion(1, 7, 9);
+
+    // ReachLink HLink features
+    public static void HLinkAutozoomSupportedOrThrow(this DeviceModel model, FirmwareVersion version)
+        => model.SupportedInIqVersionOrThrow(version, IqAutoZoomSet, "auto zoom");
+    public static void HLinkAutozoomModeSupportedOrThrow(this DeviceModel model, FirmwareVersion version)
+        => model.SupportedInIqVersionOrThrow(version, IqAutoZoomMode, "auto zoom modes");
+
+    /// <summary>
+    /// Only these four models use the camera-version rule; every other model returns false whatever
+    /// its firmware.
+    /// </summary>
+    public static bool HLinkAutozoomModeSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
+        => (model == DeviceModel.Canvas || model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb || model == DeviceModel.AgoraOnetap)
+            && firmwareVersion.CameraVersionGreaterThanOrEqualTo(IqAutoZoomMode);
+
+    /// <summary>
+    /// Partner models use the Falcon threshold of 1.5.30 and USB models use the IQ threshold of
+    /// 1.6.0, so the same version can pass for one and fail for the other.
+    /// </summary>
+    public static bool GalleryViewSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
+        => ((model is DeviceModel.EaglePartner or DeviceModel.WarbyPartner)
+            && firmwareVersion.CameraVersionGreaterThanOrEqualTo(FalconGalleryView))
+        || ((model is DeviceModel.WarbyUsb or DeviceModel.EagleUsb)
+            && firmwareVersion.CameraVersionGreaterThanOrEqualTo(IqGalleryView));
+
+    public static bool NormalizedPtzApiSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
+        => (model is DeviceModel.HlinkProductionLine || model is DeviceModel.WarbyBarra || model is DeviceModel.EaglePartner 
+                                                     || model is DeviceModel.WarbyPartner or DeviceModel.EagleBarra)
+        && firmwareVersion.CameraVersionGreaterThanOrEqualTo(FalconNormalizedPtzApi);
+
+    public static void HLinkGetSetPtzSupportedOrThrow(this DeviceModel model, FirmwareVersion version)
+        => model.SupportedInIqVersionOrThrow(version, IqGetSetPtz, "HLink PTZ");
+
+    public static void HLinkGetImageSettingsSupportedOrThrow(this DeviceModel model, FirmwareVersion version)
+        => model.SupportedInIqVersionOrThrow(version, IqGetImageSettings, "HLink color/exposure get value");
+
+    // SmartBase HLink commands - support is determined by smartbase firmware version, not camera/device firmware
+    public static void HLinkStreamStatusSupportedOrThrow(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
+    {
+        // Barra models skip the adapter check entirely and never throw here.
+        if (model == DeviceModel.WarbyBarra || model == DeviceModel.EagleBarra) return; // standalone cameras are not smartbase devices
+        model.SupportedInSmartbaseVersionOrThrow(connectionType, firmwareVersion, SmartbaseStreamStatus, "HLink stream status");
+    }
+
+    public static void HLinkGetSetTimeSupportedOrThrow(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
+    {
+        if (model == DeviceModel.WarbyBarra || model == DeviceModel.EagleBarra) return; // standalone cameras are not smartbase devices
+        model.SupportedInSmartbaseVersionOrThrow(connectionType, firmwareVersion, SmartbaseGetSetTime, "HLink get/set time");
+    }
+
+    // HLink minMax zoom/tilt/pan command for Camera FW >= SemVersion(1, 5, 0)
+    public static bool HLinkGetPtzMinMaxSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
+        => (model == DeviceModel.Canvas || model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb || model == DeviceModel.AgoraOnetap)
+            && firmwareVersion.CameraVersionGreaterThanOrEqualTo(IqGetPtzMinMax);
+    
+    /// <summary>
+    /// Only USB connections qualify; WarbyUsb, EagleUsb and AgoraOnetap qualify at any firmware,
+    /// while Canvas needs camera firmware 1.5.6 or later.
+    /// </summary>
+    public static bool AutozoomStatusSupported(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
+        => connectionType == ConnectionType.Usb && (model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb || model == DeviceModel.AgoraOnetap
+            || (model == DeviceModel.Canvas && firmwareVersion.CameraVersionGreaterThanOrEqualTo(CanvasGetAutozoomStatus)));
+    
+    public static bool GeniusFramingSupported(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
+        => connectionType == ConnectionType.Usb && (model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb
+            || (model == DeviceModel.Canvas && firmwareVersion.CameraVersionGreaterThanOrEqualTo(CanvasGetAutozoomStatus)));
+    
+    // Support for updating device firmware through USB adapters.
+    // This is not currently supported for Canvas, as the old USB-adapter
+    // firmware in the field do not respect this compatibility rule.
+    public static bool UpdateThroughUsbAdapterSupported(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
+        => connectionType == ConnectionType.Usb
+           && model is DeviceModel.EaglePartner or DeviceModel.WarbyPartner or DeviceModel.HlinkProductionLine
+           && firmwareVersion.CameraVersionGreaterThanOrEqualTo(SmartbaseMinFalconFwUpdate);
+    
+    /// <summary>
+    /// Compares the sub-device version when one is present, otherwise the main device's; by default
+    /// prerelease tags are ignored, so 1.5.0-beta counts as 1.5.0.
+    /// </summary>
+    internal static bool CameraVersionGreaterThanOrEqualTo(this FirmwareVersion firmwareVersionToTest,
+            SemVersion versionThatSupportsFeature,
+            FirmwareComparison comparisonType = FirmwareComparison.IgnorePrerelease)
+    {
+        ArgumentNullException.ThrowIfNull(firmwareVersionToTest, nameof(firmwareVersionToTest));
+        
+        var testVersion    = FirmwareVersion.GetVersionForComparison(firmwareVersionToTest.SubDevice ?? firmwareVersionToTest.MainDevice, comparisonType);
+        var versionRequired = FirmwareVersion.GetVersionForComparison(versionThatSupportsFeature, comparisonType);
+        
+        return testVersion.ComparePrecedenceTo(versionRequired) >= 0;
+    }
+    
+     /// <summary>
+     /// Always uses the main device version, which is the adapter firmware in the smartbase checks
+     /// below.
+     /// </summary>
+     internal static bool MainDeviceVersionGreaterThanOrEqualTo(this FirmwareVersion firmwareVersionToTest,
+            SemVersion versionThatSupportsFeature,
+            FirmwareComparison comparisonType = FirmwareComparison.IgnorePrerelease)
+    {
+        ArgumentNullException.ThrowIfNull(firmwareVersionToTest, nameof(firmwareVersionToTest));
+        
+        var testVersion    = FirmwareVersion.GetVersionForComparison(firmwareVersionToTest.MainDevice, comparisonType);
+        var versionRequired = FirmwareVersion.GetVersionForComparison(versionThatSupportsFeature, comparisonType);
+        
+        return testVersion.ComparePrecedenceTo(versionRequired) >= 0;
+    }
+    
+    private static void SupportedInSmartbaseVersionOrThrow(this DeviceModel model,
+        ConnectionType connectionType, FirmwareVersion firmwareVersionToTest,
+        SemVersion cameraVersionThatSupportsFeature, string featureName)
+    {
+        // Only these four models on USB pass on to the version check; any other model or
+        // connection type throws, even with new enough firmware.
+        switch (model)
+        {
+            case DeviceModel.ArchieHusk or DeviceModel.EaglePartner or DeviceModel.WarbyPartner or DeviceModel.HlinkProductionLine
+                when connectionType == ConnectionType.Usb:
+                break;
+            default:
+                throw new NotSupportedException($"{connectionType} connected {model} does not support {featureName}.");
+        }
+
+        // Although the parameter is named for the camera, the threshold is compared against the
+        // main device, meaning the adapter, version.
+        if (!firmwareVersionToTest.MainDeviceVersionGreaterThanOrEqualTo(cameraVersionThatSupportsFeature))
+        {
+            throw new NotSupportedException($"USB adapter v{firmwareVersionToTest} does not support {featureName}. " +
+                $"Update to v{cameraVersionThatSupportsFeature} or later.");
+        }
+    }
+}
