@@ -45,6 +45,8 @@ namespace Obrotec.Device.Model
         /// <summary>
         /// C1 MTR device.
         /// </summary>
-        C1MTR
+        C1MTR,
+
+        CAM_12MP, CAM_20MP, GO_12MP, C1C
     }
 }
