@@ -11,6 +11,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using LogLevel = RalroTia.Proto.V1.LogLevel;
+using Enum = System.Enum;
 
 namespace RalroTia.Api;
 /// <summary>
@@ -88,7 +89,7 @@ public sealed class HcsClient : IHcsClient
         // Any level from None through Information counts as enabled, so a device already at one of
         // those levels with events on is left alone. A level outside that range, or events off,
         // resets it to Information.
-        if (current!.EventsEnabled && current.LogLevel >= LogLevel.None && current.LogLevel <= LogLevel.Information)
+        if (current!.EventsEnabled && current.LogLevel >= LogLevel.Information && current.LogLevel <= LogLevel.None)
             return Result.Success();
 
         var enabled = new TelemetryStatusWrite
