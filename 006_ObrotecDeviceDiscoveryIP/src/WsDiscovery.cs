@@ -115,7 +115,7 @@ public sealed class WsDiscovery : IDiscovery
             // goes through the filters below and can be reported.
             if (((device.Manufacturer == Manufacturer.Obrotec)
                     || device.DisplayName.Contains("Obrotec", StringComparison.OrdinalIgnoreCase))
-                && device.Model == DeviceModel.Undefined)
+                && device.Model == DeviceModel.Unknown)
             {
                 _lifecycle.RunOnce.RunOnceThenIgnore(() =>
                 {

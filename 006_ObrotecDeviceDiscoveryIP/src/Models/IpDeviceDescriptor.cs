@@ -5,6 +5,7 @@ using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 using MessagePack;
+using Obrotec.Device.Discovery.IP.Extensions;
 using Obrotec.Device.Model;
 
 namespace Obrotec.Device.Discovery.IP.Models;
@@ -83,6 +84,14 @@ public class IpDeviceDescriptor : IDiscoveredDevice
     /// </summary>
     internal string Scopes { get; init; }
 
+    // Obsolete IDiscoveredDevice members, read from the properties above.
+    public string Name => DisplayName;
+    public PhysicalAddress MAC => MacAddress;
+    public bool HasMAC => !MacAddress.Equals(PhysicalAddress.None);
+    public IPAddress IP => IPAddress;
+    public bool HasIP => !IPAddress.Equals(IPAddress.None);
+    public bool IsLinkLocal => IPAddress.IsLinkLocal();
+    public bool IsObrotecDevice => Manufacturer == Manufacturer.Obrotec;
 
     /// <summary>
     /// Construct an IpDeviceDescriptor providing device specific values.
