@@ -135,6 +135,30 @@ public sealed class CameraUsbClient : ICameraUsbClient, IUsbPtz, IUsbImageSettin
         await Transport.Command(_session, hLinkMessage.Name, ct).ConfigureAwait(false);
     }
 
+    public async Task StartAutozoomSnooping(CancellationToken ct)
+    {
+        var hLinkMessage = HLinkMessage.AutozoomStartSnooping;
+        await Transport.Command(_session, hLinkMessage.Name, ct).ConfigureAwait(false);
+    }
+
+    public async Task StopAutozoomSnooping(CancellationToken ct)
+    {
+        var hLinkMessage = HLinkMessage.AutozoomStopSnooping;
+        await Transport.Command(_session, hLinkMessage.Name, ct).ConfigureAwait(false);
+    }
+
+    public async Task StartPeopleCount(CancellationToken ct)
+    {
+        var hLinkMessage = HLinkMessage.PeopleCountStart;
+        await Transport.Command(_session, hLinkMessage.Name, ct).ConfigureAwait(false);
+    }
+
+    public async Task StopPeopleCount(CancellationToken ct)
+    {
+        var hLinkMessage = HLinkMessage.PeopleCountStop;
+        await Transport.Command(_session, hLinkMessage.Name, ct).ConfigureAwait(false);
+    }
+
     public async Task<int> GetSaturation(int timeout, CancellationToken ct)
     {
         var hLinkMessage = HLinkMessage.ColorGetSaturation;

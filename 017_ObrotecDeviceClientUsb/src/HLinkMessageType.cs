@@ -81,6 +81,10 @@ namespace Obrotec.Device.Client.Usb
         Task<IReadOnlyList<StreamStatus>> GetStreamStatus(int timeout, CancellationToken ct = default);
         Task<SetTimeResponse> SetTime(DateTime time, int timeout, CancellationToken ct = default);
         Task<GetTimeResponse> GetTime(int timeout, CancellationToken ct = default);
+        Task StartAutozoomSnooping(CancellationToken ct = default);
+        Task StopAutozoomSnooping(CancellationToken ct = default);
+        Task StartPeopleCount(CancellationToken ct = default);
+        Task StopPeopleCount(CancellationToken ct = default);
     }
 
     public interface ICameraUsbClientFactory

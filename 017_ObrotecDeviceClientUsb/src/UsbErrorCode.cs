@@ -24,5 +24,16 @@ namespace Obrotec.Device.Client.Usb
         NotSupported = -6,
         OtherError = -5,
         UnknownError = -4,
+        OperationAborted = -3,
+
+        // The same values under the names the libusb-based parts use.
+        Success = None,
+        IO = IoError,
+        Access = AccessDenied,
+        Busy = ResourceBusy,
+        Pipe = PipeError,
+        InsufficientResources = InsufficientMemory,
+        Other = OtherError,
+        Unknown = UnknownError,
     }
 }

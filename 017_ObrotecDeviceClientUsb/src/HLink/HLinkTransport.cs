@@ -376,7 +376,8 @@ internal sealed class HLinkTransport : IHLinkTransport, IDisposable, ISubscribab
 
         // The reply subscription is created before the query is written, so a fast reply cannot
         // arrive before anyone is listening.
-        using var subscription = (this as IHLinkTransport).GetSubscription(session, replyName);
+        await using var subscription = (this as IHLinkTransport).GetSubscription(session, replyName);
+        await subscription.Subscribe(cts.Token).ConfigureAwait(false);
         var deviceLock = _deviceLock.GetLock(session.SessionId, _device.DeviceId);
         await deviceLock.WaitAsync(cts.Token).ConfigureAwait(false);
         try
@@ -403,7 +404,7 @@ internal sealed class HLinkTransport : IHLinkTransport, IDisposable, ISubscribab
                 waitCts = localCts;
             }
 
-            return await subscription.Next(waitCts.Token).ConfigureAwait(false);
+            return await subscription.ReceiveAsync(waitCts.Token).ConfigureAwait(false);
         }
         catch (OperationCanceledException) when (localCts != null && localCts.IsCancellationRequested && !cts.IsCancellationRequested)
         {

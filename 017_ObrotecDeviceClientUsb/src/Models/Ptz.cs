@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations;
 using MessagePack;
 
 namespace Obrotec.Device.Client.Usb.Models;
