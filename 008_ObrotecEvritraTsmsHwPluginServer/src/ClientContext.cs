@@ -1,11 +1,9 @@
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
-using Obrotec.Checkpoint.Events.Services;
 using Obrotec.Device.Model;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Error;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Error.JsonModels;
 using Obrotec.Evritra.Tsms.HwPluginServer.Manifest;
-using Obrotec.Evritra.Tsms.HwPluginServer.Model.Alerting;
 namespace Obrotec.Evritra.Tsms.HwPluginServer;
 
 

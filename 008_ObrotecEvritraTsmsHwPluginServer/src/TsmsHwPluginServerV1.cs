@@ -101,9 +101,9 @@ public sealed class TsmsHwPluginServerV1 : ITsmsHwPluginServerV1
 
     internal ClientContext SetContext(ClientContext context)
     {
-        return _clientContext.AddOrUpdate(context.ClientId, context, (_, old) =>
+        return _clientContext.AddOrUpdate(context.ClientId, context, (_, _) =>
         {
-            return old ?? context;
+            return context;
         });
     }
 
@@ -327,7 +327,7 @@ public sealed class TsmsHwPluginServerV1 : ITsmsHwPluginServerV1
                 .ToJsonBytes());
         }
 
-        if (!reinitialize)
+        if (reinitialize)
         {
             _logger?.LogWarning("HwPlugin re-initialized without calling Finalize, previous client ID: '{ClientId}'.", previousClientId);
         }
@@ -336,8 +336,7 @@ public sealed class TsmsHwPluginServerV1 : ITsmsHwPluginServerV1
             _logger?.LogInformation("HwPlugin re-initialized, previous client ID: '{ClientId}'.", previousClientId);
         }
 
-        // The context returned by SetContext is the one passed on, which can differ from the one
-        // built above.
+        // A new Initialize replaces any context stored earlier for this client.
         context = SetContext(context);
 
         return _controlApi.Initialize(context, ct);

@@ -7,5 +7,7 @@ public enum AccessoryStatusCode
     Disconnected = 0x0000,
     PluginAndOff = 0x1000,
     PluginAndOn = 0x1100,
-    Error = 0xFF00
+    Error = 0xFF00,
+    AllOk = PluginAndOn,
+    NotAttached = Disconnected
 }

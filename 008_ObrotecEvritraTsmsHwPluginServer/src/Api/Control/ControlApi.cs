@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Microsoft.Extensions.Logging;
 
-using Obrotec.Evritra.Tsms.HwPluginServer.Api.Control.JsonModels;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Extensions;
 
 namespace Obrotec.Evritra.Tsms.HwPluginServer.Api.Control;

@@ -15,5 +15,8 @@ public enum NotFoundBehavior
 {
     ThrowOnNoDevice = 0,
     ThrowForSpecific = 1,
-    Ignore = 2
+    Ignore = 2,
+    ReturnEmpty = 3,
+    ThrowAlways = ThrowOnNoDevice,
+    IgnoreAvailable = Ignore
 }

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using Obrotec.Device.Model;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Accessories.JsonModels;
-using Obrotec.Evritra.Tsms.HwPluginServer.Api.Extensions.ObrotecHwPlugin;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Functions.JsonModels;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Metadata.JsonModels;
 using Obrotec.Sdk;
@@ -36,7 +35,7 @@ internal static class DeviceExtension
             Name = deviceName,
             SerialNumber = device.Serial,
             Manufacturer = device.Manufacturer.ToString(),
-            FirmwareVersion = firmware.ToString(FirmwareStringFormat.Application),
+            FirmwareVersion = firmware.ToString(FirmwareStringFormat.Standard),
             Status = AccessoryStatusCode.PluginAndOn,
             DeviceTypeClass = "TS_HW_CAMERA",
             DeviceProductId = $"{productId:X4}",
@@ -169,7 +168,7 @@ internal static class DeviceExtension
     {
         // The null fallback only matters for direct callers, because the listing adds this entry
         // only when Framing holds more than one mode.
-        var supportedFramings = supportedFeatures.Framing ?? [FramingMode.Unknown];
+        var supportedFramings = supportedFeatures.Framing ?? [FramingMode.Manual];
         var currentFraming = await device
             .GetTsmsValueOrNull(GetTsmsFramingMode, context, logger, ct)
             .ConfigureAwait(false);
@@ -198,15 +197,15 @@ internal static class DeviceExtension
     }
 
     /// <summary>
-    /// Picks the default by fixed priority: GalleryView, then SpeakerTrack, then SatelliteCam.
-    /// Unknown is used when none of these are present.
+    /// Picks the default by fixed priority: GalleryView, then SpeakerCentricDirector, then Director.
+    /// Manual is used when none of these are present.
     /// </summary>
     private static FramingMode GetDefaultFraming(HashSet<FramingMode> supported)
     {
         if (supported.Contains(FramingMode.GalleryView)) return FramingMode.GalleryView;
-        if (supported.Contains(FramingMode.SpeakerTrack)) return FramingMode.SpeakerTrack;
-        if (supported.Contains(FramingMode.SatelliteCam)) return FramingMode.SatelliteCam;
-        return FramingMode.Unknown;
+        if (supported.Contains(FramingMode.SpeakerCentricDirector)) return FramingMode.SpeakerCentricDirector;
+        if (supported.Contains(FramingMode.Director)) return FramingMode.Director;
+        return FramingMode.Manual;
     }
 
     /// <summary>
@@ -741,7 +740,7 @@ internal static class DeviceExtension
             {
                 Name = c.DeviceName,
                 Serial = c.Serial,
-                Status = c.Availability == CameraAvailability.Online ? ConnectedDeviceStatus.On : ConnectedDeviceStatus.Off
+                Status = c.Availability == CameraAvailability.Operational ? ConnectedDeviceStatus.Operational : ConnectedDeviceStatus.Disconnected
             }).ToList(),
             TsmsJsonContext.Default.ListConnectedDevice);
     }

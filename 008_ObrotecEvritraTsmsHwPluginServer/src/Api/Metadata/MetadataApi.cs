@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Extensions;
 using Obrotec.Evritra.Tsms.HwPluginServer.Api.Metadata.JsonModels;
-using Obrotec.Evritra.Tsms.HwPluginServer.Rpc;
 using Obrotec.Sdk;
 
 namespace Obrotec.Evritra.Tsms.HwPluginServer.Api.Metadata;

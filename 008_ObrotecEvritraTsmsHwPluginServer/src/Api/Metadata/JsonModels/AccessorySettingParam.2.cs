@@ -15,6 +15,9 @@ public sealed record AccessorySettingParam
     [JsonPropertyName("default_value")]
     public JsonElement? DefaultValue { get; set; }
 
+    [JsonIgnore]
+    public bool IsDefaultValue => DefaultValue.HasValue;
+
     [JsonPropertyName("limits")]
     public AccessorySettingParamLimits? Limits { get; set; }
 }
