@@ -73,11 +73,11 @@ namespace Obrotec.Device.Client.Usb.LibUsb
                 (Exception ex) => ex is UsbException udex
                     && (udex.Code == UsbResult.ERROR_NOT_SUPPORTED || udex.Code == UsbResult.ERROR_BUSY || udex.Code == UsbResult.ERROR_NOT_FOUND),
                 attempts,
-                minMillisecs: 25,
-                maxMillisecs: 1000,
+                minDelay: 25,
+                maxDelay: 1000,
                 ct,
                 _logger,
-                callerName: "CreateHLinkTransport").ConfigureAwait(false);
+                operationName: "CreateHLinkTransport").ConfigureAwait(false);
         }
 
         /// <summary>
