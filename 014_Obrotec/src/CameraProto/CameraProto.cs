@@ -59,6 +59,9 @@ namespace Obrotec.CameraProto {
     [pbr::OriginalName("UnknownSettingType")] UnknownSettingType = 0,
     [pbr::OriginalName("PersistentPtz")] PersistentPtz = 1,
     [pbr::OriginalName("ImageAdjustments")] ImageAdjustments = 2,
+    // Names the SDK uses for the values above; not in the descriptor, so never preferred on output.
+    [pbr::OriginalName("Ptz", PreferredAlias = false)] Ptz = 1,
+    [pbr::OriginalName("Imgsettings", PreferredAlias = false)] Imgsettings = 2,
   }
 
   /// <summary>

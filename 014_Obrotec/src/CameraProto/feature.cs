@@ -147,6 +147,13 @@ namespace Obrotec.CameraProto {
     /// numbers are the wire format.
     /// </summary>
     [pbr::OriginalName("FaceStream")] FaceStream = 13,
+    // Names the SDK uses for the values above; not in the descriptor, so never preferred on output.
+    [pbr::OriginalName("Fbe", PreferredAlias = false)] Fbe = 0,
+    [pbr::OriginalName("FaceAutoExposure", PreferredAlias = false)] FaceAutoExposure = 0,
+    [pbr::OriginalName("Manual", PreferredAlias = false)] Manual = 5,
+    [pbr::OriginalName("Perspective", PreferredAlias = false)] Perspective = 11,
+    [pbr::OriginalName("MultiCamera", PreferredAlias = false)] MultiCamera = 12,
+    [pbr::OriginalName("FaceDataMetaStream", PreferredAlias = false)] FaceDataMetaStream = 13,
   }
 
   /// <summary>

@@ -776,7 +776,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
     }
 
     /// <inheritdoc />
-    public async Task<SingleNormalizedPTZEntry> GetPan(int timeout, System.Threading.CancellationToken ct)
+    public async Task<SingleNormalizedPTZEntry> GetNormalizedPanAsync(int timeout, System.Threading.CancellationToken ct)
     {
         _logger.LogTrace("GetPan");
 
@@ -819,7 +819,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
     }
 
     /// <inheritdoc />
-    public async Task<DeviceStatus> SetPan(SingleNormalizedPTZEntry normalizedPan, int timeout, System.Threading.CancellationToken ct)
+    public async Task<DeviceStatus> SetNormalizedPanAsync(SingleNormalizedPTZEntry normalizedPan, int timeout, System.Threading.CancellationToken ct)
     {
         _logger.LogTrace("SetPan");
 
@@ -832,7 +832,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
     }
 
     /// <inheritdoc />
-    public async Task<SingleNormalizedPTZEntry> GetTilt(int timeout, System.Threading.CancellationToken ct)
+    public async Task<SingleNormalizedPTZEntry> GetNormalizedTiltAsync(int timeout, System.Threading.CancellationToken ct)
     {
         _logger.LogTrace("GetTilt");
 
@@ -874,7 +874,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
     }
 
     /// <inheritdoc />
-    public async Task<DeviceStatus> SetTilt(SingleNormalizedPTZEntry normalizedTilt, int timeout, System.Threading.CancellationToken ct)
+    public async Task<DeviceStatus> SetNormalizedTiltAsync(SingleNormalizedPTZEntry normalizedTilt, int timeout, System.Threading.CancellationToken ct)
     {
         _logger.LogTrace("SetTilt");
 
@@ -887,7 +887,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
     }
 
     /// <inheritdoc />
-    public async Task<SingleNormalizedPTZEntry> GetZoom(int timeout, System.Threading.CancellationToken ct)
+    public async Task<SingleNormalizedPTZEntry> GetNormalizedZoomAsync(int timeout, System.Threading.CancellationToken ct)
     {
         _logger.LogTrace("GetZoom");
 
@@ -929,7 +929,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
     }
 
     /// <inheritdoc />
-    public async Task<DeviceStatus> SetZoom(SingleNormalizedPTZEntry normalizedZoom, int timeout, System.Threading.CancellationToken ct)
+    public async Task<DeviceStatus> SetNormalizedZoomAsync(SingleNormalizedPTZEntry normalizedZoom, int timeout, System.Threading.CancellationToken ct)
     {
         _logger.LogTrace("SetZoom");
 

@@ -1,5 +1,6 @@
 using Grpc.Core;
 using Obrotec.CameraProto;
+using StatusCode = Obrotec.CameraProto.StatusCode;
 
 
 namespace Obrotec.Device.Client.Grpc

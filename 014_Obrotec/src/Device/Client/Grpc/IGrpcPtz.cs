@@ -12,34 +12,34 @@ namespace Obrotec.Device.Client.Grpc
         /// Gets the pan value in normalized space [0.0, 1.0] on the remote device.
         /// </summary>
         /// <returns>Task containing the current <see cref="SingleNormalizedPTZEntry"/></returns>
-        public Task<SingleNormalizedPTZEntry> GetPan(int timeout, CancellationToken ct);
+        public Task<SingleNormalizedPTZEntry> GetNormalizedPanAsync(int timeout, CancellationToken ct);
 
         /// <summary>
         /// Sets the pan value in normalized space [0.0, 1.0] on the remote device.
         /// </summary>
-        public Task<DeviceStatus> SetPan(SingleNormalizedPTZEntry normalizedPan, int timeout, CancellationToken ct);
+        public Task<DeviceStatus> SetNormalizedPanAsync(SingleNormalizedPTZEntry normalizedPan, int timeout, CancellationToken ct);
 
         /// <summary>
         /// Gets the tilt value in normalized space [0.0, 1.0] on the remote device.
         /// </summary>
         /// <returns>Task containing the current <see cref="SingleNormalizedPTZEntry"/></returns>
-        public Task<SingleNormalizedPTZEntry> GetTilt(int timeout, CancellationToken ct);
+        public Task<SingleNormalizedPTZEntry> GetNormalizedTiltAsync(int timeout, CancellationToken ct);
 
         /// <summary>
         /// Sets the tilt value in normalized space [0.0, 1.0] on the remote device.
         /// </summary>
-        public Task<DeviceStatus> SetTilt(SingleNormalizedPTZEntry normalizedTilt, int timeout, CancellationToken ct);
+        public Task<DeviceStatus> SetNormalizedTiltAsync(SingleNormalizedPTZEntry normalizedTilt, int timeout, CancellationToken ct);
 
         /// <summary>
         /// Gets the zoom value in normalized space [0.0, 1.0] on the remote device.
         /// </summary>
         /// <returns>Task containing the current <see cref="SingleNormalizedPTZEntry"/></returns>
-        public Task<SingleNormalizedPTZEntry> GetZoom(int timeout, CancellationToken ct);
+        public Task<SingleNormalizedPTZEntry> GetNormalizedZoomAsync(int timeout, CancellationToken ct);
 
         /// <summary>
         /// Sets the zoom value in normalized space [0.0, 1.0] on the remote device.
         /// </summary>
-        public Task<DeviceStatus> SetZoom(SingleNormalizedPTZEntry normalizedZoom, int timeout, CancellationToken ct);
+        public Task<DeviceStatus> SetNormalizedZoomAsync(SingleNormalizedPTZEntry normalizedZoom, int timeout, CancellationToken ct);
 
         /// <summary>
         /// Kept for older callers. Unlike the single-axis methods, it defaults timeout and token.

@@ -153,12 +153,11 @@ namespace Obrotec.Device.Client.Grpc
         }
 
         /// <summary>
-        /// The message names GetCommand although this is SetCommand; both extension unit calls are
-        /// unsupported here.
+        /// Both extension unit calls are unsupported here.
         /// </summary>
         public Task<Obrotec.CameraProto.StatusCode> SetCommand(Guid id, uint control, byte[] payload, int timeout = 0, CancellationToken ct = default)
         {
-            throw new NotSupportedException($"{nameof(GetCommand)} gRPC XU is not supported by devices with USB support.");
+            throw new NotSupportedException($"{nameof(SetCommand)} gRPC XU is not supported by devices with USB support.");
         }
 
         public async Task<DeviceStatus> SetPtz(PTZ ptz, int timeout = 0, CancellationToken ct = default)
@@ -293,33 +292,33 @@ namespace Obrotec.Device.Client.Grpc
             throw new RpcTunnelException(response.StatusCode, response.StatusErrorMessage);
         }
 
-        public async Task<SingleNormalizedPTZEntry> GetPan(int timeout, CancellationToken ct)
+        public async Task<SingleNormalizedPTZEntry> GetNormalizedPanAsync(int timeout, CancellationToken ct)
         {
             var response = await _usbClient.SendGrpcNormalRpc("GetPan", EmptyGrpcMessage, _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
             return Parse(response, SingleNormalizedPTZEntry.Parser);
         }
 
-        public async Task<DeviceStatus> SetPan(SingleNormalizedPTZEntry normalizedPan, int timeout, CancellationToken ct)
+        public async Task<DeviceStatus> SetNormalizedPanAsync(SingleNormalizedPTZEntry normalizedPan, int timeout, CancellationToken ct)
         {
             var response = await _usbClient.SendGrpcNormalRpc("SetPan", normalizedPan.ToByteArray(), _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
             return Parse(response, DeviceStatus.Parser);
         }
-        public async Task<SingleNormalizedPTZEntry> GetTilt(int timeout, CancellationToken ct)
+        public async Task<SingleNormalizedPTZEntry> GetNormalizedTiltAsync(int timeout, CancellationToken ct)
         {
             var response = await _usbClient.SendGrpcNormalRpc("GetTilt", EmptyGrpcMessage, _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
             return Parse(response, SingleNormalizedPTZEntry.Parser);
         }
-        public async Task<DeviceStatus> SetTilt(SingleNormalizedPTZEntry normalizedTilt, int timeout, CancellationToken ct)
+        public async Task<DeviceStatus> SetNormalizedTiltAsync(SingleNormalizedPTZEntry normalizedTilt, int timeout, CancellationToken ct)
         {
             var response = await _usbClient.SendGrpcNormalRpc("SetTilt", normalizedTilt.ToByteArray(), _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
             return Parse(response, DeviceStatus.Parser);
         }
-        public async Task<SingleNormalizedPTZEntry> GetZoom(int timeout, CancellationToken ct)
+        public async Task<SingleNormalizedPTZEntry> GetNormalizedZoomAsync(int timeout, CancellationToken ct)
         {
             var response = await _usbClient.SendGrpcNormalRpc("GetZoom", EmptyGrpcMessage, _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
             return Parse(response, SingleNormalizedPTZEntry.Parser);
         }
-        public async Task<DeviceStatus> SetZoom(SingleNormalizedPTZEntry normalizedZoom, int timeout, CancellationToken ct)
+        public async Task<DeviceStatus> SetNormalizedZoomAsync(SingleNormalizedPTZEntry normalizedZoom, int timeout, CancellationToken ct)
         {
             var response = await _usbClient.SendGrpcNormalRpc("SetZoom", normalizedZoom.ToByteArray(), _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
             return Parse(response, DeviceStatus.Parser);
