@@ -20,7 +20,7 @@ namespace Obrotec.CertificateAuthority.Client
     /// Fetches option certificates from the first configured authority that answers; later
     /// addresses are tried only after a network or API error.
     /// </summary>
-    public class CaClient
+    public class CaClient : ICaClient
     {
         static CaClient()
         {
@@ -100,9 +100,10 @@ namespace Obrotec.CertificateAuthority.Client
             }
             catch (Exception ex)
             {
-                // Refit API errors, including non-success status codes, count as network errors
-                // and trigger fallback; anything else, such as a parse failure, does not.
-                return new OptionCertificatesResult(ex is ApiException or HttpRequestException ? ResultStatus.HttpRequestError : ResultStatus.GenericError, ex.Message);
+                // Refit API and request errors, including non-success status codes and refused
+                // connections, count as network errors and trigger fallback; anything else, such
+                // as a parse failure, does not.
+                return new OptionCertificatesResult(ex is ApiExceptionBase or HttpRequestException ? ResultStatus.HttpRequestError : ResultStatus.GenericError, ex.Message);
             }
         }
     }
