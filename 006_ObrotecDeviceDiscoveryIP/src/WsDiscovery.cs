@@ -15,6 +15,13 @@ public sealed class WsDiscovery : IDiscovery
     private static readonly IPAddress WS_MULTICAST_IPV4 = IPAddress.Parse("239.255.255.250");
     private static readonly IPAddress WS_MULTICAST_IPV6 = IPAddress.Parse("FF05::C");
 
+    /// <summary>
+    /// Environment variable naming one address on this machine (e.g. 127.0.0.2). When set, probes go from that address to
+    /// that address instead of to the multicast group from every adapter.
+    /// </summary>
+    public const string PROBE_ADDRESS_VARIABLE = "OBROTEC_WSDISCOVERY_PROBE_ADDRESS";
+    private readonly IPAddress _probeAddress;
+
     private readonly DiscoveryLifecycle _lifecycle;
     private readonly ILogger<WsDiscovery> _logger;
 
@@ -29,6 +36,8 @@ public sealed class WsDiscovery : IDiscovery
         }
         _logger = LogFactory.CreateLogger<WsDiscovery>();
         _lifecycle = new DiscoveryLifecycle("WsDiscovery", _logger);
+        var probeAddress = Environment.GetEnvironmentVariable(PROBE_ADDRESS_VARIABLE);
+        _probeAddress = string.IsNullOrEmpty(probeAddress) ? null : IPAddress.Parse(probeAddress);
     }
 
     public Task Start(
@@ -62,7 +71,9 @@ public sealed class WsDiscovery : IDiscovery
 
             if (!IsSuspended)
             {
-                var endPoints = DiscoveryEndPoint.EnumerateForAllNetworkInterfaces(_logger, _lifecycle.ProbeIdSeed, discoveryOptions);
+                var endPoints = _probeAddress is null
+                    ? DiscoveryEndPoint.EnumerateForAllNetworkInterfaces(_logger, _lifecycle.ProbeIdSeed, discoveryOptions)
+                    : [new DiscoveryEndPoint(PROBE_ADDRESS_VARIABLE, _probeAddress, _lifecycle.ProbeIdSeed)];
                 // Logs only when the endpoint count changes. A different set of addresses with the
                 // same count is not logged again.
                 if (endpointCount != endPoints.Count)
@@ -173,16 +184,16 @@ public sealed class WsDiscovery : IDiscovery
         }
     }
 
-    private static async Task<UdpReceiveResult> Probe(
+    private async Task<UdpReceiveResult> Probe(
         DiscoveryEndPoint endPoint,
         CancellationToken ct)
     {
         using var client = endPoint.CreateUdpClient();
         var probeMessage = CreateProbeMessage(endPoint.ProbeMessageId);
         var remoteEndPoint =
-            new IPEndPoint(endPoint.Address.AddressFamily == AddressFamily.InterNetworkV6
+            new IPEndPoint(_probeAddress ?? (endPoint.Address.AddressFamily == AddressFamily.InterNetworkV6
                 ? WS_MULTICAST_IPV6
-                : WS_MULTICAST_IPV4, 3702);
+                : WS_MULTICAST_IPV4), 3702);
         await client.SendAsync(probeMessage, probeMessage.Length, remoteEndPoint).ConfigureAwait(false);
         // Only the first datagram within 500 ms is read. Later replies to the same probe on this
         // socket are dropped when the client is disposed.
