@@ -21,6 +21,10 @@ namespace Obrotec.Device.Model
             DeviceModel.C1 => (11225, 0x1CEF),
             DeviceModel.C1MTR => (11225, 0x1CE1),
             DeviceModel.Unknown => (0, 0),
+            // No vendor/product id is known for these (see the mapping in DeviceModel.cs).
+            DeviceModel.CAM_12MP or DeviceModel.CAM_20MP or DeviceModel.GO_12MP or DeviceModel.C1C or
+            DeviceModel.ObrotecGO or DeviceModel.HC_IQ_R3 or DeviceModel.Vc3Max or DeviceModel.UacMax or
+            DeviceModel.L1_MicUnit or DeviceModel.L1_ComputeUnit or DeviceModel.SpeakerS or DeviceModel.RemoteS => (0, 0),
         };
 
         /// <summary>Get the Product ID for a given device model.</summary>
@@ -42,6 +46,18 @@ namespace Obrotec.Device.Model
             DeviceModel.UsbToPoE => "Obrotec Network Adapter",
             DeviceModel.C1 => "Obrotec C1",
             DeviceModel.C1MTR => "Obrotec C1",
+            DeviceModel.CAM_12MP => "Obrotec CAM 12MP",
+            DeviceModel.CAM_20MP => "Obrotec CAM 20MP",
+            DeviceModel.GO_12MP => "Obrotec GO 12MP",
+            DeviceModel.C1C => "Obrotec C1C",
+            DeviceModel.ObrotecGO => "Obrotec GO",
+            DeviceModel.HC_IQ_R3 => "Obrotec IQ R3",
+            DeviceModel.Vc3Max => "Obrotec VC3 Max",
+            DeviceModel.UacMax => "Obrotec UAC Max",
+            DeviceModel.L1_MicUnit => "Obrotec L1 Mic Unit",
+            DeviceModel.L1_ComputeUnit => "Obrotec L1 Compute Unit",
+            DeviceModel.SpeakerS => "Obrotec Speaker S",
+            DeviceModel.RemoteS => "Obrotec Remote S",
         };
     }
 }
