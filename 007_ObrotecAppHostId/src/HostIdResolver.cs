@@ -7,7 +7,8 @@ namespace Obrotec.AppHostId;
 /// <summary>
 /// Resolves a stable host machine identifier.
 /// Initialize once at startup via <see cref="Initialize"/>, then access via <see cref="GetHostId"/>.
-/// Uses the Windows-specific <see cref="WindowsHostIdGenerator"/>.
+/// Uses the generator of the platform: <see cref="WindowsHostIdGenerator"/>, <see cref="OsxHostIdGenerator"/> or
+/// <see cref="LinuxHostIdGenerator"/>.
 /// The result is a 32-character hex string derived by SHA256-hashing the raw device identifier.
 /// </summary>
 public static class HostIdResolver
@@ -42,10 +43,13 @@ public static class HostIdResolver
 
     private static string GetHashedHostId(ILogger? logger = null)
     {
-        IHostIdGenerator generator = new WindowsHostIdGenerator(logger);
+        IHostIdGenerator? generator = null;
 
         try
         {
+            generator = OperatingSystem.IsLinux() ? new LinuxHostIdGenerator(logger)
+                : OperatingSystem.IsMacOS() || OperatingSystem.IsIOS() ? new OsxHostIdGenerator(logger)
+                : new WindowsHostIdGenerator(logger);
             string rawId = generator.GetHostIdentifier();
             byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(rawId));
             // SHA-256 gives 32 bytes, 64 uppercase hex characters; only the first 32 characters
@@ -54,7 +58,7 @@ public static class HostIdResolver
         }
         catch (Exception ex)
         {
-            logger?.LogError(ex, "Failed to get host ID using {HostIdGenerator}.", generator.GetType().Name);
+            logger?.LogError(ex, "Failed to get host ID using {HostIdGenerator}.", generator?.GetType().Name);
             // Constructor or generator failure yields 32 'F' characters, so callers always get a
             // 32-character string.
             return new string('F', 32);

@@ -34,9 +34,7 @@ public static class HostInformation
                 return GetWindowsHostInfo();
             }
 
-            // Thrown on purpose and excluded by the filter below, so on other platforms the Lazy
-            // rethrows on every access.
-            throw new NotSupportedException(RuntimeInformation.OSDescription + " not supported.");
+            // Other platforms have no host information: manufacturer and model stay empty.
         }
         catch (Exception ex) when (ex is not NotSupportedException)
         {
