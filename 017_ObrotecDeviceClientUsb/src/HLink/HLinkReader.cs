@@ -93,7 +93,6 @@ internal sealed class HLinkReader : IHLinkReader, IDisposable
                         lastRead.Error);
                 }
             }
-            bool waitForMoreData = false;
             while (true)
             {
                 if (state == HLinkReadState.WaitingForSalute)
@@ -108,7 +107,6 @@ internal sealed class HLinkReader : IHLinkReader, IDisposable
                             throw new UsbHandshakeException($"HLink device '{_deviceId}' salute receive failed " +
                                 $"after {saluteResponseAttemptCount} attempts. {stream.Length} bytes received.");
                         }
-                        waitForMoreData = true;
                         break;
                     }
                     stream.Seek(0, SeekOrigin.Begin);
@@ -130,7 +128,6 @@ internal sealed class HLinkReader : IHLinkReader, IDisposable
                     if (stream.Length < 16)
                     {
                         // Not enough data to read a header.
-                        waitForMoreData = true;
                         break;
                     }
                     stream.Seek(0, SeekOrigin.Begin);
@@ -144,7 +141,6 @@ internal sealed class HLinkReader : IHLinkReader, IDisposable
                     if (stream.Length < header.PacketSize)
                     {
                         // Not enough data to read a body.
-                        waitForMoreData = true;
                         break;
                     }
                     else
@@ -168,24 +164,17 @@ internal sealed class HLinkReader : IHLinkReader, IDisposable
                 }
                 else if (state == HLinkReadState.TrimStream)
                 {
-                    // There may be more than one message in the stream.
-                    // So we break this loop to read more data to possibly get a full message.
-                    break;
+                    // Copies only the bytes after the current position: the rest after the salute
+                    // or after the last packet. The next header then starts at offset 0.
+                    MemoryStream trimmedStream = new MemoryStream();
+                    stream.CopyTo(trimmedStream);
+                    stream.Dispose();
+                    stream = trimmedStream;
+                    // There may be more than one message in the stream, so the buffered bytes are
+                    // parsed before more data is read.
+                    state = HLinkReadState.WaitingForHeader;
                 }
             }
-
-            if (waitForMoreData)
-            {
-                continue;
-            }
-
-            // Copies only the bytes after the current position: the rest after the salute or after
-            // the last packet. The next header then starts at offset 0.
-            MemoryStream trimmedStream = new MemoryStream();
-            stream.CopyTo(trimmedStream);
-            stream.Dispose();
-            stream = trimmedStream;
-            state = HLinkReadState.WaitingForHeader;
         }
         _logger.LogDebug("{DeviceId}: read loop stopped.", _deviceId);
     }
