@@ -23,6 +23,9 @@ public enum SyncConnectionState
     [Google.Protobuf.Reflection.OriginalName("SYNC_CONNECTION_STATE_VIDEO_ONLY")] VideoOnly = 15,
     [Google.Protobuf.Reflection.OriginalName("SYNC_CONNECTION_STATE_AVAILABLE")] Available = 16,
     [Google.Protobuf.Reflection.OriginalName("SYNC_CONNECTION_STATE_ENUMERATING")] Enumerating = 20,
+    [Google.Protobuf.Reflection.OriginalName("SYNC_CONNECTION_STATE_HOST_VIA_CONSENT")] HostViaConsent = 21,
+    [Google.Protobuf.Reflection.OriginalName("SYNC_CONNECTION_STATE_GUEST_VIA_CONSENT")] GuestViaConsent = 22,
+    [Google.Protobuf.Reflection.OriginalName("SYNC_CONNECTION_STATE_STREAMING")] Streaming = 23,
 }
 
 /// <summary>

@@ -248,3 +248,71 @@ public class GarlanixSyncStatus
     /// </summary>
     public string? LastError { get; set; }
 }
+
+/// <summary>
+/// A logical device of a product.
+/// </summary>
+public class GarlanixSyncDeviceInfo
+{
+    public string Uuid { get; set; } = string.Empty;
+
+    public string Name { get; set; } = string.Empty;
+
+    public string FormFactor { get; set; } = string.Empty;
+
+    public string DeviceClass { get; set; } = string.Empty;
+
+    public bool IsConnectedToHost { get; set; }
+
+    public string SerialNumber { get; set; } = string.Empty;
+
+    public string ConnectionState { get; set; } = string.Empty;
+
+    public string UpdateState { get; set; } = string.Empty;
+
+    public Dictionary<string, string> Properties { get; set; } = [];
+
+    public List<GarlanixSyncComponentInfo> Components { get; set; } = [];
+
+    /// <summary>
+    /// Null when the device has no display.
+    /// </summary>
+    public GarlanixSyncDisplaySettings? Display { get; set; }
+
+    /// <summary>
+    /// Null when the device has no audio settings.
+    /// </summary>
+    public GarlanixSyncAudioSettings? Audio { get; set; }
+}
+
+public class GarlanixSyncRightSight
+{
+    public bool Enabled { get; set; }
+
+    public string Mode { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Sync's wire name, e.g. UNSUPPORTED_OS or UPDATE_REQUIRED.
+    /// </summary>
+    public string Status { get; set; } = string.Empty;
+}
+
+/// <summary>
+/// The host Sync runs on.
+/// </summary>
+public class GarlanixSyncHostInfo
+{
+    public string HostName { get; set; } = string.Empty;
+
+    public string HardwareModel { get; set; } = string.Empty;
+
+    public string OperatingSystemName { get; set; } = string.Empty;
+
+    public string OperatingSystemVersion { get; set; } = string.Empty;
+
+    public string SyncVersion { get; set; } = string.Empty;
+
+    public string RoomName { get; set; } = string.Empty;
+
+    public string ProtoApiVersion { get; set; } = string.Empty;
+}

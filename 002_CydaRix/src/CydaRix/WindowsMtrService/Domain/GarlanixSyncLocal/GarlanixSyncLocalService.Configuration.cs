@@ -1,4 +1,5 @@
 using Garlanix.Proto;
+using Microsoft.Extensions.Logging;
 
 namespace CydaRix.WindowsMtrService.Domain.GarlanixSyncLocal;
 

@@ -184,8 +184,8 @@ public static class GarlanixSyncMapper
 			: new GarlanixSyncScheduledUpdate
 			{
 				UpdatePackageVersion = scheduled.UpdatePackageVersion,
-				EarliestUtc = DateTimeOffset.FromUnixTimeSeconds(scheduled.EarliestTime).UtcDateTime,
-				LatestUtc = DateTimeOffset.FromUnixTimeSeconds(scheduled.LatestTime).UtcDateTime
+				EarliestUtc = DateTimeOffset.FromUnixTimeSeconds((long)scheduled.EarliestTime).UtcDateTime,
+				LatestUtc = DateTimeOffset.FromUnixTimeSeconds((long)scheduled.LatestTime).UtcDateTime
 			};
 	}
 
