@@ -315,7 +315,7 @@ public sealed class IpDeviceMonitor : IIpDeviceMonitor, IDisposable
             .ConfigureAwait(false);
 
         IIpDevice ipDevice;
-        if (discovered.Model == DeviceModel.IpMultiCamera)
+        if (discovered.Model == DeviceModel.Crew)
         {
             ipDevice = new IpMultiCameraDevice(camera, discovered.IPAddress, discovered.MacAddress, discovered.Id, discovered.Serial);
         }

@@ -127,30 +127,30 @@ public sealed class UsbDeviceMonitor : IUsbDeviceMonitor, IDeviceMonitor
     }
 
     /// <summary>
-    /// Model decides the device wrapper; Brio and Zoom are recognised but refused, and any model
-    /// not listed throws SwitchExpressionException.
+    /// Model decides the device wrapper; UsbToPoE and Unknown are recognised but refused, and any
+    /// model not listed throws SwitchExpressionException.
     /// </summary>
     private IUsbDevice CreateDevice(CameraUsbClientConnectedEventArgs e) => e.Model switch
     {
-        DeviceModel.Poverty or
-        DeviceModel.Heimdall or
-        DeviceModel.Soul or
-        DeviceModel.Light
+        DeviceModel.UsbAdapter or
+        DeviceModel.S1 or
+        DeviceModel.L1 or
+        DeviceModel.Crew
             => new UsbAdapterDevice(HLinkConfig.Default, e.Client, this),
 
-        DeviceModel.Aero or
-        DeviceModel.Ptz or
-        DeviceModel.PtzFaceIdShoulder or
-        DeviceModel.FaceId or
-        DeviceModel.Atlas
+        DeviceModel.IQ or
+        DeviceModel.IQwithMic or
+        DeviceModel.Canvas or
+        DeviceModel.One or
+        DeviceModel.OneWithMic
             => new IqCameraDevice(HLinkConfig.Default, e.Client, this),
 
-        DeviceModel.ObrotecGo or
-        DeviceModel.ObrotecWork
+        DeviceModel.C1 or
+        DeviceModel.C1MTR
             => new UsbV2Device(HLinkConfig.Default, e.Client, this),
 
-        DeviceModel.Brio or
-        DeviceModel.Zoom
+        DeviceModel.UsbToPoE or
+        DeviceModel.Unknown
             => throw new NotImplementedException($"USB device type '{e.Model}' not supported."),
     };
 

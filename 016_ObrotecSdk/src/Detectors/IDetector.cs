@@ -33,10 +33,10 @@ namespace Obrotec.Sdk.Detectors
             // Relative conversion; the separate arms let one model's defaults change alone.
             DetectorOptions options = model switch
             {
-                Device.Model.DeviceModel.Atom => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
-                Device.Model.DeviceModel.Bolt => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
-                Device.Model.DeviceModel.Heart => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
-                Device.Model.DeviceModel.Neutrino => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
+                Device.Model.DeviceModel.IQ => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
+                Device.Model.DeviceModel.IQwithMic => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
+                Device.Model.DeviceModel.Canvas => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
+                Device.Model.DeviceModel.One => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
                 _ => new DetectorOptions(DetectorMode.OnlyWhenStreaming, DetectionConvertion.Relative),
             };
 

@@ -36,26 +36,26 @@ internal static partial class FirmwareFeatureSupportVersion
         => model.SupportedInIqVersionOrThrow(version, IqAutoZoomMode, "auto zoom modes");
 
     /// <summary>
-    /// Only these four models use the camera-version rule; every other model returns false whatever
+    /// Only these models use the camera-version rule; every other model returns false whatever
     /// its firmware.
     /// </summary>
     public static bool HLinkAutozoomModeSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
-        => (model == DeviceModel.Canvas || model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb || model == DeviceModel.AgoraOnetap)
+        => (model == DeviceModel.Canvas || model == DeviceModel.IQ || model == DeviceModel.IQwithMic || model == DeviceModel.One || model == DeviceModel.OneWithMic)
             && firmwareVersion.CameraVersionGreaterThanOrEqualTo(IqAutoZoomMode);
 
     /// <summary>
-    /// Partner models use the Falcon threshold of 1.5.30 and USB models use the IQ threshold of
+    /// L1/S1 use the Falcon threshold of 1.5.30 and IQ models use the IQ threshold of
     /// 1.6.0, so the same version can pass for one and fail for the other.
     /// </summary>
     public static bool GalleryViewSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
-        => ((model is DeviceModel.EaglePartner or DeviceModel.WarbyPartner)
+        => ((model is DeviceModel.S1 or DeviceModel.L1)
             && firmwareVersion.CameraVersionGreaterThanOrEqualTo(FalconGalleryView))
-        || ((model is DeviceModel.WarbyUsb or DeviceModel.EagleUsb)
+        || ((model is DeviceModel.IQ or DeviceModel.IQwithMic)
             && firmwareVersion.CameraVersionGreaterThanOrEqualTo(IqGalleryView));
 
     public static bool NormalizedPtzApiSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
-        => (model is DeviceModel.HlinkProductionLine || model is DeviceModel.WarbyBarra || model is DeviceModel.EaglePartner 
-                                                     || model is DeviceModel.WarbyPartner or DeviceModel.EagleBarra)
+        => (model is DeviceModel.UsbAdapter || model is DeviceModel.C1 || model is DeviceModel.S1 
+                                                     || model is DeviceModel.L1 or DeviceModel.C1MTR)
         && firmwareVersion.CameraVersionGreaterThanOrEqualTo(FalconNormalizedPtzApi);
 
     public static void HLinkGetSetPtzSupportedOrThrow(this DeviceModel model, FirmwareVersion version)
@@ -67,32 +67,32 @@ internal static partial class FirmwareFeatureSupportVersion
     // SmartBase HLink commands - support is determined by smartbase firmware version, not camera/device firmware
     public static void HLinkStreamStatusSupportedOrThrow(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
     {
-        // Barra models skip the adapter check entirely and never throw here.
-        if (model == DeviceModel.WarbyBarra || model == DeviceModel.EagleBarra) return; // standalone cameras are not smartbase devices
+        // C1 models (standalone) skip the adapter check entirely and never throw here.
+        if (model == DeviceModel.C1 || model == DeviceModel.C1MTR) return; // standalone cameras are not smartbase devices
         model.SupportedInSmartbaseVersionOrThrow(connectionType, firmwareVersion, SmartbaseStreamStatus, "HLink stream status");
     }
 
     public static void HLinkGetSetTimeSupportedOrThrow(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
     {
-        if (model == DeviceModel.WarbyBarra || model == DeviceModel.EagleBarra) return; // standalone cameras are not smartbase devices
+        if (model == DeviceModel.C1 || model == DeviceModel.C1MTR) return; // standalone cameras are not smartbase devices
         model.SupportedInSmartbaseVersionOrThrow(connectionType, firmwareVersion, SmartbaseGetSetTime, "HLink get/set time");
     }
 
     // HLink minMax zoom/tilt/pan command for Camera FW >= SemVersion(1, 5, 0)
     public static bool HLinkGetPtzMinMaxSupported(this DeviceModel model, FirmwareVersion firmwareVersion)
-        => (model == DeviceModel.Canvas || model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb || model == DeviceModel.AgoraOnetap)
+        => (model == DeviceModel.Canvas || model == DeviceModel.IQ || model == DeviceModel.IQwithMic || model == DeviceModel.One || model == DeviceModel.OneWithMic)
             && firmwareVersion.CameraVersionGreaterThanOrEqualTo(IqGetPtzMinMax);
     
     /// <summary>
-    /// Only USB connections qualify; WarbyUsb, EagleUsb and AgoraOnetap qualify at any firmware,
+    /// Only USB connections qualify; IQ, IQwithMic, One and OneWithMic qualify at any firmware,
     /// while Canvas needs camera firmware 1.5.6 or later.
     /// </summary>
     public static bool AutozoomStatusSupported(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
-        => connectionType == ConnectionType.Usb && (model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb || model == DeviceModel.AgoraOnetap
+        => connectionType == ConnectionType.Usb && (model == DeviceModel.IQ || model == DeviceModel.IQwithMic || model == DeviceModel.One || model == DeviceModel.OneWithMic
             || (model == DeviceModel.Canvas && firmwareVersion.CameraVersionGreaterThanOrEqualTo(CanvasGetAutozoomStatus)));
     
     public static bool GeniusFramingSupported(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
-        => connectionType == ConnectionType.Usb && (model == DeviceModel.WarbyUsb || model == DeviceModel.EagleUsb
+        => connectionType == ConnectionType.Usb && (model == DeviceModel.IQ || model == DeviceModel.IQwithMic
             || (model == DeviceModel.Canvas && firmwareVersion.CameraVersionGreaterThanOrEqualTo(CanvasGetAutozoomStatus)));
     
     // Support for updating device firmware through USB adapters.
@@ -100,7 +100,7 @@ internal static partial class FirmwareFeatureSupportVersion
     // firmware in the field do not respect this compatibility rule.
     public static bool UpdateThroughUsbAdapterSupported(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
         => connectionType == ConnectionType.Usb
-           && model is DeviceModel.EaglePartner or DeviceModel.WarbyPartner or DeviceModel.HlinkProductionLine
+           && model is DeviceModel.S1 or DeviceModel.L1 or DeviceModel.UsbAdapter
            && firmwareVersion.CameraVersionGreaterThanOrEqualTo(SmartbaseMinFalconFwUpdate);
     
     /// <summary>
@@ -143,7 +143,7 @@ internal static partial class FirmwareFeatureSupportVersion
         // connection type throws, even with new enough firmware.
         switch (model)
         {
-            case DeviceModel.ArchieHusk or DeviceModel.EaglePartner or DeviceModel.WarbyPartner or DeviceModel.HlinkProductionLine
+            case DeviceModel.Crew or DeviceModel.S1 or DeviceModel.L1 or DeviceModel.UsbAdapter
                 when connectionType == ConnectionType.Usb:
                 break;
             default:

@@ -49,7 +49,7 @@ public class IpMultiCameraDevice : IIpDevice, IMultiCameraDevice
     /// Local last activity
     /// </summary>
     private DateTime LastLocalActivity { get; set; }
-    public DeviceModel Model => DeviceModel.MultiCameraDevice;
+    public DeviceModel Model => DeviceModel.Crew;
      
 
     public string Id { get; init; }

@@ -72,11 +72,11 @@ public sealed class UsbAdapterDevice : IUsbDevice, IMultiCameraDevice
         Client = client;
         _monitor = monitor;
         var grpcTunnel = new UsbAdapterGrpcTunnel(config, Client, LogFactory.CreateLogger<UsbAdapterGrpcTunnel>());
-        // ObrotecOrbit gets a multi-camera IP device and every other model a single-camera one.
+        // Crew gets a multi-camera IP device and every other model a single-camera one.
         // That choice decides which of the framing-zone and connected-camera calls below are
         // supported. Both talk through the USB gRPC tunnel, so their IP and MAC addresses are
         // placeholders.
-        _ipDevice = Client.Model == DeviceModel.ObrotecOrbit ?
+        _ipDevice = Client.Model == DeviceModel.Crew ?
             new IpMultiCameraDevice(grpcTunnel, System.Net.IPAddress.None, System.Net.NetworkInformation.PhysicalAddress.None, client.DeviceId, ParseRawUsbAdapterSerial(client.Model, client.Serial)) :
             new IpCameraDevice(grpcTunnel, System.Net.IPAddress.None, System.Net.NetworkInformation.PhysicalAddress.None, client.DeviceId, ParseRawUsbAdapterSerial(client.Model, client.Serial), Model);
 
@@ -318,7 +318,7 @@ public sealed class UsbAdapterDevice : IUsbDevice, IMultiCameraDevice
 
     public async Task<Obrotec.Sdk.Models.Result<IList<CameraStatus>>> GetConnectedCameras(CancellationToken ct = default)
     {
-        // Only the multi-camera IP device, created for ObrotecOrbit, can list connected cameras.
+        // Only the multi-camera IP device, created for Crew, can list connected cameras.
         // Other models get a not-supported result.
         if (_ipDevice is IMultiCameraDevice camDevice)
         {
@@ -341,7 +341,7 @@ public sealed class UsbAdapterDevice : IUsbDevice, IMultiCameraDevice
     public async Task<Obrotec.Sdk.Models.Result<FramingZone>> GetFramingZone(CancellationToken ct = default)
     {
         // Framing-zone calls work only when the IP device is the single-camera type, which
-        // excludes ObrotecOrbit.
+        // excludes Crew.
         if (_ipDevice is IpCameraDevice camDevice)
         {
             return await camDevice.GetFramingZone(ct).ConfigureAwait(false);

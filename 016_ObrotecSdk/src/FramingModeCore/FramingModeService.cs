@@ -79,8 +79,8 @@ namespace Obrotec.Sdk.FramingModeCore
             var gfStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, FramingMode.GeniusFraming, Feature.Headtracker, ct).ConfigureAwait(false);
             // Both director variants share Feature.Director, so the status query uses whichever
             // one the model lists as supported.
-            var directorStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, _model is DeviceModel.FO_SRC or DeviceModel.FO_SRC_C26
-                        ? FramingMode.SpeakerCentricDirector  // FO_SRC devices only support SpeakerCentric
+            var directorStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, _model is DeviceModel.C1 or DeviceModel.C1MTR
+                        ? FramingMode.SpeakerCentricDirector  // C1 devices (FO_SRC) only support SpeakerCentric
                         : FramingMode.Director, Feature.Director, ct).ConfigureAwait(false);
             var galleryViewStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, FramingMode.GalleryView, Feature.Mexart, ct).ConfigureAwait(false);
 
@@ -170,28 +170,28 @@ namespace Obrotec.Sdk.FramingModeCore
         private Feature ToFramingFeature(FramingMode value)
         {
             // GalleryView, Director and SpeakerCentricDirector map only for the listed models;
-            // FO_TC20 maps Director to SegmentedDirector and nothing for SpeakerCentricDirector.
+            // Crew maps Director to SegmentedDirector and nothing for SpeakerCentricDirector.
             // Any other pair throws.
             return value switch
             {
                 FramingMode.GalleryView when
-                    _model == DeviceModel.FO_CC ||
-                    _model == DeviceModel.FO_TC10 ||
-                    _model == DeviceModel.FO_SRC ||
-                    _model == DeviceModel.FO_SRC_C26 => Feature.Mexart,
+                    _model == DeviceModel.L1 ||
+                    _model == DeviceModel.S1 ||
+                    _model == DeviceModel.C1 ||
+                    _model == DeviceModel.C1MTR => Feature.Mexart,
                 FramingMode.Director when
                     (
-                        _model == DeviceModel.FO_CC ||
-                        _model == DeviceModel.FO_TC10 ||
-                        _model == DeviceModel.FO_SRC ||
-                        _model == DeviceModel.FO_SRC_C26
+                        _model == DeviceModel.L1 ||
+                        _model == DeviceModel.S1 ||
+                        _model == DeviceModel.C1 ||
+                        _model == DeviceModel.C1MTR
                     ) => Feature.Director,
-                FramingMode.Director when _model == DeviceModel.FO_TC20 => Feature.SegmentedDirector,
+                FramingMode.Director when _model == DeviceModel.Crew => Feature.SegmentedDirector,
                 FramingMode.SpeakerCentricDirector when
-                    _model == DeviceModel.FO_CC ||
-                    _model == DeviceModel.FO_TC10 ||
-                    _model == DeviceModel.FO_SRC ||
-                    _model == DeviceModel.FO_SRC_C26 => Feature.Director,
+                    _model == DeviceModel.L1 ||
+                    _model == DeviceModel.S1 ||
+                    _model == DeviceModel.C1 ||
+                    _model == DeviceModel.C1MTR => Feature.Director,
                 FramingMode.GeniusFraming => Feature.Headtracker,
                 _ => throw new NotSupportedException($"{value} not yet supported by the {_model.GetDeviceName()}."),
             };

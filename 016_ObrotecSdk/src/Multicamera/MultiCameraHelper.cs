@@ -64,11 +64,11 @@ namespace Obrotec.Sdk.Multicamera
         }
 
         /// <summary>
-        /// A null or empty product name falls back to the generic name for DeviceModel.Others. Any
+        /// A null or empty product name falls back to the generic name for DeviceModel.Unknown. Any
         /// other name gets the "Obrotec " prefix, so "X" becomes "Obrotec X".
         /// </summary>
         private static string ToDeviceName(string deviceName)
-            => !string.IsNullOrEmpty(deviceName) ? "Obrotec " + deviceName : DeviceModel.Others.GetDeviceName();
+            => !string.IsNullOrEmpty(deviceName) ? "Obrotec " + deviceName : DeviceModel.Unknown.GetDeviceName();
 
         /// <summary>
         /// Returns null when the version string cannot be parsed, so the camera is still listed

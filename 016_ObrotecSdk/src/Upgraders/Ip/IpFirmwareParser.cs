@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using Semver;
 using Obrotec.Sdk.Models;
-using Newtonsoft.Json.Linq;
-using Obrotec.Sdk.Utilities;
 using System;
 using Obrotec.Logging;
 using Microsoft.Extensions.Logging;
@@ -57,7 +55,7 @@ namespace Obrotec.Sdk.Upgraders.Ip
             // Blocks the calling thread until the async lookup over the IP packages completes.
             // GetAwaiter().GetResult() rethrows failures without wrapping them in an
             // AggregateException. Only paths are given, so the device model stays UNKNOWN.
-            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.IP, DeviceModel.UNKNOWN, firmwarePaths, FirmwareChecker.GetVersionForIpDevice).GetAwaiter().GetResult();
+            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.IP, DeviceModel.Unknown, firmwarePaths, FirmwareChecker.GetVersionForIpDevice).GetAwaiter().GetResult();
 
             // An empty list, missing files and unparsable files all land here as a failed result.
             // The distinction is lost when this returns null.
@@ -79,7 +77,7 @@ namespace Obrotec.Sdk.Upgraders.Ip
         public (string, FirmwareVersion)? GetMostRecentVersion(IEnumerable<string> filePaths) {
             // This is the same lookup as GetMostRecentFirmware, kept so the full version object
             // can be returned instead of a single component.
-            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.IP, DeviceModel.UNKNOWN, filePaths, FirmwareChecker.GetVersionForIpDevice).GetAwaiter().GetResult();
+            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.IP, DeviceModel.Unknown, filePaths, FirmwareChecker.GetVersionForIpDevice).GetAwaiter().GetResult();
 
             // Null is the only failure signal this legacy API offers its callers.
             if (!result.IsSuccess) {

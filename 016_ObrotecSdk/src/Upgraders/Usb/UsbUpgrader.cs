@@ -5,7 +5,6 @@ using Obrotec.Sdk.Extensions;
 using Obrotec.Sdk.Models;
 using Obrotec.Sdk.Models.Exceptions;
 using Obrotec.Sdk.Upgraders.Usb.Hpk;
-using Obrotec.Sdk.Utilities;
 using Microsoft.Extensions.Logging;
 
 namespace Obrotec.Sdk.Upgraders.Usb;

@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Obrotec.Sdk.Extensions;
-using Obrotec.Sdk.Utilities;
 using Obrotec.Logging;
 using Microsoft.Extensions.Logging;
 using Semver;

@@ -1,0 +1,3 @@
+namespace Obrotec.Sdk.Models.Exceptions;
+
+public class InternalErrorException(string message) : Exception(message);

@@ -1,0 +1,3 @@
+namespace Obrotec.Sdk.Models.Exceptions;
+
+public class UnavailableException(string message) : Exception(message);

@@ -1,0 +1,11 @@
+namespace Obrotec.Sdk.Models;
+
+/// <summary>
+/// The framed zone in front of the camera: its depth and how far it reaches left and right.
+/// </summary>
+public record FramingZone
+{
+    public double Depth { get; init; }
+    public double Left { get; init; }
+    public double Right { get; init; }
+}
