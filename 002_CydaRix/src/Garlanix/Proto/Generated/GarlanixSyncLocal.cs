@@ -26,7 +26,7 @@ namespace Garlanix.Proto {
           string.Concat(
             "ChlnYXJsYW5peF9zeW5jX2xvY2FsLnByb3RvEg1nYXJsYW5peC5zeW5jGhly",
             "b29tX29jY3VwYW5jeV9tb2RlLnByb3RvIjIKBUVycm9yEhIKCmVycm9yX2Nv",
-            "ZGUYASABKA0SFQoNZXJyb3JfbWVzc2FnZRgCIAEoCSL4BAoHUHJvZHVjdBIM",
+            "ZGUYASABKA0SFQoNZXJyb3JfbWVzc2FnZRgCIAEoCSLyBAoHUHJvZHVjdBIM",
             "CgR1dWlkGAEgASgJEisKBW1vZGVsGAIgASgOMhwuZ2FybGFuaXguc3luYy5Q",
             "cm9kdWN0Lk1vZGVsEgwKBG5hbWUYAyABKAkSFQoNc2VyaWFsX251bWJlchgE",
             "IAEoCRIgChhmaXJtd2FyZV9wYWNrYWdlX3ZlcnNpb24YBSABKAkSIQoZbGFz",
@@ -40,83 +40,80 @@ namespace Garlanix.Proto {
             "aWRlb1NldHRpbmdzQ29uZmlndXJhdGlvbhI6ChFibGVfY29uZmlndXJhdGlv",
             "bhgMIAEoCzIfLmdhcmxhbml4LnN5bmMuQmxlQ29uZmlndXJhdGlvbhI4ChBz",
             "Y2hlZHVsZWRfdXBkYXRlGA0gASgLMh4uZ2FybGFuaXguc3luYy5TY2hlZHVs",
-            "ZWRVcGRhdGUiGgoFTW9kZWwSEQoNTU9ERUxfVU5LTk9XThAAIqgHCgZEZXZp",
-            "Y2USDAoEdXVpZBgBIAEoCRIMCgRuYW1lGAIgASgJEjUKC2Zvcm1fZmFjdG9y",
-            "GAMgASgOMiAuZ2FybGFuaXguc3luYy5EZXZpY2UuRm9ybUZhY3RvchI3Cgxk",
-            "ZXZpY2VfY2xhc3MYBCABKA4yIS5nYXJsYW5peC5zeW5jLkRldmljZS5EZXZp",
-            "Y2VDbGFzcxIcChRpc19jb25uZWN0ZWRfdG9faG9zdBgFIAEoCBIVCg1zZXJp",
-            "YWxfbnVtYmVyGAYgASgJEjwKEGNvbm5lY3Rpb25fc3RhdGUYByABKA4yIi5n",
-            "YXJsYW5peC5zeW5jLlN5bmNDb25uZWN0aW9uU3RhdGUSNAoMdXBkYXRlX3N0",
-            "YXRlGAggASgOMh4uZ2FybGFuaXguc3luYy5TeW5jVXBkYXRlU3RhdGUSOQoK",
-            "cHJvcGVydGllcxgJIAMoCzIlLmdhcmxhbml4LnN5bmMuRGV2aWNlLlByb3Bl",
-            "cnRpZXNFbnRyeRI2CgtpbmZvcm1hdGlvbhgKIAMoCzIhLmdhcmxhbml4LnN5",
-            "bmMuRGV2aWNlLkluZm9ybWF0aW9uEkIKFWRpc3BsYXlfY29uZmlndXJhdGlv",
-            "bhgLIAEoCzIjLmdhcmxhbml4LnN5bmMuRGlzcGxheUNvbmZpZ3VyYXRpb24S",
-            "NAoOYXVkaW9fc2V0dGluZ3MYDCABKAsyHC5nYXJsYW5peC5zeW5jLkF1ZGlv",
-            "U2V0dGluZ3MakQEKC0luZm9ybWF0aW9uEjQKBHR5cGUYASABKA4yJi5nYXJs",
-            "YW5peC5zeW5jLkRldmljZS5JbmZvcm1hdGlvbi5UeXBlEgsKA3ZpZBgCIAEo",
-            "DRILCgNwaWQYAyABKA0SGAoQZmlybXdhcmVfdmVyc2lvbhgEIAEoCSIYCgRU",
-            "eXBlEhAKDFRZUEVfVU5LTk9XThAAGjEKD1Byb3BlcnRpZXNFbnRyeRILCgNr",
-            "ZXkYASABKA0SDQoFdmFsdWUYAiABKAk6AjgBImoKCkZvcm1GYWN0b3ISFwoT",
-            "Rk9STV9GQUNUT1JfVU5LTk9XThAAEhYKEkZPUk1fRkFDVE9SX0NBTUVSQRAB",
-            "EhYKEkZPUk1fRkFDVE9SX1JFTU9URRACEhMKD0ZPUk1fRkFDVE9SX01JQxAD",
-            "IicKC0RldmljZUNsYXNzEhgKFERFVklDRV9DTEFTU19VTktOT1dOEAAiIAoI",
-            "UHJvcGVydHkSFAoQUFJPUEVSVFlfVU5LTk9XThAAIpcCChdSaWdodFNpZ2h0",
-            "Q29uZmlndXJhdGlvbhIPCgdlbmFibGVkGAEgASgIEjkKBG1vZGUYAiABKA4y",
-            "Ky5nYXJsYW5peC5zeW5jLlJpZ2h0U2lnaHRDb25maWd1cmF0aW9uLk1vZGUS",
-            "PQoGc3RhdHVzGAMgASgOMi0uZ2FybGFuaXguc3luYy5SaWdodFNpZ2h0Q29u",
-            "ZmlndXJhdGlvbi5TdGF0dXMiKgoETW9kZRIQCgxNT0RFX1VOS05PV04QABIQ",
-            "CgxNT0RFX0RZTkFNSUMQASJFCgZTdGF0dXMSEgoOU1RBVFVTX1VOS05PV04Q",
-            "ABISCg5VTlNVUFBPUlRFRF9PUxABEhMKD1VQREFURV9SRVFVSVJFRBACIpAC",
-            "ChpWaWRlb1NldHRpbmdzQ29uZmlndXJhdGlvbhJUChFhbnRpX2ZsaWNrZXJf",
-            "bW9kZRgBIAEoDjI5Lmdhcmxhbml4LnN5bmMuVmlkZW9TZXR0aW5nc0NvbmZp",
-            "Z3VyYXRpb24uQW50aUZsaWNrZXJNb2RlEhIKCmVycm9yX2NvZGUYAiABKAkS",
-            "FQoNZXJyb3JfY29kZV90cxgDIAEoBCJxCg9BbnRpRmxpY2tlck1vZGUSHQoZ",
-            "QU5USV9GTElDS0VSX01PREVfVU5LTk9XThAAEh8KG0FOVElfRkxJQ0tFUl9N",
-            "T0RFX05UU0NfNjBIWhABEh4KGkFOVElfRkxJQ0tFUl9NT0RFX1BBTF81MEha",
-            "EAIimwEKEEJsZUNvbmZpZ3VyYXRpb24SOQoIYmxlX21vZGUYASABKA4yJy5n",
-            "YXJsYW5peC5zeW5jLkJsZUNvbmZpZ3VyYXRpb24uQmxlTW9kZSJMCgdCbGVN",
-            "b2RlEhQKEEJMRV9NT0RFX1VOS05PV04QABIVChFCTEVfTU9ERV9ESVNBQkxF",
-            "RBABEhQKEEJMRV9NT0RFX0VOQUJMRUQQAiJiChREaXNwbGF5Q29uZmlndXJh",
-            "dGlvbhIaChJicmlnaHRuZXNzX2N1cnJlbnQYASABKA0SFgoOYnJpZ2h0bmVz",
-            "c19taW4YAiABKA0SFgoOYnJpZ2h0bmVzc19tYXgYAyABKA0ivgEKDUF1ZGlv",
-            "U2V0dGluZ3MSFQoNc3BlYWtlcl9ib29zdBgBIAEoDRIXCg9ub2lzZV9yZWR1",
-            "Y3Rpb24YAiABKA0SPAoLcmV2ZXJiX21vZGUYAyABKA4yJy5nYXJsYW5peC5z",
-            "eW5jLkF1ZGlvU2V0dGluZ3MuUmV2ZXJiTW9kZSI/CgpSZXZlcmJNb2RlEhgK",
-            "FFJFVkVSQl9NT0RFX0RJU0FCTEVEEAASFwoTUkVWRVJCX01PREVfRU5BQkxF",
-            "RBABInIKD1NjaGVkdWxlZFVwZGF0ZRIeChZ1cGRhdGVfcGFja2FnZV92ZXJz",
-            "aW9uGAEgASgJEhMKC2lzc3VlZF90aW1lGAIgASgEEhUKDWVhcmxpZXN0X3Rp",
-            "bWUYAyABKAQSEwoLbGF0ZXN0X3RpbWUYBCABKAQiuAEKFkZpcm13YXJlVXBk",
-            "YXRlUHJvZ3Jlc3MSFAoMcHJvZHVjdF91dWlkGAEgASgJEhMKC2RldmljZV91",
-            "dWlkGAIgASgJEiAKGGZpcm13YXJlX3BhY2thZ2VfdmVyc2lvbhgDIAEoCRIY",
-            "ChBjdXJyZW50X3Byb2dyZXNzGAQgASgCEhgKEG92ZXJhbGxfcHJvZ3Jlc3MY",
-            "BSABKAISHQoVcmVtYWluaW5nX3VwZGF0ZV90aW1lGAYgASgNIpEBCg9Sb29t",
-            "SW5mb3JtYXRpb24SEQoJcm9vbV9uYW1lGAEgASgJEhUKDW1heF9vY2N1cGFu",
-            "Y3kYAiABKAUSFQoNbnVtX29jY3VwYW50cxgDIAEoBRI9ChNyb29tX29jY3Vw",
-            "YW5jeV9tb2RlGAQgASgOMiAuZ2FybGFuaXguc3luYy5Sb29tT2NjdXBhbmN5",
-            "TW9kZSKmAQoPSG9zdEluZm9ybWF0aW9uEhEKCWhvc3RfbmFtZRgBIAEoCRIW",
-            "Cg5oYXJkd2FyZV9tb2RlbBgCIAEoCRIdChVvcGVyYXRpbmdfc3lzdGVtX25h",
-            "bWUYAyABKAkSIAoYb3BlcmF0aW5nX3N5c3RlbV92ZXJzaW9uGAQgASgJEhQK",
-            "DHN5bmNfdmVyc2lvbhgFIAEoCRIRCglyb29tX25hbWUYBiABKAkq2gMKE1N5",
-            "bmNDb25uZWN0aW9uU3RhdGUSIQodU1lOQ19DT05ORUNUSU9OX1NUQVRFX1VO",
-            "S05PV04QABIhCh1TWU5DX0NPTk5FQ1RJT05fU1RBVEVfT0ZGTElORRAKEiAK",
-            "HFNZTkNfQ09OTkVDVElPTl9TVEFURV9PTkxJTkUQCxIjCh9TWU5DX0NPTk5F",
-            "Q1RJT05fU1RBVEVfRk9SR09UVEVOEAwSIAocU1lOQ19DT05ORUNUSU9OX1NU",
-            "QVRFX0lOX1VTRRANEiQKIFNZTkNfQ09OTkVDVElPTl9TVEFURV9BVURJT19P",
-            "TkxZEA4SJAogU1lOQ19DT05ORUNUSU9OX1NUQVRFX1ZJREVPX09OTFkQDxIj",
-            "Ch9TWU5DX0NPTk5FQ1RJT05fU1RBVEVfQVZBSUxBQkxFEBASJQohU1lOQ19D",
-            "T05ORUNUSU9OX1NUQVRFX0VOVU1FUkFUSU5HEBQSKgomU1lOQ19DT05ORUNU",
-            "SU9OX1NUQVRFX0hPU1RfVklBX0NPTlNFTlQQFRIrCidTWU5DX0NPTk5FQ1RJ",
-            "T05fU1RBVEVfR1VFU1RfVklBX0NPTlNFTlQQFhIjCh9TWU5DX0NPTk5FQ1RJ",
-            "T05fU1RBVEVfU1RSRUFNSU5HEBcq2AIKD1N5bmNVcGRhdGVTdGF0ZRIdChlT",
-            "WU5DX1VQREFURV9TVEFURV9VTktOT1dOEAASHQoZU1lOQ19VUERBVEVfU1RB",
-            "VEVfQ1VSUkVOVBAKEh8KG1NZTkNfVVBEQVRFX1NUQVRFX0FWQUlMQUJMRRAL",
-            "Eh4KGlNZTkNfVVBEQVRFX1NUQVRFX1NUQVJUSU5HEA0SIQodU1lOQ19VUERB",
-            "VEVfU1RBVEVfRE9XTkxPQURJTkcQDhIbChdTWU5DX1VQREFURV9TVEFURV9S",
-            "RUFEWRAPEh4KGlNZTkNfVVBEQVRFX1NUQVRFX1VQREFUSU5HEBASHwobU1lO",
-            "Q19VUERBVEVfU1RBVEVfU0NIRURVTEVEEBESGwoXU1lOQ19VUERBVEVfU1RB",
-            "VEVfRVJST1IQEhIoCiRTWU5DX1VQREFURV9TVEFURV9DSEVDS19VUERBVEVf",
-            "RVJST1IQE0IRqgIOR2FybGFuaXguUHJvdG9iBnByb3RvMw=="));
+            "ZWRVcGRhdGUiFAoFTW9kZWwSCwoHVU5LTk9XThAAIv8GCgZEZXZpY2USDAoE",
+            "dXVpZBgBIAEoCRIMCgRuYW1lGAIgASgJEjUKC2Zvcm1fZmFjdG9yGAMgASgO",
+            "MiAuZ2FybGFuaXguc3luYy5EZXZpY2UuRm9ybUZhY3RvchI3CgxkZXZpY2Vf",
+            "Y2xhc3MYBCABKA4yIS5nYXJsYW5peC5zeW5jLkRldmljZS5EZXZpY2VDbGFz",
+            "cxIcChRpc19jb25uZWN0ZWRfdG9faG9zdBgFIAEoCBIVCg1zZXJpYWxfbnVt",
+            "YmVyGAYgASgJEjwKEGNvbm5lY3Rpb25fc3RhdGUYByABKA4yIi5nYXJsYW5p",
+            "eC5zeW5jLlN5bmNDb25uZWN0aW9uU3RhdGUSNAoMdXBkYXRlX3N0YXRlGAgg",
+            "ASgOMh4uZ2FybGFuaXguc3luYy5TeW5jVXBkYXRlU3RhdGUSOQoKcHJvcGVy",
+            "dGllcxgJIAMoCzIlLmdhcmxhbml4LnN5bmMuRGV2aWNlLlByb3BlcnRpZXNF",
+            "bnRyeRI2CgtpbmZvcm1hdGlvbhgKIAMoCzIhLmdhcmxhbml4LnN5bmMuRGV2",
+            "aWNlLkluZm9ybWF0aW9uEkIKFWRpc3BsYXlfY29uZmlndXJhdGlvbhgLIAEo",
+            "CzIjLmdhcmxhbml4LnN5bmMuRGlzcGxheUNvbmZpZ3VyYXRpb24SNAoOYXVk",
+            "aW9fc2V0dGluZ3MYDCABKAsyHC5nYXJsYW5peC5zeW5jLkF1ZGlvU2V0dGlu",
+            "Z3MajAEKC0luZm9ybWF0aW9uEjQKBHR5cGUYASABKA4yJi5nYXJsYW5peC5z",
+            "eW5jLkRldmljZS5JbmZvcm1hdGlvbi5UeXBlEgsKA3ZpZBgCIAEoDRILCgNw",
+            "aWQYAyABKA0SGAoQZmlybXdhcmVfdmVyc2lvbhgEIAEoCSITCgRUeXBlEgsK",
+            "B1VOS05PV04QABoxCg9Qcm9wZXJ0aWVzRW50cnkSCwoDa2V5GAEgASgNEg0K",
+            "BXZhbHVlGAIgASgJOgI4ASJGCgpGb3JtRmFjdG9yEhcKE1VOS05PV05fRk9S",
+            "TV9GQUNUT1IQABIKCgZDQU1FUkEQARIKCgZSRU1PVEUQAhIHCgNNSUMQAyIn",
+            "CgtEZXZpY2VDbGFzcxIYChRVTktOT1dOX0RFVklDRV9DTEFTUxAAIiAKCFBy",
+            "b3BlcnR5EhQKEFVOS05PV05fUFJPUEVSVFkQACKSAgoXUmlnaHRTaWdodENv",
+            "bmZpZ3VyYXRpb24SDwoHZW5hYmxlZBgBIAEoCBI5CgRtb2RlGAIgASgOMisu",
+            "Z2FybGFuaXguc3luYy5SaWdodFNpZ2h0Q29uZmlndXJhdGlvbi5Nb2RlEj0K",
+            "BnN0YXR1cxgDIAEoDjItLmdhcmxhbml4LnN5bmMuUmlnaHRTaWdodENvbmZp",
+            "Z3VyYXRpb24uU3RhdHVzIiUKBE1vZGUSEAoMVU5LTk9XTl9NT0RFEAASCwoH",
+            "RFlOQU1JQxABIkUKBlN0YXR1cxISCg5VTktOT1dOX1NUQVRVUxAAEhIKDlVO",
+            "U1VQUE9SVEVEX09TEAESEwoPVVBEQVRFX1JFUVVJUkVEEAIi2gEKGlZpZGVv",
+            "U2V0dGluZ3NDb25maWd1cmF0aW9uElQKEWFudGlfZmxpY2tlcl9tb2RlGAEg",
+            "ASgOMjkuZ2FybGFuaXguc3luYy5WaWRlb1NldHRpbmdzQ29uZmlndXJhdGlv",
+            "bi5BbnRpRmxpY2tlck1vZGUSEgoKZXJyb3JfY29kZRgCIAEoCRIVCg1lcnJv",
+            "cl9jb2RlX3RzGAMgASgEIjsKD0FudGlGbGlja2VyTW9kZRILCgdVTktOT1dO",
+            "EAASDQoJTlRTQ182MEhaEAESDAoIUEFMXzUwSFoQAiKAAQoQQmxlQ29uZmln",
+            "dXJhdGlvbhI5CghibGVfbW9kZRgBIAEoDjInLmdhcmxhbml4LnN5bmMuQmxl",
+            "Q29uZmlndXJhdGlvbi5CbGVNb2RlIjEKB0JsZU1vZGUSCwoHVU5LTk9XThAA",
+            "EgwKCERJU0FCTEVEEAESCwoHRU5BQkxFRBACImIKFERpc3BsYXlDb25maWd1",
+            "cmF0aW9uEhoKEmJyaWdodG5lc3NfY3VycmVudBgBIAEoDRIWCg5icmlnaHRu",
+            "ZXNzX21pbhgCIAEoDRIWCg5icmlnaHRuZXNzX21heBgDIAEoDSKmAQoNQXVk",
+            "aW9TZXR0aW5ncxIVCg1zcGVha2VyX2Jvb3N0GAEgASgNEhcKD25vaXNlX3Jl",
+            "ZHVjdGlvbhgCIAEoDRI8CgtyZXZlcmJfbW9kZRgDIAEoDjInLmdhcmxhbml4",
+            "LnN5bmMuQXVkaW9TZXR0aW5ncy5SZXZlcmJNb2RlIicKClJldmVyYk1vZGUS",
+            "DAoIRElTQUJMRUQQABILCgdFTkFCTEVEEAEicgoPU2NoZWR1bGVkVXBkYXRl",
+            "Eh4KFnVwZGF0ZV9wYWNrYWdlX3ZlcnNpb24YASABKAkSEwoLaXNzdWVkX3Rp",
+            "bWUYAiABKAQSFQoNZWFybGllc3RfdGltZRgDIAEoBBITCgtsYXRlc3RfdGlt",
+            "ZRgEIAEoBCK4AQoWRmlybXdhcmVVcGRhdGVQcm9ncmVzcxIUCgxwcm9kdWN0",
+            "X3V1aWQYASABKAkSEwoLZGV2aWNlX3V1aWQYAiABKAkSIAoYZmlybXdhcmVf",
+            "cGFja2FnZV92ZXJzaW9uGAMgASgJEhgKEGN1cnJlbnRfcHJvZ3Jlc3MYBCAB",
+            "KAISGAoQb3ZlcmFsbF9wcm9ncmVzcxgFIAEoAhIdChVyZW1haW5pbmdfdXBk",
+            "YXRlX3RpbWUYBiABKA0ikQEKD1Jvb21JbmZvcm1hdGlvbhIRCglyb29tX25h",
+            "bWUYASABKAkSFQoNbWF4X29jY3VwYW5jeRgCIAEoBRIVCg1udW1fb2NjdXBh",
+            "bnRzGAMgASgFEj0KE3Jvb21fb2NjdXBhbmN5X21vZGUYBCABKA4yIC5nYXJs",
+            "YW5peC5zeW5jLlJvb21PY2N1cGFuY3lNb2RlIqYBCg9Ib3N0SW5mb3JtYXRp",
+            "b24SEQoJaG9zdF9uYW1lGAEgASgJEhYKDmhhcmR3YXJlX21vZGVsGAIgASgJ",
+            "Eh0KFW9wZXJhdGluZ19zeXN0ZW1fbmFtZRgDIAEoCRIgChhvcGVyYXRpbmdf",
+            "c3lzdGVtX3ZlcnNpb24YBCABKAkSFAoMc3luY192ZXJzaW9uGAUgASgJEhEK",
+            "CXJvb21fbmFtZRgGIAEoCSraAwoTU3luY0Nvbm5lY3Rpb25TdGF0ZRIhCh1T",
+            "WU5DX0NPTk5FQ1RJT05fU1RBVEVfVU5LTk9XThAAEiEKHVNZTkNfQ09OTkVD",
+            "VElPTl9TVEFURV9PRkZMSU5FEAoSIAocU1lOQ19DT05ORUNUSU9OX1NUQVRF",
+            "X09OTElORRALEiMKH1NZTkNfQ09OTkVDVElPTl9TVEFURV9GT1JHT1RURU4Q",
+            "DBIgChxTWU5DX0NPTk5FQ1RJT05fU1RBVEVfSU5fVVNFEA0SJAogU1lOQ19D",
+            "T05ORUNUSU9OX1NUQVRFX0FVRElPX09OTFkQDhIkCiBTWU5DX0NPTk5FQ1RJ",
+            "T05fU1RBVEVfVklERU9fT05MWRAPEiMKH1NZTkNfQ09OTkVDVElPTl9TVEFU",
+            "RV9BVkFJTEFCTEUQEBIlCiFTWU5DX0NPTk5FQ1RJT05fU1RBVEVfRU5VTUVS",
+            "QVRJTkcQFBIqCiZTWU5DX0NPTk5FQ1RJT05fU1RBVEVfSE9TVF9WSUFfQ09O",
+            "U0VOVBAVEisKJ1NZTkNfQ09OTkVDVElPTl9TVEFURV9HVUVTVF9WSUFfQ09O",
+            "U0VOVBAWEiMKH1NZTkNfQ09OTkVDVElPTl9TVEFURV9TVFJFQU1JTkcQFyrY",
+            "AgoPU3luY1VwZGF0ZVN0YXRlEh0KGVNZTkNfVVBEQVRFX1NUQVRFX1VOS05P",
+            "V04QABIdChlTWU5DX1VQREFURV9TVEFURV9DVVJSRU5UEAoSHwobU1lOQ19V",
+            "UERBVEVfU1RBVEVfQVZBSUxBQkxFEAsSHgoaU1lOQ19VUERBVEVfU1RBVEVf",
+            "U1RBUlRJTkcQDRIhCh1TWU5DX1VQREFURV9TVEFURV9ET1dOTE9BRElORxAO",
+            "EhsKF1NZTkNfVVBEQVRFX1NUQVRFX1JFQURZEA8SHgoaU1lOQ19VUERBVEVf",
+            "U1RBVEVfVVBEQVRJTkcQEBIfChtTWU5DX1VQREFURV9TVEFURV9TQ0hFRFVM",
+            "RUQQERIbChdTWU5DX1VQREFURV9TVEFURV9FUlJPUhASEigKJFNZTkNfVVBE",
+            "QVRFX1NUQVRFX0NIRUNLX1VQREFURV9FUlJPUhATQhGqAg5HYXJsYW5peC5Q",
+            "cm90b2IGcHJvdG8z"));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Garlanix.Proto.RoomOccupancyModeReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(new[] {typeof(global::Garlanix.Proto.SyncConnectionState), typeof(global::Garlanix.Proto.SyncUpdateState), }, null, new pbr::GeneratedClrTypeInfo[] {
@@ -374,6 +371,10 @@ namespace Garlanix.Proto {
 
   }
 
+  /// <summary>
+  /// Nested enum values carry no prefix: the service shows them by their wire names and reads those
+  /// names back as the C# names (case and underscores ignored).
+  /// </summary>
   [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
   public sealed partial class Product : pb::IMessage<Product>
   #if !GOOGLE_PROTOBUF_REFSTRUCT_COMPATIBILITY_MODE
@@ -1048,7 +1049,7 @@ namespace Garlanix.Proto {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static partial class Types {
       public enum Model {
-        [pbr::OriginalName("MODEL_UNKNOWN")] Unknown = 0,
+        [pbr::OriginalName("UNKNOWN")] Unknown = 0,
       }
 
     }
@@ -1138,7 +1139,7 @@ namespace Garlanix.Proto {
 
     /// <summary>Field number for the "form_factor" field.</summary>
     public const int FormFactorFieldNumber = 3;
-    private global::Garlanix.Proto.Device.Types.FormFactor formFactor_ = global::Garlanix.Proto.Device.Types.FormFactor.Unknown;
+    private global::Garlanix.Proto.Device.Types.FormFactor formFactor_ = global::Garlanix.Proto.Device.Types.FormFactor.UnknownFormFactor;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public global::Garlanix.Proto.Device.Types.FormFactor FormFactor {
@@ -1150,7 +1151,7 @@ namespace Garlanix.Proto {
 
     /// <summary>Field number for the "device_class" field.</summary>
     public const int DeviceClassFieldNumber = 4;
-    private global::Garlanix.Proto.Device.Types.DeviceClass deviceClass_ = global::Garlanix.Proto.Device.Types.DeviceClass.Unknown;
+    private global::Garlanix.Proto.Device.Types.DeviceClass deviceClass_ = global::Garlanix.Proto.Device.Types.DeviceClass.UnknownDeviceClass;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public global::Garlanix.Proto.Device.Types.DeviceClass DeviceClass {
@@ -1290,8 +1291,8 @@ namespace Garlanix.Proto {
       int hash = 1;
       if (Uuid.Length != 0) hash ^= Uuid.GetHashCode();
       if (Name.Length != 0) hash ^= Name.GetHashCode();
-      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.Unknown) hash ^= FormFactor.GetHashCode();
-      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.Unknown) hash ^= DeviceClass.GetHashCode();
+      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.UnknownFormFactor) hash ^= FormFactor.GetHashCode();
+      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.UnknownDeviceClass) hash ^= DeviceClass.GetHashCode();
       if (IsConnectedToHost != false) hash ^= IsConnectedToHost.GetHashCode();
       if (SerialNumber.Length != 0) hash ^= SerialNumber.GetHashCode();
       if (ConnectionState != global::Garlanix.Proto.SyncConnectionState.Unknown) hash ^= ConnectionState.GetHashCode();
@@ -1326,11 +1327,11 @@ namespace Garlanix.Proto {
         output.WriteRawTag(18);
         output.WriteString(Name);
       }
-      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.Unknown) {
+      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.UnknownFormFactor) {
         output.WriteRawTag(24);
         output.WriteEnum((int) FormFactor);
       }
-      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.Unknown) {
+      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.UnknownDeviceClass) {
         output.WriteRawTag(32);
         output.WriteEnum((int) DeviceClass);
       }
@@ -1378,11 +1379,11 @@ namespace Garlanix.Proto {
         output.WriteRawTag(18);
         output.WriteString(Name);
       }
-      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.Unknown) {
+      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.UnknownFormFactor) {
         output.WriteRawTag(24);
         output.WriteEnum((int) FormFactor);
       }
-      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.Unknown) {
+      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.UnknownDeviceClass) {
         output.WriteRawTag(32);
         output.WriteEnum((int) DeviceClass);
       }
@@ -1428,10 +1429,10 @@ namespace Garlanix.Proto {
       if (Name.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(Name);
       }
-      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.Unknown) {
+      if (FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.UnknownFormFactor) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) FormFactor);
       }
-      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.Unknown) {
+      if (DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.UnknownDeviceClass) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) DeviceClass);
       }
       if (IsConnectedToHost != false) {
@@ -1472,10 +1473,10 @@ namespace Garlanix.Proto {
       if (other.Name.Length != 0) {
         Name = other.Name;
       }
-      if (other.FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.Unknown) {
+      if (other.FormFactor != global::Garlanix.Proto.Device.Types.FormFactor.UnknownFormFactor) {
         FormFactor = other.FormFactor;
       }
-      if (other.DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.Unknown) {
+      if (other.DeviceClass != global::Garlanix.Proto.Device.Types.DeviceClass.UnknownDeviceClass) {
         DeviceClass = other.DeviceClass;
       }
       if (other.IsConnectedToHost != false) {
@@ -1664,21 +1665,21 @@ namespace Garlanix.Proto {
       /// Also the keys of the device counts in GetProductConfigurationResponse.
       /// </summary>
       public enum FormFactor {
-        [pbr::OriginalName("FORM_FACTOR_UNKNOWN")] Unknown = 0,
-        [pbr::OriginalName("FORM_FACTOR_CAMERA")] Camera = 1,
-        [pbr::OriginalName("FORM_FACTOR_REMOTE")] Remote = 2,
-        [pbr::OriginalName("FORM_FACTOR_MIC")] Mic = 3,
+        [pbr::OriginalName("UNKNOWN_FORM_FACTOR")] UnknownFormFactor = 0,
+        [pbr::OriginalName("CAMERA")] Camera = 1,
+        [pbr::OriginalName("REMOTE")] Remote = 2,
+        [pbr::OriginalName("MIC")] Mic = 3,
       }
 
       public enum DeviceClass {
-        [pbr::OriginalName("DEVICE_CLASS_UNKNOWN")] Unknown = 0,
+        [pbr::OriginalName("UNKNOWN_DEVICE_CLASS")] UnknownDeviceClass = 0,
       }
 
       /// <summary>
       /// The keys of the properties map.
       /// </summary>
       public enum Property {
-        [pbr::OriginalName("PROPERTY_UNKNOWN")] Unknown = 0,
+        [pbr::OriginalName("UNKNOWN_PROPERTY")] UnknownProperty = 0,
       }
 
       /// <summary>
@@ -1997,7 +1998,7 @@ namespace Garlanix.Proto {
         [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
         public static partial class Types {
           public enum Type {
-            [pbr::OriginalName("TYPE_UNKNOWN")] Unknown = 0,
+            [pbr::OriginalName("UNKNOWN")] Unknown = 0,
           }
 
         }
@@ -2071,7 +2072,7 @@ namespace Garlanix.Proto {
 
     /// <summary>Field number for the "mode" field.</summary>
     public const int ModeFieldNumber = 2;
-    private global::Garlanix.Proto.RightSightConfiguration.Types.Mode mode_ = global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown;
+    private global::Garlanix.Proto.RightSightConfiguration.Types.Mode mode_ = global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public global::Garlanix.Proto.RightSightConfiguration.Types.Mode Mode {
@@ -2083,7 +2084,7 @@ namespace Garlanix.Proto {
 
     /// <summary>Field number for the "status" field.</summary>
     public const int StatusFieldNumber = 3;
-    private global::Garlanix.Proto.RightSightConfiguration.Types.Status status_ = global::Garlanix.Proto.RightSightConfiguration.Types.Status.Unknown;
+    private global::Garlanix.Proto.RightSightConfiguration.Types.Status status_ = global::Garlanix.Proto.RightSightConfiguration.Types.Status.UnknownStatus;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public global::Garlanix.Proto.RightSightConfiguration.Types.Status Status {
@@ -2119,8 +2120,8 @@ namespace Garlanix.Proto {
     public override int GetHashCode() {
       int hash = 1;
       if (Enabled != false) hash ^= Enabled.GetHashCode();
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) hash ^= Mode.GetHashCode();
-      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.Unknown) hash ^= Status.GetHashCode();
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) hash ^= Mode.GetHashCode();
+      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.UnknownStatus) hash ^= Status.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -2143,11 +2144,11 @@ namespace Garlanix.Proto {
         output.WriteRawTag(8);
         output.WriteBool(Enabled);
       }
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         output.WriteRawTag(16);
         output.WriteEnum((int) Mode);
       }
-      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.Unknown) {
+      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.UnknownStatus) {
         output.WriteRawTag(24);
         output.WriteEnum((int) Status);
       }
@@ -2165,11 +2166,11 @@ namespace Garlanix.Proto {
         output.WriteRawTag(8);
         output.WriteBool(Enabled);
       }
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         output.WriteRawTag(16);
         output.WriteEnum((int) Mode);
       }
-      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.Unknown) {
+      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.UnknownStatus) {
         output.WriteRawTag(24);
         output.WriteEnum((int) Status);
       }
@@ -2186,10 +2187,10 @@ namespace Garlanix.Proto {
       if (Enabled != false) {
         size += 1 + 1;
       }
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Mode);
       }
-      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.Unknown) {
+      if (Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.UnknownStatus) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Status);
       }
       if (_unknownFields != null) {
@@ -2207,10 +2208,10 @@ namespace Garlanix.Proto {
       if (other.Enabled != false) {
         Enabled = other.Enabled;
       }
-      if (other.Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (other.Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         Mode = other.Mode;
       }
-      if (other.Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.Unknown) {
+      if (other.Status != global::Garlanix.Proto.RightSightConfiguration.Types.Status.UnknownStatus) {
         Status = other.Status;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
@@ -2286,12 +2287,12 @@ namespace Garlanix.Proto {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static partial class Types {
       public enum Mode {
-        [pbr::OriginalName("MODE_UNKNOWN")] Unknown = 0,
-        [pbr::OriginalName("MODE_DYNAMIC")] Dynamic = 1,
+        [pbr::OriginalName("UNKNOWN_MODE")] UnknownMode = 0,
+        [pbr::OriginalName("DYNAMIC")] Dynamic = 1,
       }
 
       public enum Status {
-        [pbr::OriginalName("STATUS_UNKNOWN")] Unknown = 0,
+        [pbr::OriginalName("UNKNOWN_STATUS")] UnknownStatus = 0,
         [pbr::OriginalName("UNSUPPORTED_OS")] UnsupportedOs = 1,
         [pbr::OriginalName("UPDATE_REQUIRED")] UpdateRequired = 2,
       }
@@ -2583,9 +2584,9 @@ namespace Garlanix.Proto {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static partial class Types {
       public enum AntiFlickerMode {
-        [pbr::OriginalName("ANTI_FLICKER_MODE_UNKNOWN")] Unknown = 0,
-        [pbr::OriginalName("ANTI_FLICKER_MODE_NTSC_60HZ")] Ntsc60Hz = 1,
-        [pbr::OriginalName("ANTI_FLICKER_MODE_PAL_50HZ")] Pal50Hz = 2,
+        [pbr::OriginalName("UNKNOWN")] Unknown = 0,
+        [pbr::OriginalName("NTSC_60HZ")] Ntsc60Hz = 1,
+        [pbr::OriginalName("PAL_50HZ")] Pal50Hz = 2,
       }
 
     }
@@ -2795,9 +2796,9 @@ namespace Garlanix.Proto {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static partial class Types {
       public enum BleMode {
-        [pbr::OriginalName("BLE_MODE_UNKNOWN")] Unknown = 0,
-        [pbr::OriginalName("BLE_MODE_DISABLED")] Disabled = 1,
-        [pbr::OriginalName("BLE_MODE_ENABLED")] Enabled = 2,
+        [pbr::OriginalName("UNKNOWN")] Unknown = 0,
+        [pbr::OriginalName("DISABLED")] Disabled = 1,
+        [pbr::OriginalName("ENABLED")] Enabled = 2,
       }
 
     }
@@ -3353,8 +3354,8 @@ namespace Garlanix.Proto {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static partial class Types {
       public enum ReverbMode {
-        [pbr::OriginalName("REVERB_MODE_DISABLED")] Disabled = 0,
-        [pbr::OriginalName("REVERB_MODE_ENABLED")] Enabled = 1,
+        [pbr::OriginalName("DISABLED")] Disabled = 0,
+        [pbr::OriginalName("ENABLED")] Enabled = 1,
       }
 
     }

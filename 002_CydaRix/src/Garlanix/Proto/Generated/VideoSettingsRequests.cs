@@ -154,7 +154,7 @@ namespace Garlanix.Proto {
 
     /// <summary>Field number for the "mode" field.</summary>
     public const int ModeFieldNumber = 4;
-    private global::Garlanix.Proto.RightSightConfiguration.Types.Mode mode_ = global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown;
+    private global::Garlanix.Proto.RightSightConfiguration.Types.Mode mode_ = global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public global::Garlanix.Proto.RightSightConfiguration.Types.Mode Mode {
@@ -193,7 +193,7 @@ namespace Garlanix.Proto {
       if (ProductUuid.Length != 0) hash ^= ProductUuid.GetHashCode();
       if (ProductModel != global::Garlanix.Proto.Product.Types.Model.Unknown) hash ^= ProductModel.GetHashCode();
       if (Enabled != false) hash ^= Enabled.GetHashCode();
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) hash ^= Mode.GetHashCode();
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) hash ^= Mode.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -224,7 +224,7 @@ namespace Garlanix.Proto {
         output.WriteRawTag(24);
         output.WriteBool(Enabled);
       }
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         output.WriteRawTag(32);
         output.WriteEnum((int) Mode);
       }
@@ -250,7 +250,7 @@ namespace Garlanix.Proto {
         output.WriteRawTag(24);
         output.WriteBool(Enabled);
       }
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         output.WriteRawTag(32);
         output.WriteEnum((int) Mode);
       }
@@ -273,7 +273,7 @@ namespace Garlanix.Proto {
       if (Enabled != false) {
         size += 1 + 1;
       }
-      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Mode);
       }
       if (_unknownFields != null) {
@@ -297,7 +297,7 @@ namespace Garlanix.Proto {
       if (other.Enabled != false) {
         Enabled = other.Enabled;
       }
-      if (other.Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.Unknown) {
+      if (other.Mode != global::Garlanix.Proto.RightSightConfiguration.Types.Mode.UnknownMode) {
         Mode = other.Mode;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
