@@ -154,6 +154,12 @@ namespace Obrotec.CameraProto {
     [pbr::OriginalName("Perspective", PreferredAlias = false)] Perspective = 11,
     [pbr::OriginalName("MultiCamera", PreferredAlias = false)] MultiCamera = 12,
     [pbr::OriginalName("FaceDataMetaStream", PreferredAlias = false)] FaceDataMetaStream = 13,
+    // Features the SDK uses that the descriptor does not define, on numbers the descriptor does not use.
+    [pbr::OriginalName("MtrIntelligentCamera")] MtrIntelligentCamera = 14,
+    [pbr::OriginalName("PersonRequired")] PersonRequired = 15,
+    [pbr::OriginalName("FramingZoneDetector")] FramingZoneDetector = 16,
+    [pbr::OriginalName("FramingZoneToggle")] FramingZoneToggle = 17,
+    [pbr::OriginalName("SegmentedDirector")] SegmentedDirector = 18,
   }
 
   /// <summary>
