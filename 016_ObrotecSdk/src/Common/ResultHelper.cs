@@ -52,9 +52,9 @@ internal class ResultHelper
       var result = await func.Invoke().ConfigureAwait(false);
       onSuccess?.Invoke();
 
-      // Any code other than Success becomes an InternalError. The message keeps the method name,
+      // Any code other than Ok becomes an InternalError. The message keeps the method name,
       // the RPC code and the device message.
-      if (result.Code == CameraProto.StatusCode.Success)
+      if (result.Code == CameraProto.StatusCode.Ok)
         return Result.Success();
       else
         return Result.InternalError($"{methodName} failed. RPC result {result.Code}: {result.Message}".Trim());

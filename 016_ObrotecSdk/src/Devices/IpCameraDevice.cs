@@ -23,6 +23,7 @@ using Obrotec.Sdk.FramingModeCore;
 using Obrotec.Sdk.FramingZoneCore;
 using Obrotec.Sdk.CameraControl;
 using Obrotec.Sdk.MtrIntelligentCameraCore;
+using StatusCode = Grpc.Core.StatusCode;
 
 namespace Obrotec.Sdk.Devices
 {
@@ -380,7 +381,7 @@ namespace Obrotec.Sdk.Devices
         {
             try
             {
-                var supportedModes = await Client.GetSupportedDirectorModes(cancellationToken: ct).ConfigureAwait(false);
+                var supportedModes = await Client.GetSupportedDirectorModes(ct: ct).ConfigureAwait(false);
                 return supportedModes.Modes.Select(directorMode => directorMode.ToFramingMode()).ToImmutableHashSet();
             }
             catch (Exception e) when (e.IsGrpcException(StatusCode.Aborted) || e.IsGrpcException(StatusCode.Unimplemented))

@@ -87,7 +87,7 @@ internal class IpCommunicator : IDisposable
     /// </summary>
     private async Task<FirmwareVersion> GetFirmwareVersionUncached(CancellationToken ct)
     {
-        var deviceVersion = await _client.GetDeviceVersion(cancellationToken: ct).ConfigureAwait(false);
+        var deviceVersion = await _client.GetDeviceVersion(ct: ct).ConfigureAwait(false);
         var version = GetSemVersionOrThrow(deviceVersion);
 
         // This switch has no default arm, so a VersionState value not listed here throws
@@ -97,7 +97,7 @@ internal class IpCommunicator : IDisposable
             CameraProto.VersionState.Unverified => DeviceFirmwareState.Unverified,
             CameraProto.VersionState.Verified => DeviceFirmwareState.Verified,
             CameraProto.VersionState.Recovery => DeviceFirmwareState.Recovery,
-            CameraProto.VersionState.Unknown => DeviceFirmwareState.Unknown
+            CameraProto.VersionState.UnknownVersionState => DeviceFirmwareState.Unknown
         };
 
         return new FirmwareVersion(version, null, state);
@@ -106,14 +106,14 @@ internal class IpCommunicator : IDisposable
     public async Task<Result<DateTime>> GetTime(CancellationToken ct)
     {
         var result = await ResultHelper.TryExecuteAndWrapAsResult(async () =>
-            await _client.GetTime(cancellationToken: ct).ConfigureAwait(false), OnSuccess).ConfigureAwait(false);
+            await _client.GetTime(ct: ct).ConfigureAwait(false), OnSuccess).ConfigureAwait(false);
         return result;
     }
     
     public async Task<Result<double>> GetBrightness(CancellationToken ct)
     {
         var result = await ResultHelper.TryExecuteAndWrapAsResult(async () =>
-                (await _client.GetBrightness(cancellationToken: ct).ConfigureAwait(false)).ToContract(),
+                (await _client.GetBrightness(ct: ct).ConfigureAwait(false)).ToContract(),
             OnSuccess).ConfigureAwait(false);
         
         return result;
@@ -122,7 +122,7 @@ internal class IpCommunicator : IDisposable
     public async Task<Result<double>> GetSaturation(CancellationToken ct)
     {
         var result = await ResultHelper.TryExecuteAndWrapAsResult(async () => 
-                (await _client.GetSaturation(cancellationToken: ct).ConfigureAwait(false)).ToContract(),
+                (await _client.GetSaturation(ct: ct).ConfigureAwait(false)).ToContract(),
             OnSuccess).ConfigureAwait(false);
         return result;
     }
@@ -130,7 +130,7 @@ internal class IpCommunicator : IDisposable
     public async Task<Result> Reboot(CancellationToken ct)
     {
         var result = await ResultHelper.TryExecuteAndReturnResult(
-            async () => await _client.Reboot(cancellationToken: ct).ConfigureAwait(false),
+            async () => await _client.Reboot(ct: ct).ConfigureAwait(false),
             nameof(Reboot), OnSuccess
         ).ConfigureAwait(false);
         
@@ -150,7 +150,7 @@ internal class IpCommunicator : IDisposable
         
         var result = await ResultHelper.TryExecuteAndWrapAsResult(async () =>
         {
-            var status = await _client.GetCnnFeatureStatus(request, cancellationToken: ct).ConfigureAwait(false);
+            var status = await _client.GetCnnFeatureStatus(request, ct: ct).ConfigureAwait(false);
             return status.FbeStatus.ToToggle();
         }, OnSuccess).ConfigureAwait(false);
         
@@ -175,14 +175,14 @@ internal class IpCommunicator : IDisposable
     {
         try
         {
-            var response = await _client.GetOptionCertificates(cancellationToken: ct).ConfigureAwait(false);
+            var response = await _client.GetOptionCertificates(ct: ct).ConfigureAwait(false);
             var featureOptions = response.Certificates.Select(c =>
                 new FeatureOption(c.Name, c.Certificate.ToStringUtf8())
             ).ToList();
 
             return featureOptions;
         }
-        catch (Exception e) when (e.IsGrpcException(StatusCode.Unimplemented))
+        catch (Exception e) when (e.IsGrpcException(Grpc.Core.StatusCode.Unimplemented))
         {
             return new List<FeatureOption>();
         }
@@ -215,7 +215,7 @@ internal class IpCommunicator : IDisposable
         // -0.2 becomes 0, 1.3 becomes 255, and 0.5 rounds 127.5 to 128 under banker's rounding.
         var byteSamples = samples.Select(s => (byte)Math.Clamp(Math.Round(s * 255), 0, 255)).ToArray();
         var result = await ResultHelper.TryExecuteAndReturnResult(
-            async () => await _client.FarEndSpeakerStatus(sampleRate, byteSamples, cancellationToken: ct)
+            async () => await _client.FarEndSpeakerStatus(sampleRate, byteSamples, ct: ct)
                 .ConfigureAwait(false),
             nameof(_client.FarEndSpeakerStatus),
             OnSuccess
@@ -229,7 +229,7 @@ internal class IpCommunicator : IDisposable
         var result = await ResultHelper.TryExecuteAndWrapAsResult(async () =>
         {
             var response = await _client
-                .GetCommand(guid, control, CameraProto.GetCommandRequest.Types.GetFunction.GetCur, cancellationToken: ct)
+                .GetCommand(guid, control, CameraProto.GetCommandRequest.Types.GetFunction.Cur, ct: ct)
                 .ConfigureAwait(false);
             return response;
         }, OnSuccess).ConfigureAwait(false);
@@ -244,7 +244,7 @@ internal class IpCommunicator : IDisposable
         var result = await ResultHelper.TryExecuteAndReturnResult(
             async () => new CameraProto.DeviceStatus
             {
-                Code = await _client.SetCommand(guid, control, payload, cancellationToken: ct).ConfigureAwait(false),
+                Code = await _client.SetCommand(guid, control, payload, ct: ct).ConfigureAwait(false),
                 Message = string.Empty
             }, nameof(SetXu), OnSuccess).ConfigureAwait(false);
 
@@ -263,7 +263,7 @@ internal class IpCommunicator : IDisposable
         }
 
         var result = await ResultHelper.TryExecuteAndReturnResult(async () =>
-                await _client.SetTime(value, cancellationToken: ct).ConfigureAwait(false),
+                await _client.SetTime(value, ct: ct).ConfigureAwait(false),
             nameof(SetTime), OnSuccess).ConfigureAwait(false);
         
         return result;
@@ -291,13 +291,13 @@ internal class IpCommunicator : IDisposable
         // A failed read leaves the field null, so the next call tries again.
         if (_targetBrightnessRange == null)
         {
-            var brightness = await _client.GetBrightness(cancellationToken: ct).ConfigureAwait(false);
+            var brightness = await _client.GetBrightness(ct: ct).ConfigureAwait(false);
             _targetBrightnessRange = brightness.Range;
         }
         
         var targetBrightness = (int)Interval.Remap(value, BrightnessRange, new Interval(_targetBrightnessRange.Min, _targetBrightnessRange.Max));
         var request = new CameraProto.Brightness() { Brightness_ = targetBrightness };
-        return await _client.SetBrightness(request, cancellationToken: ct).ConfigureAwait(false);
+        return await _client.SetBrightness(request, ct: ct).ConfigureAwait(false);
     }
     
     public async Task<Result> SetSaturation(double value, CancellationToken ct)
@@ -320,13 +320,13 @@ internal class IpCommunicator : IDisposable
 
         if (_targetSaturationRange == null)
         {
-            var saturation = await _client.GetSaturation(cancellationToken: ct).ConfigureAwait(false);
+            var saturation = await _client.GetSaturation(ct: ct).ConfigureAwait(false);
             _targetSaturationRange = saturation.Range;
         }
         
         var targetSaturation = (int)Interval.Remap(value, SaturationRange, new Interval(_targetSaturationRange.Min, _targetSaturationRange.Max));
         var request = new CameraProto.Saturation() { Saturation_ = targetSaturation };
-        return await _client.SetSaturation(request, cancellationToken: ct).ConfigureAwait(false);
+        return await _client.SetSaturation(request, ct: ct).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -338,11 +338,11 @@ internal class IpCommunicator : IDisposable
         var setting = new CameraProto.Setting
         {
             SettingType = CameraProto.SettingType.Ptz,
-            SettingCtrl = CameraProto.SettingCtrl.SaveToFlash
+            SettingCtrl = CameraProto.SettingCtrl.Set
         };
         
-        var res = await ResultHelper.TryExecuteAndReturnResult(() => _client.ControlSetting(setting, cancellationToken: ct), 
-            nameof(CameraProto.CameraClient.ControlSetting), OnSuccess).ConfigureAwait(false);
+        var res = await ResultHelper.TryExecuteAndReturnResult(() => _client.ControlSetting(setting, 0, ct), 
+            nameof(CameraProto.ObrotecService.ObrotecServiceClient.ControlSetting), OnSuccess).ConfigureAwait(false);
         return res;
     }
     
@@ -351,11 +351,11 @@ internal class IpCommunicator : IDisposable
         var setting = new CameraProto.Setting
         {
             SettingType = CameraProto.SettingType.Ptz,
-            SettingCtrl = CameraProto.SettingCtrl.ClearSetting
+            SettingCtrl = CameraProto.SettingCtrl.Clear
         };
         
-        var res = await ResultHelper.TryExecuteAndReturnResult(() => _client.ControlSetting(setting, cancellationToken: ct), 
-            nameof(CameraProto.CameraClient.ControlSetting), OnSuccess).ConfigureAwait(false);
+        var res = await ResultHelper.TryExecuteAndReturnResult(() => _client.ControlSetting(setting, 0, ct), 
+            nameof(CameraProto.ObrotecService.ObrotecServiceClient.ControlSetting), OnSuccess).ConfigureAwait(false);
         return res;
     }
     
@@ -363,7 +363,7 @@ internal class IpCommunicator : IDisposable
     private async Task<CameraProto.DeviceStatus> SetPtzInternal(double? pan, double? tilt, double? zoom, CancellationToken ct)
     {
         // Extra read to know what the full ranges are
-        var currentPtz = await _client.GetPtz(cancellationToken: ct).ConfigureAwait(false);
+        var currentPtz = await _client.GetPtz(ct: ct).ConfigureAwait(false);
         var ptz = new CameraProto.PTZ()
         {
             Pan = currentPtz.Pan,
@@ -396,7 +396,7 @@ internal class IpCommunicator : IDisposable
             ptz.Zoom = targetZoomRemapped;
         }
         
-        var response = await _client.SetPtz(ptz, cancellationToken: ct).ConfigureAwait(false);
+        var response = await _client.SetPtz(ptz, ct: ct).ConfigureAwait(false);
         return response;
     }
 
@@ -408,12 +408,12 @@ internal class IpCommunicator : IDisposable
         var setting = new CameraProto.Setting
         {
             SettingType = CameraProto.SettingType.Imgsettings,
-            SettingCtrl = CameraProto.SettingCtrl.SaveToFlash
+            SettingCtrl = CameraProto.SettingCtrl.Set
         };
         
         var res = await ResultHelper.TryExecuteAndReturnResult(async () => 
-                await _client.ControlSetting(setting, cancellationToken: ct).ConfigureAwait(false), 
-            nameof(CameraProto.CameraClient.ControlSetting), OnSuccess).ConfigureAwait(false);
+                await _client.ControlSetting(setting, 0, ct).ConfigureAwait(false), 
+            nameof(CameraProto.ObrotecService.ObrotecServiceClient.ControlSetting), OnSuccess).ConfigureAwait(false);
         return res;
     }
     
@@ -422,20 +422,20 @@ internal class IpCommunicator : IDisposable
         var setting = new CameraProto.Setting
         {
             SettingType = CameraProto.SettingType.Imgsettings,
-            SettingCtrl = CameraProto.SettingCtrl.ClearSetting
+            SettingCtrl = CameraProto.SettingCtrl.Clear
         };
         
         var res = await ResultHelper.TryExecuteAndReturnResult(async () => 
-                await _client.ControlSetting(setting, cancellationToken: ct).ConfigureAwait(false), 
-            nameof(CameraProto.CameraClient.ControlSetting), OnSuccess).ConfigureAwait(false);
+                await _client.ControlSetting(setting, 0, ct).ConfigureAwait(false), 
+            nameof(CameraProto.ObrotecService.ObrotecServiceClient.ControlSetting), OnSuccess).ConfigureAwait(false);
         return res;
     }
 
     public async Task<Result> AddFeatureOption(FeatureOption feature, CancellationToken ct)
     {
         var result = await ResultHelper.TryExecuteAndReturnResult(async () =>
-                await _client.AddOptionCertificate(feature.CertificateData(), cancellationToken: ct).ConfigureAwait(false),
-            nameof(CameraProto.CameraClient.AddOptionCertificate), OnSuccess
+                await _client.AddOptionCertificate(feature.CertificateData(), ct: ct).ConfigureAwait(false),
+            nameof(CameraProto.ObrotecService.ObrotecServiceClient.AddOptionCertificate), OnSuccess
         ).ConfigureAwait(false);
         
         return result;
@@ -449,8 +449,8 @@ internal class IpCommunicator : IDisposable
     {
         var mode = value switch
         {
-            Toggle.On => CameraProto.Mode.Enabled,
-            Toggle.Off => CameraProto.Mode.Disabled,
+            Toggle.On => CameraProto.Mode.Start,
+            Toggle.Off => CameraProto.Mode.Stop,
             _ => throw new ArgumentOutOfRangeException(nameof(value))
         };
 
@@ -461,8 +461,8 @@ internal class IpCommunicator : IDisposable
         };
 
         var result = await ResultHelper.TryExecuteAndReturnResult(async () =>
-                await _client.SetCnnFeature(request, cancellationToken: ct).ConfigureAwait(false),
-            nameof(CameraProto.CameraClient.SetCnnFeature), OnSuccess
+                await _client.SetCnnFeature(request, ct: ct).ConfigureAwait(false),
+            nameof(CameraProto.ObrotecService.ObrotecServiceClient.SetCnnFeature), OnSuccess
         ).ConfigureAwait(false);
 
         return result;
@@ -473,7 +473,7 @@ internal class IpCommunicator : IDisposable
     /// </summary>
     private static SemVersion GetSemVersionOrThrow(CameraProto.DeviceVersion deviceVersion)
     {
-        var version = deviceVersion.FalconApiToSemVersion();
+        var version = SemVersionParser.FalconApiToSemVersion(deviceVersion);
         if (version != null) return version;
         
         throw new GrpcReadException($"Failed to parse device version: '{deviceVersion.Version}'.");
@@ -536,7 +536,7 @@ internal class IpCommunicator : IDisposable
         }
         else
         {
-            var ptz = (await _client.GetPtz(cancellationToken: ct).ConfigureAwait(false)).ToPtz();
+            var ptz = (await _client.GetPtz(ct: ct).ConfigureAwait(false)).ToPtz();
             switch (methodName)
             {
                 case nameof(GetPan):

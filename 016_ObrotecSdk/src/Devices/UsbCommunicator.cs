@@ -13,6 +13,8 @@ using Obrotec.Sdk.Models;
 using Obrotec.Sdk.Models.Exceptions;
 using Obrotec.Sdk.Upgraders;
 using Microsoft.Extensions.Logging;
+using Ptz = Obrotec.Device.Client.Usb.Models.Ptz;
+using StreamStatus = Obrotec.Device.Client.Usb.Models.StreamStatus;
 
 namespace Obrotec.Sdk.Devices;
 
@@ -482,9 +484,9 @@ internal class UsbCommunicator
                 {
                     var autozoomMode = value switch
                     {
-                        FramingMode.GeniusFraming => AutozoomMode.Normal,
-                        FramingMode.GalleryView => AutozoomMode.Plaza,
-                        FramingMode.Focus => AutozoomMode.Focus,
+                        FramingMode.GeniusFraming => AutozoomMode.normal,
+                        FramingMode.GalleryView => AutozoomMode.plaza,
+                        FramingMode.Focus => AutozoomMode.focus,
                         _ => throw new ArgumentException("Invalid framing mode.", nameof(value)),
                     };
                     var autozoomRequest = new AutozoomRequest

@@ -189,7 +189,7 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
           // reflects the current multi-camera state; the cached set keeps only Supported features
           // and holds no Enabled flag.
           var deviceFeatures = await _grpcTunnel.GetDeviceFeatures(0, ct).ConfigureAwait(false);
-          var framingZoneFeature = deviceFeatures.GetFeatures_.FirstOrDefault(f => f.Feature == Feature.FramingZone);
+          var framingZoneFeature = deviceFeatures.GetFeatures_.FirstOrDefault(f => f.Feature == Feature.FocusMode);
           var multiCameraFeature = deviceFeatures.GetFeatures_.FirstOrDefault(f => f.Feature == Feature.MultiCamera);
           var faceStreamFeature = deviceFeatures.GetFeatures_.FirstOrDefault(f => f.Feature == Feature.FaceDataMetaStream);
           var faceBasedExposureFeature = deviceFeatures.GetFeatures_.FirstOrDefault(f => f.Feature == Feature.FaceAutoExposure);
@@ -362,8 +362,8 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
         {
             supportedModes.Add(FramingMode.Manual);
         }
-        // GeniusFraming is gated on Feature.Fov2, not on a feature of its own name.
-        if (supportedFeatures.Contains(Feature.Fov2))
+        // GeniusFraming is gated on Feature.Autozoom (Fov2), not on a feature of its own name.
+        if (supportedFeatures.Contains(Feature.Autozoom))
         {
             supportedModes.Add(FramingMode.GeniusFraming);
         }

@@ -6,6 +6,7 @@ using Obrotec.Sdk.Extensions;
 using Obrotec.Sdk.Models;
 using System.Threading.Tasks;
 using GrpcStatusCode = Grpc.Core.StatusCode;
+using StatusCode = Obrotec.CameraProto.StatusCode;
 
 namespace Obrotec.Sdk.FramingModeCore
 {

@@ -11,6 +11,7 @@ using Obrotec.Sdk.Devices;
 using Obrotec.Sdk.Extensions;
 using Obrotec.Sdk.Models;
 using Microsoft.Extensions.Logging;
+using StatusCode = Obrotec.CameraProto.StatusCode;
 
 namespace Obrotec.Sdk.FramingModeCore
 {
@@ -76,13 +77,13 @@ namespace Obrotec.Sdk.FramingModeCore
                 .Where(framingMode => framingMode != FramingMode.Manual)
                 .ToList();
 
-            var gfStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, FramingMode.GeniusFraming, Feature.Headtracker, ct).ConfigureAwait(false);
+            var gfStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, FramingMode.GeniusFraming, Feature.Autozoom, ct).ConfigureAwait(false);
             // Both director variants share Feature.Director, so the status query uses whichever
             // one the model lists as supported.
             var directorStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, _model is DeviceModel.C1 or DeviceModel.C1MTR
                         ? FramingMode.SpeakerCentricDirector  // C1 devices (FO_SRC) only support SpeakerCentric
                         : FramingMode.Director, Feature.Director, ct).ConfigureAwait(false);
-            var galleryViewStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, FramingMode.GalleryView, Feature.Mexart, ct).ConfigureAwait(false);
+            var galleryViewStatus = await GetSupportedCnnFeatureStatus(supportedFramingModes, FramingMode.GalleryView, Feature.GalleryView, ct).ConfigureAwait(false);
 
             // A null status (mode unsupported or query failed) counts as disabled.
             var gfEnabled = gfStatus?.AzStatus.AzEnabled ?? false;
@@ -130,15 +131,15 @@ namespace Obrotec.Sdk.FramingModeCore
             // Feature.Director on some models; without it the same feature would be reset twice.
             foreach (var regularFramingMode in supportedFramingModes.Select(ToFramingFeature).Distinct())
             {
-                // Each automatic feature is switched to Regular; Manual is simply the state with
-                // none of them in Auto.
+                // Each automatic feature is stopped; Manual is simply the state with
+                // none of them started.
                 var status = await _client.SetCnnFeature(new CnnFeature
                 {
-                    Mode = Mode.Regular,
+                    Mode = Mode.Stop,
                     Feature = regularFramingMode
                 }, ct: ct).ConfigureAwait(false);
 
-                // Stops at the first failure, so features handled earlier stay Regular while later
+                // Stops at the first failure, so features handled earlier stay stopped while later
                 // ones are left untouched.
                 if (status.Code != StatusCode.Ok)
                 {
@@ -156,10 +157,10 @@ namespace Obrotec.Sdk.FramingModeCore
             var deviceStatus = await _client.SetCnnFeature(new CnnFeature
             {
                 Feature = ToFramingFeature(value),
-                Mode = Mode.Auto
+                Mode = Mode.Start
             }, ct: ct).ConfigureAwait(false);
 
-            // The director sub-mode is set only after the feature is successfully in Auto; a
+            // The director sub-mode is set only after the feature is successfully started; a
             // failed feature call is returned as is.
             return deviceStatus.Code == StatusCode.Ok && value is FramingMode.Director or FramingMode.SpeakerCentricDirector
                         // this call will not fail on devices which do not support director mode. Its a way of making this set FramingMode.Director equivalent to FramingMode.Director + FramingMode.Gallery on devices which did not support director mode.
@@ -178,7 +179,7 @@ namespace Obrotec.Sdk.FramingModeCore
                     _model == DeviceModel.L1 ||
                     _model == DeviceModel.S1 ||
                     _model == DeviceModel.C1 ||
-                    _model == DeviceModel.C1MTR => Feature.Mexart,
+                    _model == DeviceModel.C1MTR => Feature.GalleryView,
                 FramingMode.Director when
                     (
                         _model == DeviceModel.L1 ||
@@ -192,7 +193,7 @@ namespace Obrotec.Sdk.FramingModeCore
                     _model == DeviceModel.S1 ||
                     _model == DeviceModel.C1 ||
                     _model == DeviceModel.C1MTR => Feature.Director,
-                FramingMode.GeniusFraming => Feature.Headtracker,
+                FramingMode.GeniusFraming => Feature.Autozoom,
                 _ => throw new NotSupportedException($"{value} not yet supported by the {_model.GetDeviceName()}."),
             };
         }

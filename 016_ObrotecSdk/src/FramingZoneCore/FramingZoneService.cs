@@ -41,7 +41,7 @@ internal class FramingZoneService
     public async Task<bool> IsFramingZoneFeatureSupported(CancellationToken ct)
     {
         var features = await _supportedFeatures.GetCached(ct).ConfigureAwait(false);
-        return features.Contains(Feature.FramingZone);
+        return features.Contains(Feature.FocusMode);
     }
 
     /// <summary>
@@ -69,7 +69,7 @@ internal class FramingZoneService
 
         var cnnFeature = new CnnFeature
         {
-            Feature = Feature.FramingZone
+            Feature = Feature.FocusMode
         };
 
         return await ResultHelper.TryExecuteAndWrapAsResult(async () =>
@@ -84,8 +84,8 @@ internal class FramingZoneService
         // Unmapped enum values throw before any device call, even when the feature is unsupported.
         var mode = toggle switch
         {
-            Toggle.On => Mode.On,
-            Toggle.Off => Mode.Off,
+            Toggle.On => Mode.Start,
+            Toggle.Off => Mode.Stop,
             _ => throw new ArgumentOutOfRangeException(nameof(toggle))
         };
 
@@ -96,7 +96,7 @@ internal class FramingZoneService
         var cnnFeature = new CnnFeature
         {
             Mode = mode,
-            Feature = Feature.FramingZone
+            Feature = Feature.FocusMode
         };
 
         return await ResultHelper.TryExecuteAndReturnResult(
@@ -253,7 +253,7 @@ internal class FramingZoneService
         var cnnFeatureStart = new CnnFeature
         {
             Feature = Feature.FramingZoneDetector,
-            Mode = Mode.On
+            Mode = Mode.Start
         };
         var startResult = await _client.SetCnnFeature(cnnFeatureStart, 0, ct).ConfigureAwait(false);
         if (startResult.Code != Obrotec.CameraProto.StatusCode.Ok)
@@ -269,7 +269,7 @@ internal class FramingZoneService
             var cnnFeatureStop = new CnnFeature
             {
                 Feature = Feature.FramingZoneDetector,
-                Mode = Mode.Off
+                Mode = Mode.Stop
             };
             // Passes no token and a 500 timeout so cleanup can run after the caller's token is
             // cancelled and cannot hang disposal for long.

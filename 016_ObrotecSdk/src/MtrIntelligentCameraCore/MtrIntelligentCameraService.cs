@@ -30,11 +30,11 @@ internal class MtrIntelligentCameraService
     }
 
     /// <summary>
-    /// Support means the cached feature set contains BureenPTZControlV2. Errors from the cache
+    /// Support means the cached feature set contains MtrIntelligentCamera. Errors from the cache
     /// lookup are not wrapped into a Result.
     /// </summary>
     private async Task<bool> IsMtrIntelligentCameraSupported(CancellationToken ct)
-        => (await _supportedFeatures.GetCached(ct).ConfigureAwait(false)).Contains(Feature.BureenPTZControlV2);
+        => (await _supportedFeatures.GetCached(ct).ConfigureAwait(false)).Contains(Feature.MtrIntelligentCamera);
 
     public async Task<Result<Toggle>> GetMtrIntelligentCameraToggle(CancellationToken ct)
     {
@@ -45,10 +45,10 @@ internal class MtrIntelligentCameraService
         }
 
         // Only the feature is set here; a Mode is needed only for the set request.
-        var feature = new CnnFeature { Feature = Feature.BureenPTZControlV2 };
+        var feature = new CnnFeature { Feature = Feature.MtrIntelligentCamera };
         return await ResultHelper.TryExecuteAndWrapAsResult(async () =>
                                  {
-                                     var status = await _client.GetCnnFeatureStatus(feature, cancellationToken: ct)
+                                     var status = await _client.GetCnnFeatureStatus(feature, ct: ct)
                                                                .ConfigureAwait(false);
                                      return status.Enabled ? Toggle.On : Toggle.Off;
                                  },
@@ -67,16 +67,16 @@ internal class MtrIntelligentCameraService
         // SwitchExpressionException here, outside the Result wrapper.
         var mode = toggle switch
             {
-                Toggle.On => Mode.EnableMode,
-                Toggle.Off => Mode.DisableMode
+                Toggle.On => Mode.Start,
+                Toggle.Off => Mode.Stop
             };
-        var feature = new CnnFeature { Mode = mode, Feature = Feature.BureenPTZControlV2 };
+        var feature = new CnnFeature { Mode = mode, Feature = Feature.MtrIntelligentCamera };
 
         // The operation name is passed so a failing SetCnnFeature call can be reported under that
         // name in the Result.
         return await ResultHelper.TryExecuteAndReturnResult(async () =>
                                  {
-                                     return await _client.SetCnnFeature(feature, cancellationToken: ct)
+                                     return await _client.SetCnnFeature(feature, ct: ct)
                                                          .ConfigureAwait(false);
                                  },
                                  nameof(ICameraGrpcClient.SetCnnFeature), _onSuccess).ConfigureAwait(false);

@@ -39,7 +39,7 @@ namespace Obrotec.Sdk.Multicamera
                                                // The projected list is ordered by camera type, then
                                                // by serial, so repeated calls list the same cameras
                                                // in the same order.
-                                               return (await client.GetConnectedCamerasStatus(cancellationToken: ct)
+                                               return (await client.GetConnectedCamerasStatus(ct: ct)
                                                                    .ConfigureAwait(false)).Select((connectedCameraStatus) =>
                                                           {
                                                               // The gRPC timestamp is converted with ToDateTime,

@@ -17,7 +17,6 @@ using Obrotec.Logging;
 using Microsoft.Extensions.Logging;
 using Refit;
 using Semver;
-using Extensions = System.Linq.AsyncEnumerable;
 
 namespace Obrotec.Sdk.Upgraders;
 
@@ -30,6 +29,23 @@ public class FirmwareChecker : IFirmwareChecker
     internal static readonly RefitSettings RefitSettings = new RefitSettings {
         ContentSerializer = new SystemTextJsonContentSerializer(FirmwareApiJsonContext.Default.Options),
     };
+
+    /// <summary>
+    /// Name of the setting (an environment variable) that holds the firmware API's base URL. No
+    /// file names the URL; without the setting, remote look-ups fail and local ones still work.
+    /// </summary>
+    public const string FirmwareApiUrlSetting = "OBROTEC_FIRMWARE_API_URL";
+
+    internal FirmwareChecker(ConnectionType connection, DeviceModel model)
+        : this(connection, model, RestService.For<IFirmwareApi>(CreateFirmwareApiHttpClient(), RefitSettings))
+    {
+    }
+
+    private static HttpClient CreateFirmwareApiHttpClient()
+    {
+        var baseUrl = Environment.GetEnvironmentVariable(FirmwareApiUrlSetting) ?? string.Empty;
+        return string.IsNullOrWhiteSpace(baseUrl) ? new HttpClient() : new HttpClient { BaseAddress = new Uri(baseUrl) };
+    }
 
     /// <summary>
     /// Logging is set up once from the supplied factory when given; without one, the logger comes
@@ -86,7 +102,7 @@ public class FirmwareChecker : IFirmwareChecker
             var hpkInspectionResult = HpkReader.Verify(hpkFilePath);
             // An HPK file that fails verification is rejected even if a version could be read from
             // it.
-            if (hpkInspectionResult.Result != Result.Success) return Task.FromResult(Result<FirmwareVersion>.InternalError($"Failed to verify firmware file: {hpkInspectionResult.Result}."));
+            if (hpkInspectionResult.Result != HpkVerificationResult.Valid) return Task.FromResult(Result<FirmwareVersion>.InternalError($"Failed to verify firmware file: {hpkInspectionResult.Result}."));
 
             return hpkInspectionResult.Version == null
                 ? Task.FromResult(Result<FirmwareVersion>.InternalError("Failed to read or parse firmware version info."))
@@ -110,7 +126,7 @@ public class FirmwareChecker : IFirmwareChecker
 
         // Blank paths are dropped and exact duplicates are read once, so each file is opened at
         // most once.
-        var latest = await Extensions.ToAsyncEnumerable(firmwarePaths.Where(path => !string.IsNullOrWhiteSpace(path)).Distinct(StringComparer.InvariantCulture))
+        var latest = await System.Linq.AsyncEnumerable.ToAsyncEnumerable(firmwarePaths.Where(path => !string.IsNullOrWhiteSpace(path)).Distinct(StringComparer.InvariantCulture))
             .Select(async (path, d) => {
                 var version = await getVersion(path, d).ConfigureAwait(false);
                 return ToFirmwareInfo(connection, model, path, version);
