@@ -76,8 +76,13 @@ public sealed class UsbDeviceTests : IDisposable
 
         // Once the other program lets go, the same factory opens the device.
         holder.Dispose();
-        using var client = await factory.CreateCameraUsbClient(session, descriptor, CancellationToken.None).WaitAsync(Wait);
+        var client = await factory.CreateCameraUsbClient(session, descriptor, CancellationToken.None).WaitAsync(Wait);
         Assert.False(client.IsDisposed);
+
+        // A disposed client lets go of the interface, so the device opens again.
+        client.Dispose();
+        using var again = await factory.CreateCameraUsbClient(session, descriptor, CancellationToken.None).WaitAsync(Wait);
+        Assert.False(again.IsDisposed);
     }
 
     private sealed record TestDescriptor(string Key) : IDeviceDescriptor

@@ -473,11 +473,11 @@ internal sealed class HLinkTransport : IHLinkTransport, IDisposable, ISubscribab
             // Wait for transport watcher
             _logger.LogTrace("Waiting for read loop task to complete...");
             // Blocks until the watcher and the monitor end. Both exit once the master token is
-            // cancelled above.
-            _transportWatcher?.Wait();
+            // cancelled above, usually as cancelled tasks, which must not stop the disposal.
+            _transportWatcher?.ContinueWith(_ => { }).Wait();
 
             // Wait for probe loop
-            _deviceHealthMonitor?.Wait();
+            _deviceHealthMonitor?.ContinueWith(_ => { }).Wait();
 
             _logger.LogTrace("Disposing USB reader and writer.");
             _reader.Dispose();
