@@ -4,7 +4,10 @@ namespace Obrotec.Sdk;
 
 public class IpDeviceMonitorOptions
 {
-    public DiscoveryOptions DiscoveryOptions { get; set; } = DiscoveryOptions.All;
+    /// <summary>
+    /// Every flag narrows discovery, so no flag (None) discovers all devices on all addresses.
+    /// </summary>
+    public DiscoveryOptions DiscoveryOptions { get; set; } = DiscoveryOptions.None;
 
     /// <summary>
     /// Time in seconds between discovery probes. Set to zero to only probe once.

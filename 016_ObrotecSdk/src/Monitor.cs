@@ -46,10 +46,10 @@ public sealed class Monitor
         // One Usb instance is shared by discovery and the client factory.
         var usbDiscovery = new LibUsbDiscovery(usb: usb);
         return new UsbDeviceMonitor(
-            usbDiscovery: usbDiscovery,
-            cameraUsbClientMonitor: new CameraUsbClientMonitor(
-                usbDiscovery: usbDiscovery,
-                cameraUsbClientFactory: usbClientFactory ?? new LibUsbCameraClientFactory(usb)));
+            usbDiscovery,
+            new CameraUsbClientMonitor(
+                usbDiscovery,
+                usbClientFactory ?? new LibUsbCameraClientFactory(usb)));
     }
 
     private static UsbDeviceMonitor? TryGetUsbProxyDeviceMonitor(UsbDeviceMonitorOptions options)

@@ -101,7 +101,7 @@ internal sealed class UsbDetector : IDetector
         {
             var messageType = HLinkMessage.AutozoomTransformedPredictions;
             await foreach (var msg in _client
-                               .GetSubscriptionStream<PredictionsContainer>(messageType.Name, token: cancel.Token)
+                               .GetSubscriptionStream<PredictionsContainer>(messageType.Name, ct: cancel.Token)
                                .ConfigureAwait(false))
                 yield return ToDetectionsContainer(msg);
         }

@@ -141,17 +141,17 @@ public class IpMultiCameraDevice : IIpDevice, IMultiCameraDevice
             // Null marks a feature this device does not report at all, as opposed to false;
             // mtrIntelligentCamera is always reported as supported.
             return new SupportedFeatures(
-                microphoneModes: null,
-                backgroundEffects: null,
-                backgroundImages: null,
-                framingModes: framingModesSet,
-                speakerOverlayMode: null,
-                framingZonePersonDetection: null,
-                copyImageSettings: false,
-                zoomedOutFov: null,
-                mtrIntelligentCamera: true,
-                framingZoneToggle: features.Contains(Feature.FramingZoneToggle),
-                voiceFocus: null
+                null,
+                null,
+                null,
+                framingModesSet,
+                null,
+                null,
+                false,
+                null,
+                true,
+                features.Contains(Feature.FramingZoneToggle),
+                null
             );
         }, OnSuccess).ConfigureAwait(false);
     }
@@ -164,19 +164,21 @@ public class IpMultiCameraDevice : IIpDevice, IMultiCameraDevice
 
             // Framing mode and zoomed-out FOV are always reported as available; framing zone
             // toggle status is present only when the device lists that feature, otherwise null.
+            // Eleven slots, in the order of DeviceFeatureStatus: the framing zone toggle takes the
+            // slot it takes in GetSupportedFeatures (MtrIntelligentCamera), the zoomed-out FOV the
+            // multi-camera slot; the other statuses were null.
             return new DeviceFeatureStatus(
-                microphoneMode: null,
-                backgroundEffect: null,
-                backgroundImage: null,
-                framingMode: new FeatureStatus(true, FeatureUnavailableReason.None),
-                framingZone: null,
-                framingZonePersonDetection: null,
-                copyImageSettings: null,
-                directorMode: null,
-                zoomedOutFov: new FeatureStatus(true, FeatureUnavailableReason.None),
-                mtrIntelligentCamera: null,
-                framingZoneToggle: features.Contains(Feature.FramingZoneToggle) ? new FeatureStatus(true, FeatureUnavailableReason.None) : null,
-                voiceFocus: null
+                null,
+                null,
+                null,
+                new FeatureStatus(true, FeatureUnavailableReason.None),
+                null,
+                null,
+                null,
+                null,
+                new FeatureStatus(true, FeatureUnavailableReason.None),
+                features.Contains(Feature.FramingZoneToggle) ? new FeatureStatus(true, FeatureUnavailableReason.None) : null,
+                null
             );
         }, OnSuccess).ConfigureAwait(false);
     }
@@ -387,9 +389,8 @@ public class IpMultiCameraDevice : IIpDevice, IMultiCameraDevice
     }
     private async Task<ISet<Feature>> GetDeviceFeaturesUncached(CancellationToken ct)
     {
-        // Features are read from camera index 0 only; the result is taken to hold for the whole
-        // multi-camera device.
-        var features = await Client.GetDeviceFeatures(cameraIndex: 0, ct).ConfigureAwait(false);
+        // The features of the device as a whole (0 is the client's default timeout).
+        var features = await Client.GetDeviceFeatures(0, ct).ConfigureAwait(false);
         // Only entries flagged Supported are kept, so a feature listed as unsupported reads the
         // same as one never reported.
         return features
@@ -403,8 +404,8 @@ public class IpMultiCameraDevice : IIpDevice, IMultiCameraDevice
     {
         try
         {
-            // Modes are read from camera index 0 only, like the feature set.
-            var modes = await Client.GetSupportedDirectorModes(cameraIndex: 0, ct).ConfigureAwait(false);
+            // Read like the feature set (0 is the client's default timeout).
+            var modes = await Client.GetSupportedDirectorModes(0, ct).ConfigureAwait(false);
             return modes.Modes.Select(x => x.ToFramingMode()).ToImmutableHashSet();
         }
         catch (Exception ex) when (ex.IsGrpcException(Grpc.Core.StatusCode.Aborted) || ex.IsGrpcException(Grpc.Core.StatusCode.Unimplemented))

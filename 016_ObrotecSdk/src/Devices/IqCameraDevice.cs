@@ -195,17 +195,17 @@ public sealed class IqCameraDevice : IUsbDevice, IImageSettings, IPtz, IFramingM
             if (Model == DeviceModel.HC_IQ_R3)
             {
                 return new DeviceFeatureStatus(
-                    BrightnessControl: null,
-                    SaturationControl: null,
-                    PtzControl: new FeatureStatus(true, FeatureUnavailableReason.None),
-                    FramingModes: new FeatureStatus(true, FeatureUnavailableReason.None),
-                    FaceBasedExposure: null,
-                    DetectorSizeRange: null,
-                    DetectorMode: null,
-                    DetectorOptions: null,
-                    AutomaticFraming: null,
-                    PersonTracking: null,
-                    TemplateCreation: null);
+                    null,
+                    null,
+                    new FeatureStatus(true, FeatureUnavailableReason.None),
+                    new FeatureStatus(true, FeatureUnavailableReason.None),
+                    null,
+                    null,
+                    null,
+                    null,
+                    null,
+                    null,
+                    null);
             }
 
             // If reading the framing mode fails, framingMode.Value is not Manual, so PTZ is
@@ -216,19 +216,19 @@ public sealed class IqCameraDevice : IUsbDevice, IImageSettings, IPtz, IFramingM
             // and zoom are reported usable only in Manual framing, otherwise
             // RequiresManualFraming.
             return new DeviceFeatureStatus(
-                BrightnessControl: new FeatureStatus(true, FeatureUnavailableReason.None),
-                SaturationControl: new FeatureStatus(true, FeatureUnavailableReason.None),
-                PtzControl: framingMode.Value == FramingMode.Manual
+                new FeatureStatus(true, FeatureUnavailableReason.None),
+                new FeatureStatus(true, FeatureUnavailableReason.None),
+                framingMode.Value == FramingMode.Manual
                     ? new FeatureStatus(true, FeatureUnavailableReason.None)
                     : new FeatureStatus(false, FeatureUnavailableReason.RequiresManualFraming),
-                FramingModes: new FeatureStatus(true, FeatureUnavailableReason.None),
-                FaceBasedExposure: new FeatureStatus(true, FeatureUnavailableReason.None),
-                DetectorSizeRange: null,
-                DetectorMode: null,
-                DetectorOptions: null,
-                AutomaticFraming: null,
-                PersonTracking: null,
-                TemplateCreation: new FeatureStatus(true, FeatureUnavailableReason.None));
+                new FeatureStatus(true, FeatureUnavailableReason.None),
+                new FeatureStatus(true, FeatureUnavailableReason.None),
+                null,
+                null,
+                null,
+                null,
+                null,
+                new FeatureStatus(true, FeatureUnavailableReason.None));
         }).ConfigureAwait(false);
     }
 

@@ -70,13 +70,13 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
         // PhysicalAddress.None are placeholders because no network address exists for a USB
         // device. Image, PTZ and feature-option calls are delegated here.
         _ipDevice = new IpCameraDevice(
-          tunnel: _grpcTunnel,
-          ipAddress: IPAddress.None,
-          physicalAddress: PhysicalAddress.None,
-          id: client.DeviceId,
-          serialNumber: client.Serial,
-          model: Model,
-          wrapper: null
+          _grpcTunnel,
+          IPAddress.None,
+          PhysicalAddress.None,
+          client.DeviceId,
+          client.Serial,
+          Model,
+          null
         );
 
         // The communicator handles locking, time, reboot, firmware version and stream status
@@ -166,17 +166,17 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
             var isFramingZoneSupported = await _framingZoneService.IsFramingZoneFeatureSupported(ct).ConfigureAwait(false);
 
             return new SupportedFeatures(
-              brightness: IpCommunicator.BrightnessRange,
-              saturation: IpCommunicator.SaturationRange,
-              ptz: ptzRange,
-              framingModes: supportedFramingModes,
-              behaviors: !features.Contains(Feature.FaceAutoExposure) ? null : new HashSet<Toggle> { Toggle.Off, Toggle.On },
-              saveSettings: null,
-              framingZone: isFramingZoneSupported,
-              framingZonePersonDetections: null,
-              multiCameraMode: features.Contains(Feature.MultiCamera),
-              faceStream: features.Contains(Feature.FaceDataMetaStream),
-              mtrIntelligentCameraMode: null
+              IpCommunicator.BrightnessRange,
+              IpCommunicator.SaturationRange,
+              ptzRange,
+              supportedFramingModes,
+              !features.Contains(Feature.FaceAutoExposure) ? null : new HashSet<Toggle> { Toggle.Off, Toggle.On },
+              null,
+              isFramingZoneSupported,
+              null,
+              features.Contains(Feature.MultiCamera),
+              features.Contains(Feature.FaceDataMetaStream),
+              null
             );
         }).ConfigureAwait(false);
     }
@@ -211,11 +211,11 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
               {
                   // Framing zone is automatically disabled when camera is in multi-camera director mode
                   FramingMode.Director or FramingMode.SpeakerCentricDirector when isMultiCameraEnabled
-                      => new FeatureStatus(IsAvailable: false, UnavailableReason: FeatureUnavailableReason.NotAvailableInMultiCameraDirectorMode),
+                      => new FeatureStatus(Available: false, Reason: FeatureUnavailableReason.NotAvailableInMultiCameraDirectorMode),
                   // ... or when Framing Mode is set to Manual
-                  FramingMode.Manual => new FeatureStatus(IsAvailable: false, UnavailableReason: FeatureUnavailableReason.NotAvailableInManualFraming),
+                  FramingMode.Manual => new FeatureStatus(Available: false, Reason: FeatureUnavailableReason.NotAvailableInManualFraming),
                   FramingMode.GeniusFraming or FramingMode.Director or FramingMode.SpeakerCentricDirector
-                      => new FeatureStatus(IsAvailable: true, UnavailableReason: FeatureUnavailableReason.None),
+                      => new FeatureStatus(Available: true, Reason: FeatureUnavailableReason.None),
                   _ => throw new NotSupportedException(),
               };
           }
@@ -223,8 +223,8 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
           // PTZ is blocked only in a director mode with multi-camera enabled; Manual and
           // GeniusFraming always report it available.
           var ptzFeaturesStatus = (currentFramingMode is FramingMode.Director or FramingMode.SpeakerCentricDirector && isMultiCameraEnabled)
-            ? new FeatureStatus(IsAvailable: false, UnavailableReason: FeatureUnavailableReason.NotAvailableInMultiCameraDirectorMode)
-            : new FeatureStatus(IsAvailable: true, UnavailableReason: FeatureUnavailableReason.None);
+            ? new FeatureStatus(Available: false, Reason: FeatureUnavailableReason.NotAvailableInMultiCameraDirectorMode)
+            : new FeatureStatus(Available: true, Reason: FeatureUnavailableReason.None);
 
           // White balance and exposure share the PTZ rule, so changing that rule changes all
           // three.
@@ -236,20 +236,20 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
           var fanSpeedStatus = new FeatureStatus(true, FeatureUnavailableReason.None);
           // A null status means the device does not support the feature at all, unlike a status
           // whose IsAvailable is false. The iris slot carries the face-based exposure feature.
-          var faceBasedExposureStatus = (faceBasedExposureFeature != null && faceBasedExposureFeature.Supported) ? new FeatureStatus(IsAvailable: true, UnavailableReason: FeatureUnavailableReason.None) : null;
+          var faceBasedExposureStatus = (faceBasedExposureFeature != null && faceBasedExposureFeature.Supported) ? new FeatureStatus(Available: true, Reason: FeatureUnavailableReason.None) : null;
 
           return new DeviceFeatureStatus(
-              whiteBalance: whiteBalanceStatus,
-              exposure: exposureStatus,
-              isoSensitivity: isoSensitivityStatus,
-              fanSpeed: fanSpeedStatus,
-              iris: faceBasedExposureStatus,
-              ledBrightness: null,
-              framingZone: framingZoneStatus,
-              mirror: null,
-              multiCameraMode: (multiCameraFeature != null && multiCameraFeature.Supported) ? new FeatureStatus(multiCameraFeature.Enabled, FeatureUnavailableReason.None) : null,
-              faceStream: (faceStreamFeature != null && faceStreamFeature.Supported) ? new FeatureStatus(IsAvailable: true, UnavailableReason: FeatureUnavailableReason.None) : null,
-              mtrIc: null
+              whiteBalanceStatus,
+              exposureStatus,
+              isoSensitivityStatus,
+              fanSpeedStatus,
+              faceBasedExposureStatus,
+              null,
+              framingZoneStatus,
+              null,
+              (multiCameraFeature != null && multiCameraFeature.Supported) ? new FeatureStatus(multiCameraFeature.Enabled, FeatureUnavailableReason.None) : null,
+              (faceStreamFeature != null && faceStreamFeature.Supported) ? new FeatureStatus(Available: true, Reason: FeatureUnavailableReason.None) : null,
+              null
           );
       }).ConfigureAwait(false);
     }
@@ -387,13 +387,13 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
     /// never enabled.
     /// </summary>
     private async Task<ISet<Feature>> GetDeviceFeaturesUncached(CancellationToken ct) =>
-        (await _grpcTunnel.GetDeviceFeatures(cameraSelector: 0, ct).ConfigureAwait(false)).GetFeatures_
+        (await _grpcTunnel.GetDeviceFeatures(0, ct).ConfigureAwait(false)).GetFeatures_
       .Where(f => f.Supported)
       .Select(f => f.Feature)
       .ToImmutableHashSet();
 
     private async Task<ISet<FramingMode>> GetSupportedDirectorModesUncached(CancellationToken ct) =>
-        (await _grpcTunnel.GetSupportedDirectorModes(cameraSelector: 0, ct).ConfigureAwait(false)).Modes
+        (await _grpcTunnel.GetSupportedDirectorModes(0, ct).ConfigureAwait(false)).Modes
       .Select(x => x.ToFramingMode())
       .ToImmutableHashSet();
 }

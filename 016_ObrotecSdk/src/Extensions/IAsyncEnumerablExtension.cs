@@ -89,4 +89,23 @@ internal static class IAsyncEnumerablExtension
             }
         }
     }
+
+    /// <summary>
+    /// Runs the action once the stream ends, fails or the consumer stops enumerating.
+    /// </summary>
+    public static async IAsyncEnumerable<TSource> Finally<TSource>(this IAsyncEnumerable<TSource> source, Action finallyAction,
+        [EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        try
+        {
+            await foreach (var item in source.WithCancellation(cancellationToken).ConfigureAwait(false))
+            {
+                yield return item;
+            }
+        }
+        finally
+        {
+            finallyAction();
+        }
+    }
 }

@@ -306,9 +306,11 @@ internal class FramingZoneService
         // Cancellation ends the stream quietly. An RpcException is dropped only when it is
         // Cancelled and ct was also cancelled; a server-side cancel without ct is still thrown.
         await foreach (var reply in _client.GetFocusAreaPersonStream(ct).ReadAllAsyncAndDispose(ct)
-                           .Catch<FocusAreaPersonListReply, OperationCanceledException>()
+                           .Catch<FocusAreaPersonListReply, OperationCanceledException>(
+                               then: _ => AsyncEnumerable.Empty<FocusAreaPersonListReply>())
                            .Catch<FocusAreaPersonListReply, RpcException>(
-                               ex => ex.Status.StatusCode == Grpc.Core.StatusCode.Cancelled && ct.IsCancellationRequested)
+                               ex => ex.Status.StatusCode == Grpc.Core.StatusCode.Cancelled && ct.IsCancellationRequested,
+                               _ => AsyncEnumerable.Empty<FocusAreaPersonListReply>())
                            .Select(d => d.PersonCoords.ToFramingZonePersonDetectionList())
                            .WithCancellation(ct)
                            .ConfigureAwait(false))

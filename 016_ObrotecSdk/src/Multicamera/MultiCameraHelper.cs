@@ -34,7 +34,7 @@ namespace Obrotec.Sdk.Multicamera
             // Exceptions from the call or the mapping are wrapped into the returned Result rather
             // than thrown, and onSuccess is passed along to the wrapper.
             return await
-                ResultHelper.TryExecuteAndWrapAsResult(async () =>
+                ResultHelper.TryExecuteAndWrapAsResult<IList<CameraStatus>>(async () =>
                                            {
                                                // The projected list is ordered by camera type, then
                                                // by serial, so repeated calls list the same cameras

@@ -52,7 +52,7 @@ namespace Obrotec.Sdk.Upgraders.Usb
         {
             var fullPath = Path.GetFullPath(hpkFilePath);
             var hpkVerfication = HpkReader.Verify(fullPath);
-            if(hpkVerfication.Result != HpkVerification.CheckResult.Ok)
+            if(hpkVerfication.Result != HpkVerificationResult.Valid)
             {
                 throw new ArgumentException($"Invalid HPK file, {hpkVerfication.Result}: {hpkFilePath}.", nameof(hpkFilePath));
             }

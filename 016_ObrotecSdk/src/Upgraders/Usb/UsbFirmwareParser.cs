@@ -42,7 +42,7 @@ namespace Obrotec.Sdk.Upgraders.Usb
             // keep its synchronous signature. GetAwaiter().GetResult() rethrows any exception as
             // it is, not wrapped in an AggregateException. The device model is left UNKNOWN
             // because callers only pass paths.
-            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.USB, DeviceModel.Unknown, firmwarePaths, FirmwareChecker.GetVersionForIpDevice).GetAwaiter().GetResult();
+            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.Usb, DeviceModel.Unknown, firmwarePaths, FirmwareChecker.GetVersionForUsbDevice).GetAwaiter().GetResult();
 
             // A failed result covers empty lists, missing files and unparsable files alike. All of
             // them become null, so callers cannot tell these cases apart.
@@ -66,7 +66,7 @@ namespace Obrotec.Sdk.Upgraders.Usb
         {
             // Same blocking lookup as GetMostRecentFirmware, but the whole version object is kept
             // rather than only MainDevice.
-            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.USB, DeviceModel.Unknown, filePaths, FirmwareChecker.GetVersionForIpDevice).GetAwaiter().GetResult();
+            var result = FirmwareChecker.GetLatestLocalVersion(ConnectionType.Usb, DeviceModel.Unknown, filePaths, FirmwareChecker.GetVersionForUsbDevice).GetAwaiter().GetResult();
 
             // Any failure becomes null, which matches the null contract in the summary above.
             if (!result.IsSuccess)

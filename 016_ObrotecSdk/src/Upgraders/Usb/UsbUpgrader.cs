@@ -122,14 +122,14 @@ public class UsbUpgrader : IFirmwareUpgrader
         await using var hpk = File.OpenRead(_hpkFilePath);
 
         (IUsbDevice? device, UpgradeState newState) = await UsbUpgradeCommon.Initialize(
-            _progressTracker, _monitor, _lastDevice, currentVersion, DesiredVersion, timeout: 60, ct
+            _progressTracker, _monitor, _lastDevice, currentVersion, DesiredVersion, rebootTimeoutSeconds: 60, ct
         );
         if (device == null) {
             return Result.InternalError("Failed during upgrade initialize.");
         }
         _lastDevice = device;
 
-        // A first cycle can end Ok, RebootNeeded or Error. Ok goes straight to finalize.
+        // A first cycle can end Done, RebootNeeded or Error. Done goes straight to finalize.
         var status = await UsbUpgradeCommon.DoUpgradeCycle(_config, _progressTracker, _lastDevice, hpk, 120000, newState, ct);
         if (status == UsbUpgradeStatus.Error) {
             var progress = _progressTracker.LastProgress;
@@ -147,10 +147,10 @@ public class UsbUpgrader : IFirmwareUpgrader
             }
             _lastDevice = newDevice;
             // The second cycle starts at CommitUpload instead of the state returned by Initialize,
-            // and it must return Ok exactly.
+            // and it must return Done exactly.
             status = await UsbUpgradeCommon.DoUpgradeCycle(_config, _progressTracker, _lastDevice, hpk, 120000,
                 UpgradeState.CommitUpload, ct);
-            if (status != UsbUpgradeStatus.Ok) {
+            if (status != UsbUpgradeStatus.Done) {
                 var progress = _progressTracker.LastProgress;
                 var errorMessage = $"Failed during second upgrade cycle; status '{status}', " +
                     $"step '{progress.State}', message '{progress.ErrorMessage}'.";

@@ -98,7 +98,7 @@ public class UsbV2Upgrader : IFirmwareUpgrader
         await using var hpk = File.OpenRead(_hpkFilePath);
 
         (IUsbDevice? device, UpgradeState newState) = await UsbUpgradeCommon.Initialize(
-            _progressTracker, _monitor, _lastDevice, currentVersion, DesiredVersion, timeout: 150, ct
+            _progressTracker, _monitor, _lastDevice, currentVersion, DesiredVersion, rebootTimeoutSeconds: 150, ct
         );
         if (device == null) {
             return Result.InternalError("Failed during upgrade initialize.");
@@ -121,10 +121,10 @@ public class UsbV2Upgrader : IFirmwareUpgrader
                 return Result.InternalError(new FirmwareUpdateFlashRebootException("Failed during post flash reboot."));
             }
             _lastDevice = newDevice;
-            // Resumes at CommitUpload after the reboot; anything other than Ok fails the upgrade.
+            // Resumes at CommitUpload after the reboot; anything other than Done fails the upgrade.
             status = await UsbUpgradeCommon.DoUpgradeCycle(_config, _progressTracker, _lastDevice, hpk, 120000,
                 UpgradeState.CommitUpload, ct);
-            if (status != UsbUpgradeStatus.Ok) {
+            if (status != UsbUpgradeStatus.Done) {
                 var progress = _progressTracker.LastProgress;
                 var errorMessage = $"Failed during second upgrade cycle; status '{status}', " +
                     $"step '{progress.State}', message '{progress.ErrorMessage}'.";
