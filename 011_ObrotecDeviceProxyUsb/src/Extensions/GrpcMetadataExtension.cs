@@ -1,4 +1,5 @@
 using Obrotec.Device.Model;
+using Obrotec.Device.Model.Extensions;
 using Grpc.Core;
 using Google.Protobuf;
 using Obrotec.Device.Proxy.Usb.Proto.V1;

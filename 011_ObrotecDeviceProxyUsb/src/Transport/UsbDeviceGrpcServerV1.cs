@@ -47,8 +47,8 @@ public class UsbDeviceGrpcServerV1 : UsbDeviceProxyBase
             await _clientMonitor
                 .GetHLinkTransportOrThrow(request.DeviceId)
                 .DeviceLockCommand(
-                    sdkSession: sdkSession,
-                    durationInMs: request.TimeoutOffset,
+                    session: sdkSession,
+                    timeout: request.TimeoutOffset,
                     reason: request.Reason,
                     ct: context.CancellationToken)
                 .ConfigureAwait(false);
