@@ -53,15 +53,15 @@ public class Config
   /// <summary>Gets the TelemetryBasicEnabled configuration value (default: true)</summary>
   public static bool TelemetryBasicEnabled
   {
-    get => AppSettings.Value.GetBool(name: nameof(TelemetryBasicEnabled), defaultValue: true);
-    set => AppSettings.Value.SetBool(name: nameof(TelemetryBasicEnabled), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(TelemetryBasicEnabled), defaultValue: true);
+    set => AppSettings.Value.SetBool(key: nameof(TelemetryBasicEnabled), value: value);
   }
 
   /// <summary>Gets the TelemetryEventsEnabled configuration value (default: false)</summary>
   public static bool TelemetryEventsEnabled
   {
-    get => AppSettings.Value.GetBool(name: nameof(TelemetryEventsEnabled), defaultValue: false);
-    set => AppSettings.Value.SetBool(name: nameof(TelemetryEventsEnabled), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(TelemetryEventsEnabled), defaultValue: false);
+    set => AppSettings.Value.SetBool(key: nameof(TelemetryEventsEnabled), value: value);
   }
 
   /// <summary>TelemetryLogLevel (as string) configuration value</summary>
@@ -70,7 +70,7 @@ public class Config
     // Stored under the public name "TelemetryLogLevel", so the text and enum properties share one
     // setting key.
     get => AppSettings.Value.GetString(nameof(TelemetryLogLevel), defaultValue: LogLevel.None.ToString());
-    set => AppSettings.Value.SetString(name: nameof(TelemetryLogLevel), value: value);
+    set => AppSettings.Value.SetString(key: nameof(TelemetryLogLevel), value: value);
   }
 
   /// <summary>Gets the UsbDeviceProxyEnabled configuration value (default: true)</summary>
@@ -80,9 +80,9 @@ public class Config
     // disables it; "false", an unset variable or unparsable text leave the stored setting in
     // force.
     get =>
-      AppSettings.Value.GetBool(name: nameof(UsbDeviceProxyEnabled), defaultValue: true) &&
+      AppSettings.Value.GetBool(key: nameof(UsbDeviceProxyEnabled), defaultValue: true) &&
       GetBoolEnvironmentVariable("DISABLE_USB_PROXY") != true;
-    set => AppSettings.Value.SetBool(name: nameof(UsbDeviceProxyEnabled), value: value);
+    set => AppSettings.Value.SetBool(key: nameof(UsbDeviceProxyEnabled), value: value);
   }
 
   /// <summary>
@@ -91,8 +91,8 @@ public class Config
   /// </summary>
   public static bool DiscoverLinkLocalOnly
   {
-    get => AppSettings.Value.GetBool(name: nameof(DiscoverLinkLocalOnly), defaultValue: true);
-    set => AppSettings.Value.SetBool(name: nameof(DiscoverLinkLocalOnly), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(DiscoverLinkLocalOnly), defaultValue: true);
+    set => AppSettings.Value.SetBool(key: nameof(DiscoverLinkLocalOnly), value: value);
   }
 
   /// <summary>
@@ -104,8 +104,8 @@ public class Config
   /// </summary>
   public static bool DiscoverOnUsbToPoeNetworkOnly
   {
-    get => AppSettings.Value.GetBool(name: nameof(DiscoverOnUsbToPoeNetworkOnly), defaultValue: true);
-    set => AppSettings.Value.SetBool(name: nameof(DiscoverOnUsbToPoeNetworkOnly), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(DiscoverOnUsbToPoeNetworkOnly), defaultValue: true);
+    set => AppSettings.Value.SetBool(key: nameof(DiscoverOnUsbToPoeNetworkOnly), value: value);
   }
 
   /// <summary>
@@ -114,8 +114,8 @@ public class Config
   /// </summary>
   public static int DiscoveryProbeIntervalInSeconds
   {
-    get => AppSettings.Value.GetInt(name: nameof(DiscoveryProbeIntervalInSeconds), defaultValue: 5);
-    set => AppSettings.Value.SetInt(name: nameof(DiscoveryProbeIntervalInSeconds), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(DiscoveryProbeIntervalInSeconds), defaultValue: 5);
+    set => AppSettings.Value.SetInt(key: nameof(DiscoveryProbeIntervalInSeconds), value: value);
   }
 
   /// <summary>
@@ -125,8 +125,8 @@ public class Config
   public static int DiscoveryPoeAssociationTimeout
   {
     // 2 * 60 * 1000 = 120000 ms, which is two minutes.
-    get => AppSettings.Value.GetInt(name: nameof(DiscoveryPoeAssociationTimeout), defaultValue: 2 * 60 * 1000);
-    set => AppSettings.Value.SetInt(name: nameof(DiscoveryPoeAssociationTimeout), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(DiscoveryPoeAssociationTimeout), defaultValue: 2 * 60 * 1000);
+    set => AppSettings.Value.SetInt(key: nameof(DiscoveryPoeAssociationTimeout), value: value);
   }
 
   /// <summary>
@@ -135,8 +135,8 @@ public class Config
   /// </summary>
   public static bool AddDummyCameraOnUsbToPoeConnect
   {
-    get => AppSettings.Value.GetBool(name: nameof(AddDummyCameraOnUsbToPoeConnect), defaultValue: true);
-    set => AppSettings.Value.SetBool(name: nameof(AddDummyCameraOnUsbToPoeConnect), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(AddDummyCameraOnUsbToPoeConnect), defaultValue: true);
+    set => AppSettings.Value.SetBool(key: nameof(AddDummyCameraOnUsbToPoeConnect), value: value);
   }
 
   /// <summary>Gets DiscoveryOptions based on other configuration values</summary>
@@ -162,6 +162,13 @@ public class Config
     set => AppSettings.Value.SetInt(nameof(RemoveSoftDeviceOnCamUnavailable), value: value);
   }
 
+  /// <summary>Interval in ms at which PTZ commands for a soft camera are sent; repeats within it are coalesced.</summary>
+  public static int CommandThrottling
+  {
+    get => AppSettings.Value.GetInt(nameof(CommandThrottling), defaultValue: 100);
+    set => AppSettings.Value.SetInt(nameof(CommandThrottling), value: value);
+  }
+
   /// <summary>The days of the week to update.</summary>
   public static ISet<DayOfWeek> SoftwareUpdateDaysOfWeek
   {
@@ -177,30 +184,30 @@ public class Config
   private static string SoftwareUpdateDayOfWeekStrings
   {
     get => AppSettings.Value.GetString(nameof(SoftwareUpdateDaysOfWeek), defaultValue: string.Empty);
-    set => AppSettings.Value.SetString(name: nameof(SoftwareUpdateDaysOfWeek), value: value);
+    set => AppSettings.Value.SetString(key: nameof(SoftwareUpdateDaysOfWeek), value: value);
   }
 
   /// <summary>The hour of day to start update (3 = 3 a.m.)</summary>
   public static int SoftwareUpdateHourOfDay
   {
-    get => AppSettings.Value.GetInt(name: nameof(SoftwareUpdateHourOfDay), defaultValue: 3);
-    set => AppSettings.Value.SetInt(name: nameof(SoftwareUpdateHourOfDay), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(SoftwareUpdateHourOfDay), defaultValue: 3);
+    set => AppSettings.Value.SetInt(key: nameof(SoftwareUpdateHourOfDay), value: value);
   }
 
   /// <summary>Time interval in which update is randomly set to begin (in seconds, 50 minutes)</summary>
   public static int SoftwareUpdateRandomStartSeconds
   {
     // 50 * 60 = 3000 seconds, which is the 50 minute window.
-    get => AppSettings.Value.GetInt(name: nameof(SoftwareUpdateRandomStartSeconds), defaultValue: 50 * 60);
-    set => AppSettings.Value.SetInt(name: nameof(SoftwareUpdateRandomStartSeconds), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(SoftwareUpdateRandomStartSeconds), defaultValue: 50 * 60);
+    set => AppSettings.Value.SetInt(key: nameof(SoftwareUpdateRandomStartSeconds), value: value);
   }
 
   /// <summary>Gets the SoftwareUpdateOnStartup configuration value (default: false)</summary>
   /// <value>Set whether software should be checked or not when service is first started</value>
   public static bool SoftwareUpdateOnStartup
   {
-    get => AppSettings.Value.GetBool(name: nameof(SoftwareUpdateOnStartup), defaultValue: false);
-    set => AppSettings.Value.SetBool(name: nameof(SoftwareUpdateOnStartup), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(SoftwareUpdateOnStartup), defaultValue: false);
+    set => AppSettings.Value.SetBool(key: nameof(SoftwareUpdateOnStartup), value: value);
   }
 
   /// <summary>The channel to upgrade software and firmware from (default value "ga").</summary>
@@ -219,14 +226,14 @@ public class Config
   private static string SoftwareUpdateChannelStrings
   {
     get => AppSettings.Value.GetString(nameof(SoftwareUpdateChannel), defaultValue: "");
-    set => AppSettings.Value.SetString(name: nameof(SoftwareUpdateChannel), value: value);
+    set => AppSettings.Value.SetString(key: nameof(SoftwareUpdateChannel), value: value);
   }
 
   /// <summary>Whether software update should be downloaded from WindowsUpdate (update.exe) or Firmware API.</summary>
   public static bool SoftwareUpdateWuSource
   {
-    get => AppSettings.Value.GetBool(name: nameof(SoftwareUpdateWuSource), defaultValue: true);
-    set => AppSettings.Value.SetBool(name: nameof(SoftwareUpdateWuSource), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(SoftwareUpdateWuSource), defaultValue: true);
+    set => AppSettings.Value.SetBool(key: nameof(SoftwareUpdateWuSource), value: value);
   }
 
   /// <summary>The channel camera device firmware should be updated from.</summary>
@@ -249,14 +256,14 @@ public class Config
   public static bool FeatureUpdateEnabled
   {
     get => AppSettings.Value.GetBool(nameof(FeatureUpdateEnabled), defaultValue: true);
-    set => AppSettings.Value.SetBool(name: nameof(FeatureUpdateEnabled), value: value);
+    set => AppSettings.Value.SetBool(key: nameof(FeatureUpdateEnabled), value: value);
   }
 
   /// <summary>Whether to enable or disable features with toggle properties on camera connect</summary>
   public static bool FeatureToggleOnCameraConnect
   {
     get => AppSettings.Value.GetBool(nameof(FeatureToggleOnCameraConnect), defaultValue: false);
-    set => AppSettings.Value.SetBool(name: nameof(FeatureToggleOnCameraConnect), value: value);
+    set => AppSettings.Value.SetBool(key: nameof(FeatureToggleOnCameraConnect), value: value);
   }
 
   /// <summary>
@@ -276,21 +283,21 @@ public class Config
   private static string FeatureToggleStrings
   {
     get => AppSettings.Value.GetString(nameof(FeatureToggles), defaultValue: string.Empty);
-    set => AppSettings.Value.SetString(name: nameof(FeatureToggles), value: value);
+    set => AppSettings.Value.SetString(key: nameof(FeatureToggles), value: value);
   }
 
   /// <summary>The camera grpc request timeout in milliseconds.</summary>
   public static int CameraGrpcRequestTimeout
   {
-    get => AppSettings.Value.GetInt(name: nameof(CameraGrpcRequestTimeout), defaultValue: 3000);
-    set => AppSettings.Value.SetInt(name: nameof(CameraGrpcRequestTimeout), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(CameraGrpcRequestTimeout), defaultValue: 3000);
+    set => AppSettings.Value.SetInt(key: nameof(CameraGrpcRequestTimeout), value: value);
   }
 
   /// <summary>Time in ms to check if camera is responsive over grpc.</summary>
   public static int CameraHeartbeatInterval
   {
-    get => AppSettings.Value.GetInt(name: nameof(CameraHeartbeatInterval), defaultValue: 10000);
-    set => AppSettings.Value.SetInt(name: nameof(CameraHeartbeatInterval), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(CameraHeartbeatInterval), defaultValue: 10000);
+    set => AppSettings.Value.SetInt(key: nameof(CameraHeartbeatInterval), value: value);
   }
 
   /// <summary>Delay in reestablishing or establishing a new stream</summary>
@@ -298,50 +305,50 @@ public class Config
   {
     // The number passed is the default for GetTimeSpan; the summary gives no unit, and the RTSP
     // defaults below use the same form.
-    get => AppSettings.Value.GetTimeSpan(name: nameof(StreamReconnectDelay), defaultValue: 3000);
-    set => AppSettings.Value.SetTimeSpan(name: nameof(StreamReconnectDelay), value: value);
+    get => AppSettings.Value.GetTimeSpan(key: nameof(StreamReconnectDelay), defaultValue: 3000);
+    set => AppSettings.Value.SetTimeSpan(key: nameof(StreamReconnectDelay), value: value);
   }
 
   /// <summary>Port number used to listen to grpc</summary>
   public static int ServiceGrpcPort
   {
-    get => AppSettings.Value.GetInt(name: nameof(ServiceGrpcPort), defaultValue: 30051);
-    set => AppSettings.Value.SetInt(name: nameof(ServiceGrpcPort), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(ServiceGrpcPort), defaultValue: 30051);
+    set => AppSettings.Value.SetInt(key: nameof(ServiceGrpcPort), value: value);
   }
 
   /// <summary>Rtsp Port number</summary>
   public static int RtspPort
   {
-    get => AppSettings.Value.GetInt(name: nameof(RtspPort), defaultValue: 554);
-    set => AppSettings.Value.SetInt(name: nameof(RtspPort), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(RtspPort), defaultValue: 554);
+    set => AppSettings.Value.SetInt(key: nameof(RtspPort), value: value);
   }
 
   /// <summary>Rtsp connection timeout</summary>
   public static TimeSpan RtspConnectTimeout
   {
-    get => AppSettings.Value.GetTimeSpan(name: nameof(RtspConnectTimeout), defaultValue: 7_000);
-    set => AppSettings.Value.SetTimeSpan(name: nameof(RtspConnectTimeout), value: value);
+    get => AppSettings.Value.GetTimeSpan(key: nameof(RtspConnectTimeout), defaultValue: 7_000);
+    set => AppSettings.Value.SetTimeSpan(key: nameof(RtspConnectTimeout), value: value);
   }
 
   /// <summary>Rtsp frame timeout</summary>
   public static TimeSpan RtspFrameTimeout
   {
-    get => AppSettings.Value.GetTimeSpan(name: nameof(RtspFrameTimeout), defaultValue: 2_000);
-    set => AppSettings.Value.SetTimeSpan(name: nameof(RtspFrameTimeout), value: value);
+    get => AppSettings.Value.GetTimeSpan(key: nameof(RtspFrameTimeout), defaultValue: 2_000);
+    set => AppSettings.Value.SetTimeSpan(key: nameof(RtspFrameTimeout), value: value);
   }
 
   /// <summary>Rtsp cancel timeout</summary>
   public static TimeSpan RtspCancelTimeout
   {
-    get => AppSettings.Value.GetTimeSpan(name: nameof(RtspCancelTimeout), defaultValue: 1_000);
-    set => AppSettings.Value.SetTimeSpan(name: nameof(RtspCancelTimeout), value: value);
+    get => AppSettings.Value.GetTimeSpan(key: nameof(RtspCancelTimeout), defaultValue: 1_000);
+    set => AppSettings.Value.SetTimeSpan(key: nameof(RtspCancelTimeout), value: value);
   }
 
   /// <summary>Rtsp sample rate for calculating speaker volume</summary>
   public static int SpeakerVolumeSampleRate
   {
-    get => AppSettings.Value.GetInt(name: nameof(SpeakerVolumeSampleRate), defaultValue: 12);
-    set => AppSettings.Value.SetInt(name: nameof(SpeakerVolumeSampleRate), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(SpeakerVolumeSampleRate), defaultValue: 12);
+    set => AppSettings.Value.SetInt(key: nameof(SpeakerVolumeSampleRate), value: value);
   }
 
   /// <summary>Number of samples to calculate speaker volume over</summary>
@@ -349,8 +356,8 @@ public class Config
   /// (excluding background noise) though will take longer to get a measurement.</remarks>
   public static int SpeakerVolumeSampleSize
   {
-    get => AppSettings.Value.GetInt(name: nameof(SpeakerVolumeSampleSize), defaultValue: 4);
-    set => AppSettings.Value.SetInt(name: nameof(SpeakerVolumeSampleSize), value: value);
+    get => AppSettings.Value.GetInt(key: nameof(SpeakerVolumeSampleSize), defaultValue: 4);
+    set => AppSettings.Value.SetInt(key: nameof(SpeakerVolumeSampleSize), value: value);
   }
 
   /// <summary>Gets last connected camera device model for given usb to poe serial</summary>
@@ -433,8 +440,8 @@ public class Config
   /// <summary>Gets the UserPTZEnabled configuration value (default: true)</summary>
   public static bool UserPTZEnabled
   {
-    get => AppSettings.Value.GetBool(name: nameof(UserPTZEnabled), defaultValue: true);
-    set => AppSettings.Value.SetBool(name: nameof(UserPTZEnabled), value: value);
+    get => AppSettings.Value.GetBool(key: nameof(UserPTZEnabled), defaultValue: true);
+    set => AppSettings.Value.SetBool(key: nameof(UserPTZEnabled), value: value);
   }
 
 

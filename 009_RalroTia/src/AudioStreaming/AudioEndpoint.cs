@@ -111,14 +111,22 @@ public class AudioEndpoint : IAudioEndpoint
     }
 
     /// <summary>
+    /// Core Audio's device enumerator on Windows; elsewhere the stand-in one of stubs/CoreAudio, found by name.
+    /// </summary>
+    private static IMMDeviceEnumerator CreateDeviceEnumerator() => OperatingSystem.IsWindows()
+        ? (IMMDeviceEnumerator)new MMDeviceEnumerator()
+        : (IMMDeviceEnumerator)Activator.CreateInstance(Type.GetType(StandInDeviceEnumeratorType, throwOnError: true)!)!;
+
+    private const string StandInDeviceEnumeratorType = "CoreAudio.MMDeviceEnumerator, CoreAudio";
+
+    /// <summary>
     /// Asks only for the multimedia render endpoint; on failure returns null, and the getters below
     /// then report 0, false or 0.
     /// </summary>
     private static IMMDevice? GetDefaultAudioEndpoint(
         ILogger<AudioEndpoint> logger)
     {
-        IMMDeviceEnumerator deviceEnumerator =
-            (IMMDeviceEnumerator)new MMDeviceEnumerator();
+        IMMDeviceEnumerator deviceEnumerator = CreateDeviceEnumerator();
 
         // Only default role supported
         Exception? ex = Marshal.GetExceptionForHR(deviceEnumerator.GetDefaultAudioEndpoint(EDataFlow.Render, ERole.Multimedia, out IMMDevice audioEndpoint));
@@ -144,8 +152,7 @@ public class AudioEndpoint : IAudioEndpoint
         Exception? ex;
         List<IMMDevice> result = [];
 
-        IMMDeviceEnumerator deviceEnumerator =
-            (IMMDeviceEnumerator)new MMDeviceEnumerator();
+        IMMDeviceEnumerator deviceEnumerator = CreateDeviceEnumerator();
 
         ex = Marshal.GetExceptionForHR(
             deviceEnumerator.EnumAudioEndpoints(EDataFlow.Render, deviceState, out IMMDeviceCollection audioEndpoints));

@@ -46,16 +46,17 @@ public sealed class SoftCamera : IDisposable
     private SupportedFeatures? _lastSupportedFeatures;
     private DateTime _lastOneHourHeartBeat;
 
-    public SoftCamera(IEventTelemetryHandler tlmHandler, IDevice inputDevice,
+    public SoftCamera(IEventTelemetryHandler tlmHandler, IDevice inputDevice, ISwdCameraDevice videoOutput,
         IVideoStreamer vidStreamer, IAudioStreamer audStreamer, CancellationToken ownerCt)
     {
         _logger = Obrotec.Logging.LogFactory.CreateLogger<SoftCamera>();
         _telemetryHandler = tlmHandler ?? throw new ArgumentNullException(nameof(tlmHandler));
         InputDevice = inputDevice ?? throw new ArgumentNullException(nameof(inputDevice));
+        VideoOutput = videoOutput ?? throw new ArgumentNullException(nameof(videoOutput));
         _videoStreamer = vidStreamer ?? throw new ArgumentNullException(nameof(vidStreamer));
         _audioStreamer = audStreamer ?? throw new ArgumentNullException(nameof(audStreamer));
         _ownerCt = ownerCt;
-        _commandManager = new ThrottleCommandManager(Config.CommandThrottling, _logger);
+        _commandManager = new ThrottleCommandManager(Config.CommandThrottling);
     }
 
     public IDevice InputDevice { get; private set; }

@@ -5,19 +5,19 @@ namespace RalroTia.Models;
 /// <summary>
 /// Information about video frames.
 /// </summary>
-public class VideoFrame(RawFrame rawFrame)
+public class VideoFrame(RawFrame rawFrame, uint width, uint height)
 {
     private readonly RawFrame _rawFrame = rawFrame;
 
     /// <summary>
     /// The width property.
     /// </summary>
-    public uint Width { get; private set; }
+    public uint Width { get; private set; } = width;
 
     /// <summary>
     /// The height property.
     /// </summary>
-    public uint Height { get; private set; }
+    public uint Height { get; private set; } = height;
 
     /// <summary>
     /// Get the frame buffer as a byte array. Please use fast/synchronous APIs.

@@ -56,7 +56,7 @@ namespace RalroTia.Services
                 {
                     // Only an enabled schedule recomputes and stores the next run; disabling
                     // leaves any stored next time as it was.
-                    var nextUpdate = _softwareUpdater.GetNextUpdateTime(setToCurrent: true);
+                    var nextUpdate = _softwareUpdater.GetNextUpdateTime(allowCurrentHour: true);
                     _softwareUpdater.SetNextUpdateTime(nextUpdate);
                     response.Message = $"FW update schedule has been updated. Next update: {nextUpdate:yyyy-MM-dd HH:mm:ss}";
                 }

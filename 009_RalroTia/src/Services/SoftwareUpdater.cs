@@ -883,7 +883,7 @@ namespace RalroTia.Services
             {
                 // Toggles are applied one at a time in flag order. A failed toggle is logged and
                 // the rest still run, but an exception stops the remaining toggles.
-                foreach (CameraFeatureToggle toggle in Config.FeatureToggles.OrderedListOfFlags())
+                foreach (CameraFeatureToggle toggle in Config.OrderedListOfFlags(Config.FeatureToggles))
                 {
                     FramingMode framingMode = toggle.ToFramingValue();
                     Result result = await device.SetFramingMode(framingMode, ct);

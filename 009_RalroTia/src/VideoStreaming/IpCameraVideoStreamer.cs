@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using RalroTia.Config;
 using RalroTia.Logging;
 using RalroTia.Models;
 using RalroTia.Utils;
@@ -11,7 +10,7 @@ using RtspClientSharp.RawFrames.Video;
 using System.Net;
 using RtspClientSharp;
 using Obrotec.Logging;
-using AppConfig = RalroTia.Config.Config;
+using AppConfig = RalroTia.Config;
 
 namespace RalroTia.VideoStreaming
 {
