@@ -41,7 +41,7 @@ builder.Services.AddRateLimiter(o =>
 builder.Services.AddSingleton<IRuntimeVersionProvider, AssemblyRuntimeVersionProvider>();
 
 // Sync app: one service instance behind its interface and as a hosted service.
-builder.Services.AddSingleton(builder.Configuration.GetSection(GarlanixSyncOptions.SectionName).Get<GarlanixSyncOptions>() ?? new GarlanixSyncOptions());
+builder.Services.AddSingleton(sp => sp.GetRequiredService<IConfiguration>().GetSection(GarlanixSyncOptions.SectionName).Get<GarlanixSyncOptions>() ?? new GarlanixSyncOptions());
 builder.Services.AddSingleton<IGarlanixSyncWebSocketFactory, GarlanixSyncWebSocketFactory>();
 builder.Services.AddSingleton<GarlanixSyncLocalService>();
 builder.Services.AddSingleton<IGarlanixSyncLocalService>(sp => sp.GetRequiredService<GarlanixSyncLocalService>());

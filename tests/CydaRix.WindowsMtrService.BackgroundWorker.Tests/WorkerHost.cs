@@ -1,0 +1,91 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using HandshakeSigner;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+
+namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
+
+/// <summary>
+/// The 001 web host as Program.cs builds it, on Kestrel at 127.0.0.1 on a free port, with the
+/// stand-in backend signer's public key in its settings. <see cref="Settings"/> may be changed
+/// by a derived fixture before the first client is made.
+/// </summary>
+public class WorkerHost : WebApplicationFactory<Program>
+{
+    public const string BackendIdentity = "stand-in-backend";
+    public const string AllowedOrigin = "https://portal.test";
+
+    private readonly string _directory = Directory.CreateTempSubdirectory("cydarix-worker-").FullName;
+
+    public WorkerHost()
+    {
+        Signer = BackendSigner.LoadOrCreate(Path.Combine(_directory, "backend-keys"));
+        Settings = new Dictionary<string, string?>
+        {
+            ["Handshake:ExpectedBackendIdentity"] = BackendIdentity,
+            ["Handshake:BackendPublicKeyPath"] = Signer.PublicKeyPath,
+            ["Cors:AllowedOrigins:0"] = AllowedOrigin,
+            ["TeamsConfig:DefaultPath"] = Path.Combine(_directory, "SkypeSettings.xml"),
+            ["GarlanixSync:Enabled"] = "false",
+        };
+        UseKestrel(o => o.Listen(IPAddress.Loopback, 0));
+    }
+
+    public BackendSigner Signer { get; }
+
+    public Dictionary<string, string?> Settings { get; }
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        foreach (var (key, value) in Settings)
+        {
+            builder.UseSetting(key, value);
+        }
+    }
+
+    /// <summary>A handshake signed by the stand-in backend, valid for two minutes from now.</summary>
+    public SignedHandshake SignNow() =>
+        Signer.Sign(BackendIdentity, DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddMinutes(2), Guid.NewGuid().ToString("N"));
+
+    public static async Task<(HttpStatusCode status, JsonElement body)> PostHandshakeAsync(HttpClient client, SignedHandshake handshake, string? origin = null)
+    {
+        using var request = new HttpRequestMessage(HttpMethod.Post, "/api/Handshake/verify") { Content = JsonContent.Create(handshake) };
+        if (origin != null)
+        {
+            request.Headers.Add("Origin", origin);
+        }
+
+        using var response = await client.SendAsync(request);
+        return (response.StatusCode, await response.Content.ReadFromJsonAsync<JsonElement>());
+    }
+
+    /// <summary>A client carrying a bearer token from a fresh handshake.</summary>
+    public async Task<HttpClient> CreateAuthorizedClientAsync()
+    {
+        var client = CreateClient();
+        var (status, body) = await PostHandshakeAsync(client, SignNow());
+        if (status != HttpStatusCode.OK)
+        {
+            throw new InvalidOperationException($"Handshake failed: {status} {body}");
+        }
+
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", body.GetProperty("token").GetString());
+        return client;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing)
+        {
+            Signer.Dispose();
+            if (Directory.Exists(_directory))
+            {
+                Directory.Delete(_directory, recursive: true);
+            }
+        }
+    }
+}
