@@ -50,8 +50,7 @@ public sealed class ObrotecService : IObrotecService, IHostedService, IDisposabl
         {
             try
             {
-                // With -1 the monitoring runs until the token is cancelled.
-                await _sdk.StartMonitoring(-1, _monitoringCts.Token).ConfigureAwait(false);
+                await _sdk.StartMonitoring(_monitoringCts.Token).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {
