@@ -116,9 +116,9 @@ namespace RalroTia
                             option.HeartbeatInterval = Config.CameraHeartbeatInterval;
                             option.GrpcRequestTimeout = Config.CameraGrpcRequestTimeout;
                         });
-                        // USB monitoring is restricted to UsbOnly client mode; IP devices are
-                        // found by the IP monitor configured above.
-                        c.UseUsbDeviceMonitor(b => b.ClientMode = UsbClientMode.UsbOnly);
+                        // USB monitoring is restricted to Native client mode (this process opens
+                        // the USB devices); IP devices are found by the IP monitor configured above.
+                        c.UseUsbDeviceMonitor(b => b.ClientMode = UsbClientMode.Native);
                     });
 
                     services.AddSingleton<IDeviceConnectivityMonitor, DeviceConnectivityMonitor>();
