@@ -326,8 +326,22 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
         return Task.FromResult(reply);
     }
 
-    // Firmware upgrade over IP: the image is a cpio archive whose version entry names the new version, which runs
-    // after the next reboot.
+    // Firmware upgrade over IP (the order of 016 IpUpgrader): VerifyIntegrity announces the MD5 of the image,
+    // UpgradeImage uploads it (a cpio archive whose version entry names the new version), Reset boots it unverified,
+    // UpgradeVerify uploads the same image again to commit it.
+
+    public override Task<DeviceStatus> VerifyIntegrity(VerificationRequest request, ServerCallContext context)
+    {
+        if (request.Format != VerificationFormat.Md5Sum) return Failed($"Verification format {request.Format} not supported.");
+        if (request.Data.Length != 16) return Failed("An MD5 checksum has 16 bytes.");
+        lock (state.Sync)
+        {
+            if (state.UploadedImage != null && !MD5.HashData(state.UploadedImage).SequenceEqual(request.Data.ToByteArray()))
+                return Failed("Firmware image checksum mismatch.");
+            state.ExpectedImageMd5 = request.Data.ToByteArray();
+        }
+        return Ok();
+    }
 
     public override Task<DeviceStatus> UpgradeImage(IAsyncStreamReader<Chunk> requestStream, ServerCallContext context) =>
         ReceiveImage(requestStream, context);
@@ -339,13 +353,12 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
     {
         var image = await ReadAll(requestStream, context);
         var version = FirmwareImages.CpioVersion(image);
-        if (version == null)
-        {
-            state.Log($"upgrade image of {image.Length} bytes refused: no version entry");
-            return new DeviceStatus { Code = StatusCode.Failed, Message = "Invalid firmware image: no version entry." };
-        }
         lock (state.Sync)
         {
+            if (state.ExpectedImageMd5 != null && !MD5.HashData(image).SequenceEqual(state.ExpectedImageMd5))
+                return new DeviceStatus { Code = StatusCode.Failed, Message = "Firmware image checksum mismatch." };
+            if (version == null)
+                return new DeviceStatus { Code = StatusCode.Failed, Message = "Invalid firmware image: no version entry." };
             state.UploadedImage = image;
             state.PendingFirmwareVersion = version;
         }
@@ -355,32 +368,16 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
 
     public override async Task<DeviceStatus> UpgradeVerify(IAsyncStreamReader<Chunk> requestStream, ServerCallContext context)
     {
-        var signature = await ReadAll(requestStream, context);
+        var image = await ReadAll(requestStream, context);
         lock (state.Sync)
         {
-            if (state.UploadedImage == null)
-                return new DeviceStatus { Code = StatusCode.Failed, Message = "No firmware image uploaded." };
-            state.UploadedSignature = signature;
+            if (state.UnverifiedImageMd5 == null)
+                return new DeviceStatus { Code = StatusCode.Failed, Message = "No unverified firmware to commit." };
+            if (!MD5.HashData(image).SequenceEqual(state.UnverifiedImageMd5))
+                return new DeviceStatus { Code = StatusCode.Failed, Message = "Image differs from the running firmware." };
+            state.CommitFirmware();
         }
         return new DeviceStatus { Code = StatusCode.Ok, Message = "" };
-    }
-
-    public override Task<DeviceStatus> VerifyIntegrity(VerificationRequest request, ServerCallContext context)
-    {
-        byte[]? image;
-        lock (state.Sync) image = state.UploadedImage;
-        if (image == null) return Failed("No firmware image uploaded.");
-        if (request.Format != VerificationFormat.Md5Sum) return Failed($"Verification format {request.Format} not supported.");
-        var md5 = MD5.HashData(image);
-        var given = request.Data.ToByteArray();
-        // The checksum may come as the 16 bytes or as their hex text.
-        var matches = given.SequenceEqual(md5) || Encoding.ASCII.GetString(given).Trim().Equals(Convert.ToHexString(md5), StringComparison.OrdinalIgnoreCase);
-        if (!matches)
-        {
-            lock (state.Sync) state.PendingFirmwareVersion = null;
-            return Failed("Firmware image checksum mismatch.");
-        }
-        return Ok();
     }
 
     private static async Task<byte[]> ReadAll(IAsyncStreamReader<Chunk> requestStream, ServerCallContext context)

@@ -66,7 +66,10 @@ public sealed class CameraState
     /// <summary>Version of an accepted upgrade, running from the next boot.</summary>
     public string? PendingFirmwareVersion { get; set; }
     public byte[]? UploadedImage { get; set; }
-    public byte[]? UploadedSignature { get; set; }
+    /// <summary>MD5 the host announced (VerifyIntegrity) for the image it is about to upload.</summary>
+    public byte[]? ExpectedImageMd5 { get; set; }
+    /// <summary>MD5 of the image running unverified since the last boot, until the host commits it (UpgradeVerify).</summary>
+    public byte[]? UnverifiedImageMd5 { get; set; }
     /// <summary>Files written with hcp/write, by name.</summary>
     public Dictionary<string, byte[]> HcpFiles { get; } = new();
 
@@ -104,14 +107,16 @@ public sealed class CameraState
     {
         lock (Sync)
         {
+            UnverifiedImageMd5 = null;
             if (PendingFirmwareVersion != null)
             {
-                ErrorLog.Add($"{DateTime.UtcNow:o} firmware {FirmwareVersion} -> {PendingFirmwareVersion}");
+                ErrorLog.Add($"{DateTime.UtcNow:o} firmware {FirmwareVersion} -> {PendingFirmwareVersion} (unverified)");
                 FirmwareVersion = PendingFirmwareVersion;
                 PendingFirmwareVersion = null;
-                VersionState = VersionState.Verified;
+                VersionState = VersionState.Unverified;
+                UnverifiedImageMd5 = System.Security.Cryptography.MD5.HashData(UploadedImage ?? []);
             }
-            UploadedImage = UploadedSignature = null;
+            UploadedImage = ExpectedImageMd5 = null;
             HcpFiles.Clear();
             (Pan, Tilt, Zoom) = PersistedPtz ?? (0, 0, ZoomMin);
             (Brightness, Saturation) = PersistedImage ?? (ImageDefault, ImageDefault);
@@ -128,6 +133,17 @@ public sealed class CameraState
             ErrorLog.Add($"{DateTime.UtcNow:o} firmware {FirmwareVersion} -> {version}");
             FirmwareVersion = version;
             VersionState = VersionState.Verified;
+        }
+    }
+
+    /// <summary>The running (unverified) firmware becomes verified.</summary>
+    public void CommitFirmware()
+    {
+        lock (Sync)
+        {
+            VersionState = VersionState.Verified;
+            UnverifiedImageMd5 = null;
+            ErrorLog.Add($"{DateTime.UtcNow:o} firmware {FirmwareVersion} committed");
         }
     }
 

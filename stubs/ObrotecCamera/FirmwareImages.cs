@@ -48,7 +48,7 @@ public static class FirmwareImages
             var name = Encoding.ASCII.GetString(image, offset + 110, Math.Max(0, nameSize - 1));
             var dataStart = Align4(offset + 110 + nameSize);
             if (name == "TRAILER!!!" || dataStart + fileSize > image.Length) break;
-            if (Path.GetFileName(name).Equals("version", StringComparison.OrdinalIgnoreCase))
+            if (Path.GetFileName(name) == "version")
                 return Encoding.UTF8.GetString(image, dataStart, fileSize).Trim();
             offset = Align4(dataStart + fileSize);
         }

@@ -1,0 +1,113 @@
+using System.Net;
+using Obrotec.Device.Client.Grpc;
+using Obrotec.Device.Client.Usb.LibUsb;
+using Obrotec.Device.Client.Usb.Monitoring;
+using Obrotec.Device.Discovery.IP;
+using Obrotec.Device.Discovery.Usb.LibUsb;
+using Obrotec.Device.Model;
+using Obrotec.Sdk.Heartbeat;
+using Obrotec.Sdk.Models;
+using ObrotecCamera;
+using UsbDotNet;
+
+namespace Obrotec.Sdk.Devices.Tests;
+
+/// <summary>
+/// One SDK (it is process-single) with its IP monitor (WS-Discovery probing the IP camera's loopback address, gRPC on
+/// 50051 there) and its native USB monitor (UsbDotNet's bus in this process), and the stand-in cameras they find:
+/// an L1 over IP, an IQ over USB (HLink) and a Crew over USB (HLink plus the gRPC tunnel).
+/// </summary>
+public sealed class SdkFixture : IAsyncLifetime
+{
+    public static readonly TimeSpan Bound = TimeSpan.FromSeconds(30);
+    public static readonly IPAddress IpCameraAddress = IPAddress.Parse("127.0.12.2");
+
+    public StandInCamera IpCamera { get; } = new(new CameraOptions
+    {
+        Model = DeviceModel.L1, Serial = "FTIP0001", Address = IpCameraAddress, WsDiscoveryAddress = IpCameraAddress,
+        GrpcPort = 50051, RtspPort = -1, RebootTime = TimeSpan.FromMilliseconds(300),
+    });
+
+    public StandInCamera IqCamera { get; } = new(new CameraOptions
+    {
+        Model = DeviceModel.IQ, Serial = "IQUSB0001", FirmwareVersion = "1.6.2", Address = null, UsbInProcess = true,
+        RebootTime = TimeSpan.FromMilliseconds(300),
+    });
+
+    public StandInCamera CrewCamera { get; } = new(new CameraOptions
+    {
+        Model = DeviceModel.Crew, Serial = "CRUSB0001", Address = null, UsbInProcess = true,
+    });
+
+    public Sdk Sdk { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        Environment.SetEnvironmentVariable(WsDiscovery.PROBE_ADDRESS_VARIABLE, IpCameraAddress.ToString());
+        await IpCamera.StartAsync();
+        await IqCamera.StartAsync();
+        await CrewCamera.StartAsync();
+
+        var ipMonitor = new IpDeviceMonitor(new IpDeviceMonitorOptions { ProbeIntervalSeconds = 1, HeartbeatInterval = 1000 },
+            new WsDiscovery(), new GrpcClientFactory(), new DeviceHeartbeat());
+        var usb = new Usb();
+        var usbDiscovery = new LibUsbDiscovery(usb);
+        var usbMonitor = new UsbDeviceMonitor(usbDiscovery, new CameraUsbClientMonitor(usbDiscovery, new LibUsbCameraClientFactory(usb)));
+        Sdk = new Sdk([ipMonitor, usbMonitor]);
+        await Sdk.StartMonitoring(CancellationToken.None);
+    }
+
+    /// <summary>The device with this serial as the SDK hands it out, once a monitor has found it.</summary>
+    public async Task<T> Device<T>(string serial) where T : IDevice
+    {
+        using var timeout = new CancellationTokenSource(Bound);
+        while (true)
+        {
+            if (Sdk.GetMonitoredDevices().Values.FirstOrDefault(d => d.Serial == serial) is T device) return device;
+            await Task.Delay(100, timeout.Token);
+        }
+    }
+
+    /// <summary>Waits for the next DeviceConnected (or DeviceDisconnected) event of the device with this serial.</summary>
+    public Task<IDevice> NextEvent(string serial, bool connected)
+    {
+        var seen = new TaskCompletionSource<IDevice>(TaskCreationOptions.RunContinuationsAsynchronously);
+        EventHandler<DeviceConnectionChangeEventArgs> handler = (_, e) =>
+        {
+            if (e.Device.Serial == serial) seen.TrySetResult(e.Device);
+        };
+        if (connected) Sdk.DeviceConnected += handler;
+        else Sdk.DeviceDisconnected += handler;
+        return seen.Task.WaitAsync(Bound).ContinueWith(t =>
+        {
+            if (connected) Sdk.DeviceConnected -= handler;
+            else Sdk.DeviceDisconnected -= handler;
+            return t;
+        }).Unwrap();
+    }
+
+    public async Task DisposeAsync()
+    {
+        Sdk.Dispose();
+        await IpCamera.DisposeAsync();
+        await IqCamera.DisposeAsync();
+        await CrewCamera.DisposeAsync();
+    }
+}
+
+[CollectionDefinition(Name)]
+public sealed class SdkCollection : ICollectionFixture<SdkFixture>
+{
+    public const string Name = "SDK with stand-in cameras";
+}
+
+internal static class ResultAssert
+{
+    public static void Success(Result result) => Assert.True(result.IsSuccess, result.ToString());
+
+    public static T Success<T>(Result<T> result)
+    {
+        Assert.True(result.IsSuccess, result.ToString());
+        return result.Value!;
+    }
+}
