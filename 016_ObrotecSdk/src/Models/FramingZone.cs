@@ -3,7 +3,7 @@ namespace Obrotec.Sdk.Models;
 /// <summary>
 /// The framed zone in front of the camera: its depth and how far it reaches left and right.
 /// </summary>
-public record FramingZone
+public record struct FramingZone
 {
     public double Depth { get; init; }
     public double Left { get; init; }
