@@ -144,13 +144,13 @@ public class Config
   {
     get
     {
-      // Either link-local restriction adds the IPv4 link-local filter. Broadcast reception and
-      // unicast probing of the local subnet are always included.
+      // Either link-local restriction adds the IPv4 link-local filter (006 always receives
+      // broadcasts and probes the local subnet, so those have no option there).
       DiscoveryOptions discoverFilter = DiscoverLinkLocalOnly || DiscoverOnUsbToPoeNetworkOnly
-        ? DiscoveryOptions.IPv4LinkLocal
+        ? DiscoveryOptions.IPv4 | DiscoveryOptions.LinkLocalOnly
         : DiscoveryOptions.None;
 
-      return DiscoveryOptions.ReceiveBroadcasts | DiscoveryOptions.UnicastProbeLocalSubnet | discoverFilter;
+      return discoverFilter;
     }
   }
 
@@ -244,11 +244,11 @@ public class Config
     get => SoftwareUpdateChannel switch
     {
       SoftwareUpdateChannel.Beta => FirmwareChannel.Beta,
-      SoftwareUpdateChannel.RC => FirmwareChannel.RC,
+      SoftwareUpdateChannel.RC => FirmwareChannel.Rc,
       SoftwareUpdateChannel.Stable => FirmwareChannel.Stable,
       SoftwareUpdateChannel.GA => FirmwareChannel.GA,
       SoftwareUpdateChannel.Partner => FirmwareChannel.Partner,
-      SoftwareUpdateChannel.None => FirmwareChannel.Unknown
+      SoftwareUpdateChannel.None => throw new InvalidOperationException("Software update channel None has no firmware channel.")
     };
   }
 
@@ -378,8 +378,8 @@ public class Config
       $"LastCameraModel@PoE_{usbToPoeSerial.ReplaceWhitespace()}",
       defaultValue: string.Empty);
 
-    // Parsing here is case sensitive, and empty or unknown text gives DeviceModel.None.
-    return Enum.TryParse(typeString, out DeviceModel type) ? type : DeviceModel.None;
+    // Parsing here is case sensitive, and empty or unknown text gives DeviceModel.Unknown.
+    return Enum.TryParse(typeString, out DeviceModel type) ? type : DeviceModel.Unknown;
   }
 
   /// <summary>Sets last connected camera device model for given usb to poe serial</summary>
@@ -396,7 +396,7 @@ public class Config
     if (value != GetLastCameraModel(usbToPoeSerial))
     {
       // None is stored as an empty string, which GetLastCameraModel reads back as None.
-      string typeString = value == DeviceModel.None ? string.Empty : value.ToString();
+      string typeString = value == DeviceModel.Unknown ? string.Empty : value.ToString();
       AppSettings.Value.SetString(
         $"LastCameraModel@PoE_{usbToPoeSerial.ReplaceWhitespace()}",
         typeString);

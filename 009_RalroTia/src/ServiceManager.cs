@@ -210,7 +210,7 @@ namespace RalroTia
         private void Sdk_DeviceConnected(object sender, DeviceConnectionChangeEventArgs args)
         {
             // Devices from other manufacturers are ignored for both connect and disconnect.
-            if (args.Device.Manufacturer != Manufacturer.OBROTEC)
+            if (args.Device.Manufacturer != Manufacturer.Obrotec)
                 return;
 
             LogCameraConnectedInformation(args.Device);
@@ -237,7 +237,7 @@ namespace RalroTia
 
         private void Sdk_DeviceDisconnected(object sender, DeviceConnectionChangeEventArgs args)
         {
-            if (args.Device.Manufacturer != Manufacturer.OBROTEC)
+            if (args.Device.Manufacturer != Manufacturer.Obrotec)
                 return;
 
             _logger.LogInformation("Obrotec {DeviceModel} device disconnected (ID={DeviceId}, SN={SerialNumber}).",

@@ -124,7 +124,7 @@ internal sealed class CameraManager : ICameraManager, IDisposable
             ipCamera.Device.SoftDeviceHardwareId(),
             ipCamera.Device.SoftDeviceName(),
             framingModeResult.IsSuccess &&
-            framingModeResult.Value != Obrotec.Sdk.Models.FramingMode.Off,
+            framingModeResult.Value != Obrotec.Sdk.Models.FramingMode.Manual,
             panResult.IsSuccess
                 ? panResult.Value.ToSwdPan(supportedFeatures)
                 : SwdCamera.Models.SwdPan.Default,
@@ -245,7 +245,7 @@ internal sealed class CameraManager : ICameraManager, IDisposable
         if (_softCameras.IsEmpty && Config.AddDummyCameraOnUsbToPoeConnect)
         {
             // The serial is trimmed for the id but passed untrimmed to the dummy device.
-            var deviceId = DeviceConstant.GetDeviceId(Manufacturer.Movecam, cameraInfo.Model, cameraInfo.Serial.Trim(), null, null);
+            var deviceId = DeviceConstant.GetDeviceId(Manufacturer.Obrotec, cameraInfo.Model, cameraInfo.Serial.Trim(), null, null);
             var dummyCamera = IpDummyCamera.Create(deviceId, cameraInfo.Model, cameraInfo.Serial);
             _logger.LogInformation("Adding dummy SoftCamera({DeviceId}) for early bring-up.", deviceId);
             AddSoftCamera(dummyCamera, ownerCt);

@@ -9,11 +9,9 @@ using RalroTia.Telemetry;
 using RalroTia.VideoStreaming;
 using Obrotec.Sdk;
 using Obrotec.Sdk.CameraControl;
-using Obrotec.Sdk.Core;
 using Obrotec.Sdk.FeatureControl;
 using Obrotec.Sdk.FramingModeCore;
 using Obrotec.Sdk.Models;
-using Obrotec.Sdk.PowerModes;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Net;
@@ -146,7 +144,7 @@ public sealed class SoftCamera : IDisposable
     {
         var framingResult = InputDevice.GetFramingModeSync(_logger, _ownerCt);
         // Auto zoom is on for every framing mode except Off.
-        if (framingResult.IsSuccess) VideoOutput.SetAutoZoom(framingResult.Value != _FramingMode.Off);
+        if (framingResult.IsSuccess) VideoOutput.SetAutoZoom(framingResult.Value != _FramingMode.Manual);
         var supportedFeatures = InputDevice.GetSupportedFeaturesSync(_logger, _ownerCt);
         var panResult = InputDevice.GetPanSync(_logger, _ownerCt);
         if (panResult.IsSuccess)
@@ -191,7 +189,7 @@ public sealed class SoftCamera : IDisposable
             }
             // Falls back to UpperBody when no auto framing mode has been seen yet. The framing
             // mode is only computed and logged here; nothing is sent to the camera.
-            _FramingMode value = autoZoom ? (_lastAzFramingValue ?? _FramingMode.UpperBody) : _FramingMode.Off;
+            _FramingMode value = autoZoom ? (_lastAzFramingValue ?? _FramingMode.GeniusFraming) : _FramingMode.Manual;
             _logger.LogDebug("SoftCamera({DeviceId}) set AutoZoom={AutoZoomEnabled} request ignored. Not setting framing mode '{FramingMode}'.",
                 Id, autoZoom, value);  
         }
@@ -233,7 +231,7 @@ public sealed class SoftCamera : IDisposable
             Id, function, value);
             return null;
         }
-        if (_lastFramingValue != _FramingMode.Off)
+        if (_lastFramingValue != _FramingMode.Manual)
         {
             _logger.LogDebug("SoftCamera({DeviceId}) {Funtion} {Value} request ignored. Camera framing mode is '{FramingMode}'.",
             Id, function, value, _lastFramingValue);
@@ -349,7 +347,7 @@ public sealed class SoftCamera : IDisposable
                     return;
                 }
                 _lastSupportedFeatures = supportedFeaturesResult.Value;
-                var isFramingEnabled = framingResult.Value != _FramingMode.Off;
+                var isFramingEnabled = framingResult.Value != _FramingMode.Manual;
                 // With auto framing on, or without PTZ support, the driver shows auto zoom;
                 // otherwise the camera's current zoom is mirrored with auto zoom off.
                 if (isFramingEnabled || _lastSupportedFeatures.Ptz == null)

@@ -6,7 +6,6 @@ using RalroTia.Models.Notification;
 using RalroTia.Telemetry;
 using Obrotec.Sdk;
 using Obrotec.Sdk.CameraControl;
-using Obrotec.Sdk.Core;
 using Obrotec.Sdk.FramingModeCore;
 using Obrotec.Sdk.Models;
 using Microsoft.Extensions.Logging;

@@ -7,17 +7,17 @@ namespace RalroTia.Extensions
 	public static class CameraFeatureToggleExtension
 	{
         /// <summary>
-        /// Both Off toggles map to the same FramingMode.Off, so the mode alone cannot tell which
+        /// Both Off toggles map to the same FramingMode.Manual, so the mode alone cannot tell which
         /// feature was switched off; unknown toggles throw NotImplementedException.
         /// </summary>
-        public static Sdk.Models.FramingMode ToFramingValue(this CameraFeatureToggle featureToggle)
+        public static FramingMode ToFramingValue(this CameraFeatureToggle featureToggle)
         {
             return featureToggle switch
             {
-                CameraFeatureToggle.GeniusFramingOff => Sdk.Models.FramingMode.Off,
-                CameraFeatureToggle.GeniusFramingOn => Sdk.Models.FramingMode.GeniusFramingMode,
-                CameraFeatureToggle.DirectorOff => Sdk.Models.FramingMode.Off,
-                CameraFeatureToggle.DirectorOn => Sdk.Models.FramingMode.DirectorFramingMode,
+                CameraFeatureToggle.GeniusFramingOff => FramingMode.Manual,
+                CameraFeatureToggle.GeniusFramingOn => FramingMode.GeniusFraming,
+                CameraFeatureToggle.DirectorOff => FramingMode.Manual,
+                CameraFeatureToggle.DirectorOn => FramingMode.Director,
                 _ => throw new NotImplementedException($"{nameof(CameraFeatureToggle)}.{featureToggle} not supported.")
             };
         }

@@ -193,8 +193,8 @@ public static class ServiceConfigExtensions {
             LevelMax = log4net.Core.Level.Fatal
         });
 
-        // The processId, threadId and asyncId properties are filled per call by
-        // Log4NetLogLevelTranslator; a property that is not set prints as empty.
+        // The processId, threadId and asyncId properties are not set (Log4NetLogLevelTranslator has
+        // no hook in provider 3.x); a property that is not set prints as empty.
         var patternLayout = new PatternLayout {
             ConversionPattern = "%date [%5.5property{processId}][%4.4property{threadId}] %-5level %-80.80type %30.30property{asyncId}   %message%newline"
         };
@@ -214,7 +214,8 @@ public static class ServiceConfigExtensions {
         // Configure Microsoft.Extensions.Logging to use log4net
         var log4NetOptions = new Microsoft.Extensions.Logging.Log4NetProviderOptions {
             ExternalConfigurationSetup = true,
-            LogLevelTranslator = new Log4NetLogLevelTranslator()
+            // Provider 3.x has no level translator: Critical is the one level it maps otherwise (to Fatal).
+            OverrideCriticalLevelWith = "Critical"
         };
 
         builder.AddLog4Net(log4NetOptions);
@@ -224,9 +225,10 @@ public static class ServiceConfigExtensions {
 
     /// <summary>
     /// Besides mapping levels, stamps the calling thread's context properties for the pattern
-    /// layout, since this runs on the logging thread for every message.
+    /// layout. Provider 3.x has no translator hook, so nothing calls it and the properties print
+    /// empty.
     /// </summary>
-    public class Log4NetLogLevelTranslator : Microsoft.Extensions.Logging.ILog4NetLogLevelTranslator {
+    public class Log4NetLogLevelTranslator {
         public log4net.Core.Level TranslateLogLevel(
             LogLevel logLevel,
             Microsoft.Extensions.Logging.Log4NetProviderOptions options

@@ -12,10 +12,10 @@ public static class StatusCodeExtension
 		status switch
 		{
 			StatusCode.Success => DriverStatus.OK,
-			StatusCode.NotImplemented => DriverStatus.NotImplemented,
+			StatusCode.NotSupported => DriverStatus.NotImplemented,
 			StatusCode.Timeout => DriverStatus.Timeout,
-			StatusCode.Busy => DriverStatus.Error,
-			StatusCode.Error => DriverStatus.Error,
+			StatusCode.Unavailable => DriverStatus.Error,
+			StatusCode.InternalError => DriverStatus.Error,
 			_ => DriverStatus.Error
 		};
 }

@@ -204,7 +204,7 @@ internal class DeviceConnectivityMonitor : IDeviceConnectivityMonitor, IDisposab
                     QueueEvent(() => ObrotecFirstConnected?.Invoke(this, EventArgs.Empty));
                 }
                 // Raise event for first Obrotec device defined as an IP-source device to connect (Onyx, Nova, Panorama, etc.)
-                if (device.Model == DeviceModel.ObrotecUsbPoEDraco7 && IpDeviceCount == 1)
+                if (device.Model == DeviceModel.UsbToPoE && IpDeviceCount == 1)
                 {
                     _logger.LogDebug("Raising ObrotecFirstIpConnected event for {DeviceId}.", device.Id);
                     QueueEvent(() => ObrotecFirstIpConnected?.Invoke(this, EventArgs.Empty));
@@ -212,7 +212,7 @@ internal class DeviceConnectivityMonitor : IDeviceConnectivityMonitor, IDisposab
                 // Additionally, we want to track USB-to-POE connections to help with association
                 // of IP camera connections that subsequently arrive later, and that we should set
                 // upon startup while the side-channel for such info is not yet available.
-                if (device.Model == DeviceModel.ObrotecUsbPoEDraco7)
+                if (device.Model == DeviceModel.UsbToPoE)
                 {
                     // Remember this adapter so we don't repeatedly associate the same one for new camera connections
                     _lastConnectedUsbToPoe = ConnectedUsbToPoe.Create(serial);
@@ -264,7 +264,7 @@ internal class DeviceConnectivityMonitor : IDeviceConnectivityMonitor, IDisposab
             return false;
         }
 
-        manufacturer = Manufacturer.ObrotecIQ;
+        manufacturer = Manufacturer.Obrotec;
         return true;
     }
 
@@ -316,7 +316,7 @@ internal class DeviceConnectivityMonitor : IDeviceConnectivityMonitor, IDisposab
                     QueueEvent(() => ObrotecFirstConnected?.Invoke(this, EventArgs.Empty));
                 }
                 // Raise event for first Obrotec device defined as an IP-source device to connect (Onyx, Nova, Panorama, etc.)
-                if (device.Connection == ConnectionType.TcpIp && IpDeviceCount == 1)
+                if (device.Connection == ConnectionType.IP && IpDeviceCount == 1)
                 {
                     _logger.LogDebug("Raising ObrotecFirstIpConnected event for {DeviceId}.", device.Id);
                     QueueEvent(() => ObrotecFirstIpConnected?.Invoke(this, EventArgs.Empty));
@@ -362,7 +362,7 @@ internal class DeviceConnectivityMonitor : IDeviceConnectivityMonitor, IDisposab
                 // checked.
                 if (!_connectedUsbDevices.Remove(descriptor.DeviceKey, out removedDevice)) return;
                 // Raise event for last IP-connected Obrotec device to disconnect (Onyx, Nova, Panorama, etc.)
-                if (removedDevice.Model == DeviceModel.ObrotecUsbPoEDraco7 && IpDeviceCount == 0)
+                if (removedDevice.Model == DeviceModel.UsbToPoE && IpDeviceCount == 0)
                 {
                     _logger.LogDebug("Raising ObrotecLastIpDisconnected event for {DeviceId}.", removedDevice.Id);
                     QueueEvent(() => ObrotecLastIpDisconnected?.Invoke(this, EventArgs.Empty));
@@ -393,7 +393,7 @@ internal class DeviceConnectivityMonitor : IDeviceConnectivityMonitor, IDisposab
                 // excludes this device when it is tested against 0.
                 if (!_connectedSdkDevices.Remove(args.Device.Id, out var removedDevice)) return;
                 // Raise event for last IP-connected Obrotec device to disconnect (Onyx, Nova, Panorama, etc.)
-                if (removedDevice.Connection == ConnectionType.TcpIp && IpDeviceCount == 0)
+                if (removedDevice.Connection == ConnectionType.IP && IpDeviceCount == 0)
                 {
                     _logger.LogDebug("Raising ObrotecLastIpDisconnected event for {DeviceId}.", args.Device.Id);
                     QueueEvent(() => ObrotecLastIpDisconnected?.Invoke(this, EventArgs.Empty));
@@ -501,6 +501,6 @@ internal class DeviceConnectivityMonitor : IDeviceConnectivityMonitor, IDisposab
     /// <summary>
     /// The count of the current number of IP-connected Obrotec devices.
     /// </summary>
-    private int IpDeviceCount => _connectedUsbDevices.Count(d => d.Value.Model == DeviceModel.ObrotecUsbPoEDraco7)
-        + _connectedSdkDevices.Count(d => d.Value.Connection == ConnectionType.TcpIp);
+    private int IpDeviceCount => _connectedUsbDevices.Count(d => d.Value.Model == DeviceModel.UsbToPoE)
+        + _connectedSdkDevices.Count(d => d.Value.Connection == ConnectionType.IP);
 }

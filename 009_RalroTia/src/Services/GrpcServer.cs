@@ -60,14 +60,14 @@ namespace RalroTia.Services
                     _softwareUpdater.SetNextUpdateTime(nextUpdate);
                     response.Message = $"FW update schedule has been updated. Next update: {nextUpdate:yyyy-MM-dd HH:mm:ss}";
                 }
-                response.Code = FwUpdateScheduleStatusCodes.Ok;
+                response.Code = FwUpdateScheduleStatusCodes.Success;
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex, "gRPC: SetFwUpdateSchedule failed.");
                 // Failures go back to the caller as an Error code with the exception text rather
                 // than as a gRPC fault.
-                response.Code = FwUpdateScheduleStatusCodes.Error;
+                response.Code = FwUpdateScheduleStatusCodes.Failed;
                 response.Message = ex.Message;
             }
 
@@ -133,7 +133,7 @@ namespace RalroTia.Services
             var response = new TelemetryStatus
             {
                 EventsEnabled = Config.TelemetryEventsEnabled,
-                LogLevel = Enum.Parse<Proto.V1.LogLevel>(Config.TelemetryLogLevel.ToString(), true),
+                LogLevel = System.Enum.Parse<Proto.V1.LogLevel>(Config.TelemetryLogLevel.ToString(), true),
             };
 
             _logger.LogDebug("gRPC: GetTelemetryStatus({EventsEnabled}, '{LogLevel}')", response.EventsEnabled, Config.TelemetryLogLevel);
@@ -160,7 +160,7 @@ namespace RalroTia.Services
                 {
                     // The level is mapped by name and ignores case; a name with no match throws
                     // and is only logged, and the caller still gets Empty.
-                    SetLogLevel(Enum.Parse<Microsoft.Extensions.Logging.LogLevel>(request.LogLevel.ToString(), true));
+                    SetLogLevel(System.Enum.Parse<Microsoft.Extensions.Logging.LogLevel>(request.LogLevel.ToString(), true));
                 }
             }
             catch (Exception ex)

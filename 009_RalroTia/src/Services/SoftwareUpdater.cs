@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using RalroTia.Cameras;
-using RalroTia.Data;
 using RalroTia.Extensions;
 using RalroTia.Logging;
 using RalroTia.Models;
@@ -327,8 +326,9 @@ namespace RalroTia.Services
                 string.Join(", ", updateCandidates.Select(c => c.Id)));
 
             var caClient = new CaClient(
+                null,
                 "https://public-ca.vendor.example/",
-                "https://certificateauthority-api.vendor.example/");
+                ["https://certificateauthority-api.vendor.example/"]);
 
             foreach (IDevice candidate in updateCandidates)
             {
@@ -473,7 +473,7 @@ namespace RalroTia.Services
             ILogger<SoftwareUpdater> logger = LogFactory.CreateLogger<SoftwareUpdater>();
             // Without a known vendor and a nonzero PID, no pattern can be built. The null result
             // makes the caller skip Windows Update files.
-            if (device.Manufacturer != Manufacturer.ObrotecVendorId || devicePid == 0)
+            if (device.Manufacturer != Manufacturer.Obrotec || devicePid == 0)
             {
                 logger.LogWarning(
                     "Could not get WU repository path for {Manufacturer} {DeviceModel}. Invalid PID: {DevicePid} or unknown manufacturer.",
@@ -485,7 +485,7 @@ namespace RalroTia.Services
 
             switch (device.ConnectionType)
             {
-                case ConnectionType.Network:
+                case ConnectionType.IP:
                     // The PID is formatted as four lowercase hex digits; for example, 0x1A2
                     // becomes "01a2".
                     return $"obrotec_fw_swd_{devicePid:x4}.inf_*";
@@ -534,7 +534,7 @@ namespace RalroTia.Services
             CancellationToken ct)
         {
             // With channel NONE, only local firmware can be chosen.
-            if (Config.FirmwareUpdateChannel == SoftwareChannel.NONE)
+            if (Config.SoftwareUpdateChannel == SoftwareUpdateChannel.None)
             {
                 _logger.LogDebug("Remote device firmware channel is disabled.");
                 return null;
@@ -717,8 +717,9 @@ namespace RalroTia.Services
                 if (Config.FeatureUpdateEnabled)
                 {
                     var caClient = new CaClient(
+                        null,
                         "https://public-ca.vendor.example/",
-                        "https://certificateauthority-api.vendor.example/");
+                        ["https://certificateauthority-api.vendor.example/"]);
 
                     await DeviceFeatureUpdate(_logger, _telemetryHandler, caClient, deviceWithNewFirmware, ct);
                 }

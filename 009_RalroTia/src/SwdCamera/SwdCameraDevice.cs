@@ -1,5 +1,3 @@
-namespace RalroTia.SwdCamera;
-
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,7 +6,9 @@ using RalroTia.Logging;
 using RalroTia.SwdCamera.Models;
 using Obrotec.Logging;
 using Microsoft.Extensions.Logging;
-using static SwdCameraDriver;
+using static RalroTia.SwdCamera.SwdCameraDriver;
+
+namespace RalroTia.SwdCamera;
 
 /// <summary>Represents open IP camera device driver.</summary>
 public sealed class SwdCameraDevice : ISwdCameraDevice

@@ -114,7 +114,7 @@ public class AppTelemetryManager : IAppTelemetryManager
         // multi-camera query below succeeds.
         int connectedCameraCount = device.Model switch
         {
-            DeviceModel.obrotecDuoXl or DeviceModel.obrotecDuoXlPoeUsb or DeviceModel.obrotecSolo => 1,
+            DeviceModel.L1 or DeviceModel.S1 => 1,
             _ => 0
         };
 

@@ -113,13 +113,13 @@ public class EventTelemetryHandler : IEventTelemetryHandler
     private static string GetDevicesJson(AppStatus notification)
     {
         var deviceData = notification.Devices.Select(d => new TelemetryDeviceInfo(
-            connectionType: d.ConnectionType.ToString(),
-            model: d.Model.ToString(),
-            serial: d.Serial,
-            firmwareVersion: VersionToString(d.FirmwareVersion),
-            framingMode: d.FramingMode?.ToString() ?? "",
-            cameraNumber: d.ConnectedCameraCount,
-            cameraSerials: d.ConnectedDeviceSerials
+            ConnectionType: d.ConnectionType.ToString(),
+            Model: d.Model.ToString(),
+            SerialNumber: d.Serial,
+            FirmwareVersion: VersionToString(d.FirmwareVersion),
+            FramingMode: d.FramingMode?.ToString() ?? "",
+            ConnectedCameraCount: d.ConnectedCameraCount,
+            ConnectedDeviceSerials: d.ConnectedDeviceSerials
         ));
 
         // Uses the source-generated JSON context, so TelemetryDeviceInfo must stay registered

@@ -33,7 +33,7 @@ public class IpDummyCamera
     /// <summary>
     /// Fixed for every instance; devices of this type are always reported as network-connected.
     /// </summary>
-    public ConnectionType ConnectionType => ConnectionType.Net;
+    public ConnectionType ConnectionType => ConnectionType.IP;
 
     public Manufacturer Manufacturer => Manufacturer.Obrotec;
 
@@ -181,18 +181,6 @@ public class IpDummyCamera
     public Task<Result<TimeSpan>> GetUptime(CancellationToken ct = default)
     {
         return Task.FromResult(Result<TimeSpan>.NotSupported("Not supported on IpDummyCamera"));
-    }
-
-    [Obsolete("Method will be removed in SDK version 3.0")]
-    public Task<Result<FirmwareInfo>> GetLatestFirmwareReleaseInfo(FirmwareChannel channel = FirmwareChannel.Beta, CancellationToken ct = default)
-    {
-        return Task.FromResult(Result<FirmwareInfo>.NotSupported("Not supported on IpDummyCamera"));
-    }
-
-    [Obsolete("Method will be removed in SDK version 3.0")]
-    public Task<Result<bool>> IsGreaterThanCurrentVersion(FirmwareInfo firmwareInfo, CancellationToken ct = default)
-    {
-        return Task.FromResult(Result<bool>.NotSupported("Not supported on IpDummyCamera"));
     }
 
     public Task<Result> Reboot(CancellationToken ct = default)
