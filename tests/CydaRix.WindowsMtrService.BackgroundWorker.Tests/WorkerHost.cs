@@ -62,7 +62,10 @@ public class WorkerHost : WebApplicationFactory<Program>
         return (response.StatusCode, await response.Content.ReadFromJsonAsync<JsonElement>());
     }
 
-    /// <summary>A client carrying a bearer token from a fresh handshake.</summary>
+    /// <summary>
+    /// A client carrying a bearer token from a fresh handshake. The handshake route takes 30 calls a
+    /// minute per client address, so a test class should make one such client and reuse it.
+    /// </summary>
     public async Task<HttpClient> CreateAuthorizedClientAsync()
     {
         var client = CreateClient();
