@@ -1,7 +1,8 @@
 namespace Obrotec.Sdk.Models;
 
 /// <summary>
-/// The framed zone in front of the camera: its depth and how far it reaches left and right.
+/// The framed zone in front of the camera: its depth and how far it reaches left and right. A
+/// value type, so callers hold an absent zone as a nullable one.
 /// </summary>
 public record struct FramingZone
 {
