@@ -22,7 +22,8 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
     private static Range PanRange => new() { Min = CameraState.PanMin, Max = CameraState.PanMax };
     private static Range TiltRange => new() { Min = CameraState.TiltMin, Max = CameraState.TiltMax };
     private static Range ZoomRange => new() { Min = CameraState.ZoomMin, Max = CameraState.ZoomMax };
-    private static Range ImageRange => new() { Min = CameraState.ImageMin, Max = CameraState.ImageMax };
+    private static Range BrightnessRange => new() { Min = CameraState.BrightnessMin, Max = CameraState.BrightnessMax };
+    private static Range SaturationRange => new() { Min = CameraState.SaturationMin, Max = CameraState.SaturationMax };
 
     // Device
 
@@ -158,7 +159,7 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
                 case (SettingType.PersistentPtz, SettingCtrl.Restore): (state.Pan, state.Tilt, state.Zoom) = state.PersistedPtz ?? (0, 0, CameraState.ZoomMin); break;
                 case (SettingType.ImageAdjustments, SettingCtrl.Set): state.PersistedImage = (state.Brightness, state.Saturation); break;
                 case (SettingType.ImageAdjustments, SettingCtrl.Clear): state.PersistedImage = null; break;
-                case (SettingType.ImageAdjustments, SettingCtrl.Restore): (state.Brightness, state.Saturation) = state.PersistedImage ?? (CameraState.ImageDefault, CameraState.ImageDefault); break;
+                case (SettingType.ImageAdjustments, SettingCtrl.Restore): (state.Brightness, state.Saturation) = state.PersistedImage ?? (CameraState.BrightnessDefault, CameraState.SaturationDefault); break;
                 default: return Failed($"Setting {request.SettingType}/{request.SettingCtrl} not supported.");
             }
         }
@@ -170,12 +171,12 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
     public override Task<Brightness> GetBrightness(Empty request, ServerCallContext context)
     {
         lock (state.Sync)
-            return Task.FromResult(new Brightness { Brightness_ = state.Brightness, Range = ImageRange, DefaultBrightness = CameraState.ImageDefault });
+            return Task.FromResult(new Brightness { Brightness_ = state.Brightness, Range = BrightnessRange, DefaultBrightness = CameraState.BrightnessDefault });
     }
 
     public override Task<DeviceStatus> SetBrightness(Brightness request, ServerCallContext context)
     {
-        if (!CameraState.InImageRange(request.Brightness_)) return Failed($"Brightness {request.Brightness_} out of range.");
+        if (!CameraState.InBrightnessRange(request.Brightness_)) return Failed($"Brightness {request.Brightness_} out of range.");
         lock (state.Sync) state.Brightness = request.Brightness_;
         return Ok();
     }
@@ -183,12 +184,12 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
     public override Task<Saturation> GetSaturation(Empty request, ServerCallContext context)
     {
         lock (state.Sync)
-            return Task.FromResult(new Saturation { Saturation_ = state.Saturation, Range = ImageRange, DefaultSaturation = CameraState.ImageDefault });
+            return Task.FromResult(new Saturation { Saturation_ = state.Saturation, Range = SaturationRange, DefaultSaturation = CameraState.SaturationDefault });
     }
 
     public override Task<DeviceStatus> SetSaturation(Saturation request, ServerCallContext context)
     {
-        if (!CameraState.InImageRange(request.Saturation_)) return Failed($"Saturation {request.Saturation_} out of range.");
+        if (!CameraState.InSaturationRange(request.Saturation_)) return Failed($"Saturation {request.Saturation_} out of range.");
         lock (state.Sync) state.Saturation = request.Saturation_;
         return Ok();
     }

@@ -40,7 +40,9 @@ public sealed class CameraOptions
 public sealed class CameraState
 {
     public const int PanMin = -1000, PanMax = 1000, TiltMin = -1000, TiltMax = 1000, ZoomMin = 100, ZoomMax = 500;
-    public const int ImageMin = 0, ImageMax = 100, ImageDefault = 50;
+    // Image settings on the scale of the HLink API (exposure -600..600, colour 1..255); gRPC reports the same ranges.
+    public const int BrightnessMin = -600, BrightnessMax = 600, BrightnessDefault = 0;
+    public const int SaturationMin = 1, SaturationMax = 255, SaturationDefault = 128;
     public static readonly string[] DirectorModes = ["default", "speaker-centric"];
 
     public readonly object Sync = new();
@@ -119,20 +121,9 @@ public sealed class CameraState
             UploadedImage = ExpectedImageMd5 = null;
             HcpFiles.Clear();
             (Pan, Tilt, Zoom) = PersistedPtz ?? (0, 0, ZoomMin);
-            (Brightness, Saturation) = PersistedImage ?? (ImageDefault, ImageDefault);
+            (Brightness, Saturation) = PersistedImage ?? (BrightnessDefault, SaturationDefault);
             StreamActive = false;
             BootedAt = DateTime.UtcNow;
-        }
-    }
-
-    /// <summary>Applies a firmware version at once (HLink upgrades end with "done" and no reboot).</summary>
-    public void ActivateFirmware(string version)
-    {
-        lock (Sync)
-        {
-            ErrorLog.Add($"{DateTime.UtcNow:o} firmware {FirmwareVersion} -> {version}");
-            FirmwareVersion = version;
-            VersionState = VersionState.Verified;
         }
     }
 
@@ -150,7 +141,9 @@ public sealed class CameraState
     public static bool InPtzRange(int pan, int tilt, int zoom) =>
         pan is >= PanMin and <= PanMax && tilt is >= TiltMin and <= TiltMax && zoom is >= ZoomMin and <= ZoomMax;
 
-    public static bool InImageRange(int value) => value is >= ImageMin and <= ImageMax;
+    public static bool InBrightnessRange(int value) => value is >= BrightnessMin and <= BrightnessMax;
+
+    public static bool InSaturationRange(int value) => value is >= SaturationMin and <= SaturationMax;
 
     public bool IsFeatureEnabled(int feature)
     {

@@ -1,6 +1,7 @@
 // Stand-in camera: the camera gRPC API carried through HLink (grpc/normal_rpc and grpc/stream_unary). Each call
 // names its method ("/obrotec.ObrotecService/GetPTZ") and carries the serialized request; it reaches the same
 // CameraService as gRPC over IP, bound through the generated ObrotecService.BindService.
+using Google.Protobuf;
 using Grpc.Core;
 using Obrotec.CameraProto;
 using StatusCode = Grpc.Core.StatusCode;
@@ -42,7 +43,7 @@ public sealed class GrpcTunnel
         {
             if (handler == null) return;
             tunnel._unary[method.FullName] = async (request, context) =>
-                method.ResponseMarshaller.Serializer(await handler(method.RequestMarshaller.Deserializer(request), context).ConfigureAwait(false));
+                ToBytes(await handler(Parse<TRequest>(request), context).ConfigureAwait(false));
         }
 
         /// <summary>stream_unary carries the whole request stream as one message.</summary>
@@ -50,8 +51,14 @@ public sealed class GrpcTunnel
         {
             if (handler == null) return;
             tunnel._clientStreaming[method.FullName] = async (request, context) =>
-                method.ResponseMarshaller.Serializer(await handler(new OneMessageReader<TRequest>(method.RequestMarshaller.Deserializer(request)), context).ConfigureAwait(false));
+                ToBytes(await handler(new OneMessageReader<TRequest>(Parse<TRequest>(request)), context).ConfigureAwait(false));
         }
+
+        // The generated marshallers need a real gRPC (de)serialization context; every message here is protobuf.
+        private static T Parse<T>(byte[] data) =>
+            (T)((MessageParser)typeof(T).GetProperty("Parser")!.GetValue(null)!).ParseFrom(data);
+
+        private static byte[] ToBytes<T>(T message) => ((IMessage)message!).ToByteArray();
 
         public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, ServerStreamingServerMethod<TRequest, TResponse>? handler) { }
 

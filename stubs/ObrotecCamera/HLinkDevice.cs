@@ -195,14 +195,14 @@ public sealed class HLinkDevice : IUsbDeviceFunction
                     break;
                 case "exposure/set_brightness":
                     var brightness = BitConverter.ToInt32(payload);
-                    if (CameraState.InImageRange(brightness)) s.Brightness = brightness;
+                    if (CameraState.InBrightnessRange(brightness)) s.Brightness = brightness;
                     break;
                 case "color/get_saturation":
                     Reply(message, s.Saturation);
                     break;
                 case "color/set_saturation":
                     var saturation = BitConverter.ToInt32(payload);
-                    if (CameraState.InImageRange(saturation)) s.Saturation = saturation;
+                    if (CameraState.InSaturationRange(saturation)) s.Saturation = saturation;
                     break;
                 case "exposure/set_auto":
                     break;
@@ -254,7 +254,7 @@ public sealed class HLinkDevice : IUsbDeviceFunction
                     break;
 
                 // Firmware upgrade: hcp/write stores the package, hpk/run checks it and runs the upgrade, reported on
-                // upgrader/status; the new version runs once the status says "done".
+                // upgrader/status (see RunUpgrade).
                 case "hcp/write":
                     var file = Read<HcpWriteRequest>(payload);
                     s.HcpFiles[file.Name] = file.FileData ?? [];
@@ -270,7 +270,7 @@ public sealed class HLinkDevice : IUsbDeviceFunction
                         break;
                     }
                     Reply(message, new RunHpkResponse { Error = 0, Result = "ok" });
-                    _ = Task.Run(() => RunUpgrade(version));
+                    _ = Task.Run(() => RunUpgrade(version, hpk!));
                     break;
 
                 default:
@@ -286,7 +286,7 @@ public sealed class HLinkDevice : IUsbDeviceFunction
     private ColorPreset PresetColor(int index) =>
         _state.ColorPresets.TryGetValue(index, out var c)
             ? new ColorPreset { Brightness = c.Brightness, Saturation = c.Saturation }
-            : new ColorPreset { Brightness = CameraState.ImageDefault, Saturation = CameraState.ImageDefault };
+            : new ColorPreset { Brightness = CameraState.BrightnessDefault, Saturation = CameraState.SaturationDefault };
 
     private AutozoomResponse Autozoom() => new()
     {
@@ -303,17 +303,36 @@ public sealed class HLinkDevice : IUsbDeviceFunction
     /// <summary>Publishes the stream status on camctrl/stream_status (after the video stream starts or stops).</summary>
     public void StreamStatusChanged() => Publish(HLinkMessage.CamctrlStreamStatus.Name, MessagePackSerializer.Serialize(StreamStatus()));
 
-    private async Task RunUpgrade(string version)
+    /// <summary>
+    /// A package of another version is flashed and needs a reboot ("done" with reboot set; it then runs unverified);
+    /// the package of the version running unverified commits it ("done" without reboot).
+    /// </summary>
+    private async Task RunUpgrade(string version, byte[] package)
     {
+        bool commit;
+        lock (_state.Sync)
+            commit = _state.FirmwareVersion == version && _state.VersionState == Obrotec.CameraProto.VersionState.Unverified;
         // The host opens its status stream once hpk/run has answered; give it the moment a flash takes.
         const int points = 4;
         for (var i = 1; i <= points; i++)
         {
-            await Task.Delay(250).ConfigureAwait(false);
-            PublishStatus(new UpgradeStatus { Operation = "flash", Offset = i, TotalPoints = points, ElapsedPoints = i });
+            await Task.Delay(200).ConfigureAwait(false);
+            PublishStatus(new UpgradeStatus { Operation = commit ? "commit" : "flash", Offset = i, TotalPoints = points, ElapsedPoints = i });
         }
-        _state.ActivateFirmware(version);
-        PublishStatus(new UpgradeStatus { Operation = "done", TotalPoints = points, ElapsedPoints = points, RebootNeeded = false });
+        if (commit)
+        {
+            _state.CommitFirmware();
+        }
+        else
+        {
+            lock (_state.Sync)
+            {
+                _state.UploadedImage = package;
+                _state.PendingFirmwareVersion = version;
+            }
+            _state.Log($"firmware package {version} flashed, runs after reboot");
+        }
+        PublishStatus(new UpgradeStatus { Operation = "done", TotalPoints = points, ElapsedPoints = points, RebootNeeded = !commit });
     }
 
     private void PublishStatus(UpgradeStatus status) =>

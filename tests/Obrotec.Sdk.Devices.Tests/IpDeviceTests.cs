@@ -52,7 +52,7 @@ public sealed class IpDeviceTests(SdkFixture sdk)
 
         Assert.Equal(0.4, ResultAssert.Success(await device.GetBrightness()), 2);
         Assert.Equal(-0.2, ResultAssert.Success(await device.GetSaturation()), 2);
-        Assert.Equal(70, sdk.IpCamera.State.Brightness);
+        Assert.Equal((240, 102), (sdk.IpCamera.State.Brightness, sdk.IpCamera.State.Saturation));
     }
 
     [Fact]

@@ -57,15 +57,26 @@ public sealed class SdkFixture : IAsyncLifetime
         await Sdk.StartMonitoring(CancellationToken.None);
     }
 
-    /// <summary>The device with this serial as the SDK hands it out, once a monitor has found it.</summary>
+    /// <summary>The device with this serial as the SDK hands it out, once a monitor has found it and it answers.</summary>
     public async Task<T> Device<T>(string serial) where T : IDevice
     {
         using var timeout = new CancellationTokenSource(Bound);
         while (true)
         {
-            if (Sdk.GetMonitoredDevices().Values.FirstOrDefault(d => d.Serial == serial) is T device) return device;
+            if (Sdk.GetMonitoredDevices().Values.FirstOrDefault(d => d.Serial == serial) is T device)
+                return await Ready(device, timeout.Token);
             await Task.Delay(100, timeout.Token);
         }
+    }
+
+    /// <summary>
+    /// A USB device is handed out as soon as it is opened; its HLink link is up once the handshake is done (about
+    /// 1.5 s later), as the SDK's own upgrader allows for after a reconnect.
+    /// </summary>
+    public static async Task<T> Ready<T>(T device, CancellationToken ct) where T : IDevice
+    {
+        while (!(await device.GetFirmwareVersion(ct)).IsSuccess) await Task.Delay(200, ct);
+        return device;
     }
 
     /// <summary>Waits for the next DeviceConnected (or DeviceDisconnected) event of the device with this serial.</summary>
@@ -107,7 +118,7 @@ internal static class ResultAssert
 
     public static T Success<T>(Result<T> result)
     {
-        Assert.True(result.IsSuccess, result.ToString());
+        Assert.True(result.IsSuccess, $"{result.StatusCode}: {result.Error}");
         return result.Value!;
     }
 }
