@@ -8,7 +8,6 @@ using Obrotec.Device.Client.Grpc;
 using Obrotec.Logging;
 using Obrotec.Sdk.Extensions;
 using Obrotec.Sdk.Models;
-using Obrotec.Sdk.Upgraders.Ip.Cpio;
 using Obrotec.Sdk.Upgraders.Usb;
 using Result = Obrotec.Sdk.Models.Result;
 using File = System.IO.File;
@@ -60,11 +59,12 @@ public sealed class IpUpgrader : IFirmwareUpgrader
         {
             throw new ArgumentException($"File not found: {fullPath}.", nameof(cpioFilePath));
         }
-        var cpio = new CpioReader(fullPath);
-        cpio.Initialize();
-        var version = cpio.GetFirmwareVersion()
-            ?? throw new ArgumentException($"No firmware version in package: {cpioFilePath}.", nameof(cpioFilePath));
-        return new IpUpgrader(fullPath, address, version, clientFactory ?? new GrpcClientFactory());
+        var version = FirmwareChecker.GetVersionForIpDevice(fullPath).GetAwaiter().GetResult();
+        if (!version.IsSuccess)
+        {
+            throw new ArgumentException($"Invalid firmware package, {version.Message}: {cpioFilePath}.", nameof(cpioFilePath));
+        }
+        return new IpUpgrader(fullPath, address, version.Value, clientFactory ?? new GrpcClientFactory());
     }
 
     public async Task<Result> Execute(CancellationToken ct = default)
