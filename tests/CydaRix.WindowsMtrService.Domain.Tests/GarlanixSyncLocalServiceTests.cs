@@ -1,6 +1,7 @@
 using CydaRix.WindowsMtrService.Domain.GarlanixSyncLocal;
 using Garlanix.Proto;
 using Microsoft.Extensions.Logging.Abstractions;
+using SyncApp;
 
 namespace CydaRix.WindowsMtrService.Domain.Tests;
 
