@@ -63,7 +63,9 @@ public sealed class AudioStreamer : IAudioStreamer
                     if (!result.IsSuccess)
                         _logger.LogDebug("{DeviceId} speaker level report failed. {StatusCode}: {Message}", _deviceId, result.StatusCode, result.Message);
                 }
-                catch (AudioEndpointException ex)
+                // The endpoint reads its meters in parallel (PLINQ), which wraps the exception.
+                catch (Exception ex) when (ex is AudioEndpointException ||
+                                           ex is AggregateException aggregate && aggregate.Flatten().InnerExceptions.Any(e => e is AudioEndpointException))
                 {
                     _logger.LogWarning("{DeviceId} audio endpoint failed, re-creating it. {ErrorMessage}", _deviceId, ex.Message);
                     _audioEndpoint = null;
