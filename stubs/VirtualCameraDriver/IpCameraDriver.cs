@@ -2,8 +2,9 @@
 // SwdCameraDriver drives. It holds the software devices created on it; each device has the driver side (what the
 // service calls: wait for an event, controls, push a frame) and the application side (what a video application
 // would cause: stream start/stop with a size, pan, tilt, zoom, power frequency, XU requests, messages), which runs and
-// tests call. The last frame pushed to a device is kept and, when IpCameraDriver.FramesFolder (environment variable
-// VIRTUAL_CAMERA_FRAMES_FOLDER) is set, written to <folder>/<device instance id>.jpg.
+// tests call, in process or over the control socket of ControlSocket.cs. The last frame pushed to a device is kept
+// and, when IpCameraDriver.FramesFolder (environment variable VIRTUAL_CAMERA_FRAMES_FOLDER) is set, written to
+// <folder>/<device instance id>.jpg.
 //
 // Binary layouts (little-endian, natural 4-byte packing), as the driver's header would give them:
 //  Event (buffer of EventBufferSize = 1068 bytes): @0 uint Type (EventType), then by type
@@ -33,6 +34,8 @@ public static class IpCameraDriver
     public const uint ControlSetProperty = 1, ControlSetState = 2, ControlSetDeviceName = 3, ControlXuReply = 4;
 
     private static readonly ConcurrentDictionary<string, VirtualCameraDevice> _devices = new();
+
+    static IpCameraDriver() => ControlSocket.StartIfConfigured();
 
     /// <summary>INF file the driver was installed from; null until installed.</summary>
     public static string? InstalledFrom { get; private set; }
