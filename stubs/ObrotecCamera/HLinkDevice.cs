@@ -29,8 +29,24 @@ public sealed class HLinkDevice : IUsbDeviceFunction
     private readonly HashSet<string> _subscribed = new();
     private IUsbDevicePort? _port;
 
+    /// <summary>
+    /// MessagePack builds each model's formatter on first use, which can take longer than the host's shortest reply
+    /// timeouts (250 ms); a camera answers at once, so the formatters are built before the device plugs in.
+    /// </summary>
+    private static readonly Lazy<bool> FormattersBuilt = new(() =>
+    {
+        foreach (var type in HLinkMessage.AllMessages.SelectMany(m => new[] { m.Request, m.Response }).OfType<Type>().Distinct())
+        {
+            if (type.IsPrimitive) continue;
+            var value = Activator.CreateInstance(type);
+            MessagePackSerializer.Deserialize(type, MessagePackSerializer.Serialize(type, value));
+        }
+        return true;
+    });
+
     public HLinkDevice(CameraState state, GrpcTunnel tunnel, Action reboot)
     {
+        _ = FormattersBuilt.Value;
         _state = state;
         _tunnel = tunnel;
         _reboot = reboot;

@@ -29,6 +29,7 @@
 //     dotnet run --project stubs/ObrotecCamera -- --model L1 --serial FT0001 --address 127.0.0.2 --rtsp-port 8554
 using System.Globalization;
 using System.Net;
+using System.Runtime.InteropServices;
 using Microsoft.Extensions.Logging;
 using Obrotec.Device.Model;
 using ObrotecCamera;
@@ -70,14 +71,17 @@ using var loggerFactory = LoggerFactory.Create(b => b
 await using var camera = new StandInCamera(options, loggerFactory);
 await camera.StartAsync();
 
+// Ctrl+C and SIGTERM end the program (the gRPC host's own console lifetime would otherwise swallow them).
 var stopped = new TaskCompletionSource();
-Console.CancelKeyPress += (_, e) =>
-{
-    e.Cancel = true;
-    stopped.TrySetResult();
-};
-AppDomain.CurrentDomain.ProcessExit += (_, _) => stopped.TrySetResult();
+using var sigint = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
+using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
 await stopped.Task;
+
+void Stop(PosixSignalContext context)
+{
+    context.Cancel = true;
+    stopped.TrySetResult();
+}
 
 static IPAddress? ParseAddress(string? text) =>
     string.IsNullOrEmpty(text) || text.Equals("none", StringComparison.OrdinalIgnoreCase) ? null : IPAddress.Parse(text);

@@ -26,7 +26,7 @@ public sealed class IpDeviceTests(SdkFixture sdk)
     }
 
     [Fact]
-    public async Task Persisted_pan_tilt_zoom_comes_back_after_a_reboot()
+    public async Task Reboot_brings_back_the_persisted_pan_tilt_zoom()
     {
         var device = await Device();
         ResultAssert.Success(await device.SetPan(0.3));
@@ -35,7 +35,8 @@ public sealed class IpDeviceTests(SdkFixture sdk)
         ResultAssert.Success(await device.SetPan(-0.8));
         Assert.Equal(-0.8, ResultAssert.Success(await device.GetPan()), 3);
 
-        await sdk.IpCamera.RebootAsync();
+        ResultAssert.Success(await device.Reboot());
+        await sdk.IpCamera.Rebooting.WaitAsync(SdkFixture.Bound);
 
         Assert.Equal(0.3, ResultAssert.Success(await device.GetPan()), 3);
         Assert.Equal(0.5, ResultAssert.Success(await device.GetZoom()), 3);

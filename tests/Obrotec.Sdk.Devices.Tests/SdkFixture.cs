@@ -48,7 +48,8 @@ public sealed class SdkFixture : IAsyncLifetime
         await IqCamera.StartAsync();
         await CrewCamera.StartAsync();
 
-        var ipMonitor = new IpDeviceMonitor(new IpDeviceMonitorOptions { ProbeIntervalSeconds = 1, HeartbeatInterval = 1000 },
+        // The heartbeat would drop the IP camera while it reboots; it is kept out of the tests' way.
+        var ipMonitor = new IpDeviceMonitor(new IpDeviceMonitorOptions { ProbeIntervalSeconds = 1, HeartbeatInterval = 600_000 },
             new WsDiscovery(), new GrpcClientFactory(), new DeviceHeartbeat());
         var usb = new Usb();
         var usbDiscovery = new LibUsbDiscovery(usb);
