@@ -73,20 +73,21 @@ public sealed class HLinkDevice : IUsbDeviceFunction
             return;
         }
         _input.Write(data);
-        var buffer = _input.ToArray();
-        var offset = 0;
-        while (buffer.Length - offset >= 16)
+        while (_input.Length >= 16)
         {
-            int nameLength = BinaryPrimitives.ReadUInt16LittleEndian(buffer.AsSpan(offset + 10));
-            var payloadLength = (int)BinaryPrimitives.ReadUInt32LittleEndian(buffer.AsSpan(offset + 12));
-            if (buffer.Length - offset < 16 + nameLength + payloadLength) break;
-            var name = Encoding.UTF8.GetString(buffer, offset + 16, nameLength);
-            var payload = buffer.AsSpan(offset + 16 + nameLength, payloadLength).ToArray();
-            offset += 16 + nameLength + payloadLength;
+            var buffer = _input.GetBuffer();
+            int nameLength = BinaryPrimitives.ReadUInt16LittleEndian(buffer.AsSpan(10));
+            var payloadLength = (int)BinaryPrimitives.ReadUInt32LittleEndian(buffer.AsSpan(12));
+            var frameLength = 16 + nameLength + payloadLength;
+            // A large frame (a firmware package) comes in many chunks: wait for all of it before copying anything.
+            if (_input.Length < frameLength) break;
+            var name = Encoding.UTF8.GetString(buffer, 16, nameLength);
+            var payload = buffer.AsSpan(16 + nameLength, payloadLength).ToArray();
+            var rest = buffer.AsSpan(frameLength, (int)_input.Length - frameLength).ToArray();
+            _input.SetLength(0);
+            _input.Write(rest);
             Handle(name, payload);
         }
-        _input.SetLength(0);
-        _input.Write(buffer, offset, buffer.Length - offset);
     }
 
     /// <summary>Sends a frame on a topic, if the host subscribed to it.</summary>

@@ -136,8 +136,11 @@ public sealed class StandInCamera : IAsyncDisposable
             else
                 StartPlugging(_options.UsbBusSocket!, spec, _hlink);
         }
-        _logger.LogInformation("{Model} {Serial} up: gRPC {Address}:{GrpcPort}, WS-Discovery {Discovery}, RTSP {RtspPort}, USB {Usb}.",
-            State.Model, State.Serial, _options.Address, GrpcPort, _options.WsDiscoveryAddress, RtspPort,
+        _logger.LogInformation("{Model} {Serial} up: gRPC {Grpc}, WS-Discovery {Discovery}, RTSP {Rtsp}, USB {Usb}.",
+            State.Model, State.Serial,
+            _options.Address == null ? "none" : $"{_options.Address}:{GrpcPort}",
+            _options.Address == null ? "none" : _options.WsDiscoveryAddress?.ToString() ?? "none",
+            _options.Address == null || RtspPort < 0 ? "none" : $"{_options.Address}:{RtspPort}",
             _options.UsbInProcess ? "in-process bus" : _options.UsbBusSocket ?? "none");
     }
 
