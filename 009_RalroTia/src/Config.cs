@@ -240,7 +240,8 @@ public class Config
   public static FirmwareChannel FirmwareUpdateChannel
   {
     // The switch has no default arm, so a channel value outside these six cases throws at run
-    // time. A new SoftwareUpdateChannel member needs a matching arm here.
+    // time; None has no firmware channel and throws too (the updater checks for None first). A new
+    // SoftwareUpdateChannel member needs a matching arm here.
     get => SoftwareUpdateChannel switch
     {
       SoftwareUpdateChannel.Beta => FirmwareChannel.Beta,

@@ -6,7 +6,7 @@ namespace RalroTia.Extensions;
 public static class StatusCodeExtension
 {
 	/// <summary>
-	/// Busy and any unknown status are both reported to the driver as Error.
+	/// Unavailable (busy) and any unknown status are both reported to the driver as Error.
 	/// </summary>
 	public static DriverStatus ToDriverStatus(this StatusCode status) =>
 		status switch
