@@ -66,4 +66,12 @@ public sealed class RemoteFirmwareTests : IDisposable
         var cpio = await ip.GetVersion(await Download((await ip.GetLatestRemoteVersion(FirmwareChannel.Stable, new(), _timeout.Token)).Value!.DownloadUrl), _timeout.Token);
         Assert.Equal(StatusCode.InternalError, cpio.StatusCode);
     }
+
+    [Fact]
+    public async Task Unreachable_release_server_is_unavailable()
+    {
+        Environment.SetEnvironmentVariable(FirmwareChecker.FirmwareApiUrlSetting, "http://127.0.0.1:1/");
+        var result = await new FirmwareChecker(ConnectionType.IP, DeviceModel.L1).GetLatestRemoteVersion(FirmwareChannel.Beta, new(), _timeout.Token);
+        Assert.Equal(StatusCode.Unavailable, result.StatusCode);
+    }
 }

@@ -162,6 +162,8 @@ public class FirmwareChecker : IFirmwareChecker
             // message.
             _logger.LogDebug("Getting latest version for {Model} (target='{Target}') from {Channel} channel. URL: '{RequestUri}'.",
                 _model, target.Value, channel, response.RequestMessage?.RequestUri);
+            // A request that got no response carries its error instead of throwing it.
+            if (response.HasRequestError(out var requestError)) throw requestError;
             await response.EnsureSuccessfulAsync().ConfigureAwait(false);
             
             // A successful response with no URL for this connection type, or no parsable version,
