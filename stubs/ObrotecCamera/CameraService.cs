@@ -14,7 +14,7 @@ using Range = Obrotec.CameraProto.Range;
 
 namespace ObrotecCamera;
 
-public sealed class CameraService(CameraState state, Action reboot) : ObrotecService.ObrotecServiceBase
+public sealed class CameraService(CameraState state, Action reboot, string? optionCaPath = null) : ObrotecService.ObrotecServiceBase
 {
     private static Task<DeviceStatus> Ok() => Task.FromResult(new DeviceStatus { Code = StatusCode.Ok, Message = "" });
     private static Task<DeviceStatus> Failed(string message) => Task.FromResult(new DeviceStatus { Code = StatusCode.Failed, Message = message });
@@ -292,7 +292,7 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
         return Task.FromResult(new SetCommandResponse { StatusCode = StatusCode.Ok });
     }
 
-    // Feature options (option certificates)
+    // Feature options (option certificates): accepted by the rule agreed with stubs/UpdateServer (OptionCertificateRule)
 
     public override async Task<DeviceStatus> AddOptionCertificate(IAsyncStreamReader<Chunk> requestStream, ServerCallContext context)
     {
@@ -304,6 +304,11 @@ public sealed class CameraService(CameraState state, Action reboot) : ObrotecSer
             using var certificate = text.Contains("-----BEGIN CERTIFICATE-----")
                 ? X509Certificate2.CreateFromPem(text)
                 : X509CertificateLoader.LoadCertificate(data);
+            if (OptionCertificateRule.Refusal(certificate, state.Serial, optionCaPath) is { } refusal)
+            {
+                state.Log($"option certificate refused: {refusal}");
+                return new DeviceStatus { Code = StatusCode.Failed, Message = refusal };
+            }
             name = certificate.GetNameInfo(X509NameType.SimpleName, forIssuer: false);
         }
         catch (CryptographicException ex)

@@ -31,6 +31,9 @@ public sealed class CameraOptions
     /// <summary>Plug into the stand-in USB bus of another process over this Unix socket.</summary>
     public string? UsbBusSocket { get; set; }
 
+    /// <summary>Option CA certificate (PEM) option certificates must chain to; null takes $OBROTEC_OPTION_CA.</summary>
+    public string? OptionCaPath { get; set; }
+
     /// <summary>How long a reboot keeps the camera away.</summary>
     public TimeSpan RebootTime { get; set; } = TimeSpan.FromSeconds(2);
     /// <summary>Further cameras of a multi-camera system (Crew); -1 gives 2 for Crew and 0 otherwise.</summary>

@@ -21,12 +21,15 @@
 //   --rtsp-port P           RTSP port (default 554; 0 = any free port; -1 = no video stream)
 //   --usb-bus PATH          Unix socket of the stand-in USB bus to plug into (default $USBDOTNET_BUS_SOCKET, else no
 //                           USB side); the camera keeps retrying until that bus listens
+//   --option-ca PATH        option CA certificate (PEM) that option certificates must chain to (default
+//                           $OBROTEC_OPTION_CA; stubs/UpdateServer writes it with --ca-cert); without one none is accepted
 //   --reboot-seconds S      how long a reboot keeps the camera away (default 2)
 //   --secondary-cameras N   further cameras of a multi-camera system (default 2 for Crew, else 0)
 //   --verbose               log at Debug level
 // Example (camera found by the service's WS-Discovery and its USB bus):
 //   OBROTEC_WSDISCOVERY_PROBE_ADDRESS=127.0.0.2 USBDOTNET_BUS_SOCKET=/tmp/obrotec-usb.sock \
-//     dotnet run --project stubs/ObrotecCamera -- --model L1 --serial FT0001 --address 127.0.0.2 --rtsp-port 8554
+//     dotnet run --project stubs/ObrotecCamera -- --model L1 --serial FT0001 --address 127.0.0.2 \
+//     --option-ca /tmp/obrotec-option-ca.pem
 using System.Globalization;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -55,6 +58,7 @@ for (var i = 0; i < args.Length; i++)
         case "--wsdiscovery-address": options.WsDiscoveryAddress = ParseAddress(Value()); break;
         case "--rtsp-port": options.RtspPort = int.Parse(Value(), CultureInfo.InvariantCulture); break;
         case "--usb-bus": options.UsbBusSocket = NullIfEmpty(Value()); break;
+        case "--option-ca": options.OptionCaPath = NullIfEmpty(Value()); break;
         case "--reboot-seconds": options.RebootTime = TimeSpan.FromSeconds(double.Parse(Value(), CultureInfo.InvariantCulture)); break;
         case "--secondary-cameras": options.SecondaryCameras = int.Parse(Value(), CultureInfo.InvariantCulture); break;
         case "--verbose": verbose = true; break;

@@ -36,7 +36,7 @@ public sealed class StandInCamera : IAsyncDisposable
         _loggerFactory = loggerFactory ?? NullLoggerFactory.Instance;
         _logger = _loggerFactory.CreateLogger("ObrotecCamera");
         State = new CameraState(options);
-        _service = new CameraService(State, RequestReboot);
+        _service = new CameraService(State, RequestReboot, options.OptionCaPath);
         _tunnel = new GrpcTunnel(_service);
         Mac = string.IsNullOrEmpty(options.Mac) ? WsDiscoveryResponder.MacFor(options.Serial) : options.Mac;
         GrpcPort = options.GrpcPort;

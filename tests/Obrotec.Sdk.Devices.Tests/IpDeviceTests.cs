@@ -1,6 +1,4 @@
 using System.Text;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Obrotec.Device.Model;
 using Obrotec.Sdk.Models;
 
@@ -109,17 +107,16 @@ public sealed class IpDeviceTests(SdkFixture sdk)
     }
 
     [Fact]
-    public async Task Feature_option_added_is_listed_by_its_certificate_name()
+    public async Task Feature_option_issued_for_the_camera_is_added_and_one_for_another_camera_refused()
     {
         var device = await Device();
-        using var key = ECDsa.Create();
-        var certificate = new CertificateRequest("CN=framing-pro", key, HashAlgorithmName.SHA256)
-            .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+        var certificate = sdk.IssueOption("framing-pro", Serial);
 
-        ResultAssert.Success(await device.AddFeatureOption(new FeatureOption("framing-pro", certificate.ExportCertificatePem())));
+        ResultAssert.Success(await device.AddFeatureOption(new FeatureOption("framing-pro", certificate)));
+        Assert.False((await device.AddFeatureOption(new FeatureOption("speaker-pro", sdk.IssueOption("speaker-pro", "OTHER01")))).IsSuccess);
 
         var options = ResultAssert.Success(await device.GetFeatureOptions());
-        Assert.Contains(options, o => o.Name == "framing-pro" && o.Certificate == certificate.ExportCertificatePem());
+        Assert.Equal([("framing-pro", certificate)], options.Select(o => (o.Name, o.Certificate)));
     }
 
     [Fact]

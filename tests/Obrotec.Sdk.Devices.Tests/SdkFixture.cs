@@ -1,4 +1,6 @@
 using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Obrotec.Device.Client.Grpc;
 using Obrotec.Device.Client.Usb.LibUsb;
 using Obrotec.Device.Client.Usb.Monitoring;
@@ -22,11 +24,22 @@ public sealed class SdkFixture : IAsyncLifetime
     public static readonly TimeSpan Bound = TimeSpan.FromSeconds(30);
     public static readonly IPAddress IpCameraAddress = IPAddress.Parse("127.0.12.2");
 
-    public StandInCamera IpCamera { get; } = new(new CameraOptions
+    /// <summary>The option CA the IP camera checks option certificates against (as stubs/UpdateServer's would be).</summary>
+    private readonly X509Certificate2 _optionCa = CertificateRequestFor("CN=Option CA", ca: true)
+        .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(2));
+    private readonly string _optionCaPath = Path.Combine(Path.GetTempPath(), $"option-ca-{Guid.NewGuid():N}.pem");
+
+    public SdkFixture()
     {
-        Model = DeviceModel.L1, Serial = "FTIP0001", Address = IpCameraAddress, WsDiscoveryAddress = IpCameraAddress,
-        GrpcPort = 50051, RtspPort = -1, RebootTime = TimeSpan.FromMilliseconds(300),
-    });
+        File.WriteAllText(_optionCaPath, _optionCa.ExportCertificatePem());
+        IpCamera = new(new CameraOptions
+        {
+            Model = DeviceModel.L1, Serial = "FTIP0001", Address = IpCameraAddress, WsDiscoveryAddress = IpCameraAddress,
+            GrpcPort = 50051, RtspPort = -1, RebootTime = TimeSpan.FromMilliseconds(300), OptionCaPath = _optionCaPath,
+        });
+    }
+
+    public StandInCamera IpCamera { get; }
 
     public StandInCamera IqCamera { get; } = new(new CameraOptions
     {
@@ -98,8 +111,24 @@ public sealed class SdkFixture : IAsyncLifetime
         }).Unwrap();
     }
 
+    /// <summary>An option certificate (PEM) the option CA issued for a camera serial.</summary>
+    public string IssueOption(string option, string serial)
+    {
+        var request = CertificateRequestFor($"CN={option}, SERIALNUMBER={serial}", ca: false);
+        using var issued = request.Create(_optionCa, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), [1, 2, 3]);
+        return issued.ExportCertificatePem();
+    }
+
+    private static CertificateRequest CertificateRequestFor(string subject, bool ca)
+    {
+        var request = new CertificateRequest(subject, ECDsa.Create(), HashAlgorithmName.SHA256);
+        request.CertificateExtensions.Add(new X509BasicConstraintsExtension(ca, false, 0, true));
+        return request;
+    }
+
     public async Task DisposeAsync()
     {
+        File.Delete(_optionCaPath);
         Sdk.Dispose();
         await IpCamera.DisposeAsync();
         await IqCamera.DisposeAsync();
