@@ -33,6 +33,7 @@ public sealed class SyncAppStandIn : IAsyncDisposable
 {
     private const uint DeviceNotFound = 10006;
     private WebApplication? _app;
+    private CancellationTokenSource _stopping = new();
 
     public Dictionary<string, Product> Products { get; } = [];
     public RoomInformation Room { get; set; } = new();
@@ -99,7 +100,8 @@ public sealed class SyncAppStandIn : IAsyncDisposable
         _app.Run(async context =>
         {
             using var socket = await context.WebSockets.AcceptWebSocketAsync();
-            await ServeAsync(socket, context.RequestAborted);
+            using var serving = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, _stopping.Token);
+            await ServeAsync(socket, serving.Token);
         });
         await _app.StartAsync();
         Port = new Uri(_app.Urls.First()).Port;
@@ -330,9 +332,14 @@ public sealed class SyncAppStandIn : IAsyncDisposable
         throw new NotSupportedException(Kind(request));
     }
 
-    public async ValueTask DisposeAsync()
+    /// <summary>Closes the app (its connections drop); <see cref="StartAsync"/> with <see cref="Port"/> opens it again.</summary>
+    public async Task StopAsync()
     {
+        await _stopping.CancelAsync();
         if (_app is not null)
             await _app.DisposeAsync();
+        (_app, _stopping) = (null, new CancellationTokenSource());
     }
+
+    public ValueTask DisposeAsync() => new(StopAsync());
 }

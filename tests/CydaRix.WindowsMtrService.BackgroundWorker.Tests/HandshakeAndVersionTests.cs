@@ -10,7 +10,8 @@ using Microsoft.IdentityModel.Tokens;
 
 namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
 
-public class HandshakeAndVersionTests(WorkerHost host) : IClassFixture<WorkerHost>
+[Collection(WorkerCollection.Name)]
+public class HandshakeAndVersionTests(WorkerHost host)
 {
     [Fact]
     public async Task Handshake_from_the_backend_gives_a_token_that_opens_the_full_version_route()

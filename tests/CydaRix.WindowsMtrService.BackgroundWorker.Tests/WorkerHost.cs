@@ -5,15 +5,17 @@ using System.Text.Json;
 using HandshakeSigner;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using SyncApp;
 
 namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
 
 /// <summary>
 /// The 001 web host as Program.cs builds it, on Kestrel at 127.0.0.1 on a free port, with the
-/// stand-in backend signer's public key in its settings. <see cref="Settings"/> may be changed
-/// by a derived fixture before the first client is made.
+/// stand-in backend signer's public key in its settings and the stand-in sync app (sample room)
+/// on its sync port. One host serves every test class: the camera SDK and its log factory are
+/// process-wide, so a process holds one such host at a time.
 /// </summary>
-public class WorkerHost : WebApplicationFactory<Program>
+public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
 {
     public const string BackendIdentity = "stand-in-backend";
     public const string AllowedOrigin = "https://portal.test";
@@ -29,12 +31,27 @@ public class WorkerHost : WebApplicationFactory<Program>
             ["Handshake:BackendPublicKeyPath"] = Signer.PublicKeyPath,
             ["Cors:AllowedOrigins:0"] = AllowedOrigin,
             ["TeamsConfig:DefaultPath"] = Path.Combine(_directory, "SkypeSettings.xml"),
-            ["GarlanixSync:Enabled"] = "false",
+            ["GarlanixSync:RequestTimeoutSeconds"] = "2",
+            ["GarlanixSync:ReconnectDelaySeconds"] = "1",
         };
         UseKestrel(o => o.Listen(IPAddress.Loopback, 0));
     }
 
     public BackendSigner Signer { get; }
+
+    public SyncAppStandIn SyncApp { get; } = SyncAppStandIn.WithSampleRoom();
+
+    /// <summary>One signed-in client for the tests (see <see cref="CreateAuthorizedClientAsync"/>).</summary>
+    public HttpClient Client { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        await SyncApp.StartAsync();
+        Settings["GarlanixSync:Port"] = SyncApp.Port.ToString();
+        Client = await CreateAuthorizedClientAsync();
+    }
+
+    Task IAsyncLifetime.DisposeAsync() => SyncApp.DisposeAsync().AsTask();
 
     public Dictionary<string, string?> Settings { get; }
 
@@ -91,4 +108,10 @@ public class WorkerHost : WebApplicationFactory<Program>
             }
         }
     }
+}
+
+[CollectionDefinition(Name)]
+public sealed class WorkerCollection : ICollectionFixture<WorkerHost>
+{
+    public const string Name = "001 web host";
 }
