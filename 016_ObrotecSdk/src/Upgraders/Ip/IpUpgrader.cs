@@ -152,16 +152,18 @@ public sealed class IpUpgrader : IFirmwareUpgrader
         while (true)
         {
             await Task.Delay(ReconnectRetryDelay, ct).ConfigureAwait(false);
-            var client = await _clientFactory.CreateCameraGrpcClient(_address, ct).ConfigureAwait(false);
+            ICameraGrpcClient? client = null;
             try
             {
+                // The factory itself asks for the version, so a camera still rebooting fails here.
+                client = await _clientFactory.CreateCameraGrpcClient(_address, ct).ConfigureAwait(false);
                 await client.GetDeviceVersion(0, ct).ConfigureAwait(false);
                 return client;
             }
             catch (Exception ex) when (!ct.IsCancellationRequested && DateTime.UtcNow < deadline)
             {
                 _logger.LogDebug("Waiting for {Address} to come back after reboot: {Message}", _address, ex.Message);
-                client.Dispose();
+                client?.Dispose();
             }
         }
     }
