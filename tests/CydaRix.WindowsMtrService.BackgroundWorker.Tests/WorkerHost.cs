@@ -1,3 +1,4 @@
+extern alias camera;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
@@ -5,14 +6,17 @@ using System.Text.Json;
 using HandshakeSigner;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Obrotec.Device.Model;
+using camera::ObrotecCamera;
 using SyncApp;
 
 namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
 
 /// <summary>
 /// The 001 web host as Program.cs builds it, on Kestrel at 127.0.0.1 on a free port, with the
-/// stand-in backend signer's public key in its settings and the stand-in sync app (sample room)
-/// on its sync port. One host serves every test class: the camera SDK and its log factory are
+/// stand-in backend signer's public key in its settings, the stand-in sync app (sample room)
+/// on its sync port, a stand-in Crew camera on the in-process USB bus and the stand-in Windows
+/// commands first on the PATH, recording to <see cref="CommandsLog"/>. One host serves every test class: the camera SDK and its log factory are
 /// process-wide, so a process holds one such host at a time.
 /// </summary>
 public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
@@ -35,11 +39,24 @@ public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
             ["GarlanixSync:ReconnectDelaySeconds"] = "1",
         };
         UseKestrel(o => o.Listen(IPAddress.Loopback, 0));
+
+        var root = Directory.GetParent(AppContext.BaseDirectory)!;
+        while (!Directory.Exists(Path.Combine(root.FullName, "stubs", "WindowsCommands")))
+            root = root.Parent!;
+        Environment.SetEnvironmentVariable("PATH", $"{Path.Combine(root.FullName, "stubs", "WindowsCommands")}:{Environment.GetEnvironmentVariable("PATH")}");
+        Environment.SetEnvironmentVariable("WINDOWS_COMMANDS_LOG", CommandsLog);
     }
+
+    public string CommandsLog => Path.Combine(_directory, "windows-commands.log");
 
     public BackendSigner Signer { get; }
 
     public SyncAppStandIn SyncApp { get; } = SyncAppStandIn.WithSampleRoom();
+
+    public StandInCamera Camera { get; } = new(new CameraOptions
+    {
+        Model = DeviceModel.Crew, Serial = "CRUSB0001", Address = null, UsbInProcess = true, RebootTime = TimeSpan.FromMilliseconds(300),
+    });
 
     /// <summary>One signed-in client for the tests (see <see cref="CreateAuthorizedClientAsync"/>).</summary>
     public HttpClient Client { get; private set; } = null!;
@@ -47,11 +64,16 @@ public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
     public async Task InitializeAsync()
     {
         await SyncApp.StartAsync();
+        await Camera.StartAsync();
         Settings["GarlanixSync:Port"] = SyncApp.Port.ToString();
         Client = await CreateAuthorizedClientAsync();
     }
 
-    Task IAsyncLifetime.DisposeAsync() => SyncApp.DisposeAsync().AsTask();
+    async Task IAsyncLifetime.DisposeAsync()
+    {
+        await SyncApp.DisposeAsync();
+        await Camera.DisposeAsync();
+    }
 
     public Dictionary<string, string?> Settings { get; }
 
