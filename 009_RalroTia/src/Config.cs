@@ -260,6 +260,20 @@ public class Config
     set => AppSettings.Value.SetBool(key: nameof(FeatureUpdateEnabled), value: value);
   }
 
+  /// <summary>Primary certificate authority that issues the cameras' option certificates</summary>
+  public static string CertificateAuthorityUrl
+  {
+    get => AppSettings.Value.GetString(nameof(CertificateAuthorityUrl), defaultValue: "https://public-ca.vendor.example/");
+    set => AppSettings.Value.SetString(key: nameof(CertificateAuthorityUrl), value: value);
+  }
+
+  /// <summary>Certificate authority tried when the primary one cannot be reached</summary>
+  public static string CertificateAuthorityAlternateUrl
+  {
+    get => AppSettings.Value.GetString(nameof(CertificateAuthorityAlternateUrl), defaultValue: "https://certificateauthority-api.vendor.example/");
+    set => AppSettings.Value.SetString(key: nameof(CertificateAuthorityAlternateUrl), value: value);
+  }
+
   /// <summary>Whether to enable or disable features with toggle properties on camera connect</summary>
   public static bool FeatureToggleOnCameraConnect
   {

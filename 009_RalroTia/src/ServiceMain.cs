@@ -45,10 +45,16 @@ namespace RalroTia
         /// Bootstrap logger used before the host exists, so startup failures still reach the event
         /// log and console; it is replaced once the host's logger factory is built.
         /// </summary>
-        private static ILogger<ServiceMain> _logger = LoggerFactory.Create(b => b
-                .SetMinimumLevel(LogLevel.Debug)
-                .AddEventLog()
-                .AddConsole())
+        private static ILogger<ServiceMain> _logger = LoggerFactory.Create(b =>
+            {
+                b.SetMinimumLevel(LogLevel.Debug);
+                // The event log exists only on Windows; elsewhere it throws on first use.
+                if (OperatingSystem.IsWindows())
+                {
+                    b.AddEventLog();
+                }
+                b.AddConsole();
+            })
             .CreateLogger<ServiceMain>();
 
         public static void Main(string[] args)
@@ -200,6 +206,7 @@ namespace RalroTia
             var configFilePath = ProgramDataPaths.GetServiceConfigFile();
             if (!File.Exists(configFilePath))
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(configFilePath));
                 // An empty JSON object gives the file provider a valid document when no config
                 // file exists yet, so every setting takes its default.
                 File.WriteAllText(configFilePath, "{ }", Encoding.UTF8);

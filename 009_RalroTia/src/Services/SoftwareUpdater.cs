@@ -327,8 +327,8 @@ namespace RalroTia.Services
 
             var caClient = new CaClient(
                 null,
-                "https://public-ca.vendor.example/",
-                ["https://certificateauthority-api.vendor.example/"]);
+                Config.CertificateAuthorityUrl,
+                [Config.CertificateAuthorityAlternateUrl]);
 
             foreach (IDevice candidate in updateCandidates)
             {
@@ -718,8 +718,8 @@ namespace RalroTia.Services
                 {
                     var caClient = new CaClient(
                         null,
-                        "https://public-ca.vendor.example/",
-                        ["https://certificateauthority-api.vendor.example/"]);
+                        Config.CertificateAuthorityUrl,
+                        [Config.CertificateAuthorityAlternateUrl]);
 
                     await DeviceFeatureUpdate(_logger, _telemetryHandler, caClient, deviceWithNewFirmware, ct);
                 }
