@@ -52,16 +52,22 @@ public sealed class ServiceJobTests
     }
 
     [Fact]
-    public async Task Discovered_ip_camera_feeds_its_virtual_webcam_and_takes_pan_and_xu_from_it()
+    public async Task Ip_camera_found_by_discovery_takes_over_its_placeholder_webcam_and_takes_pan_and_xu_from_it()
     {
-        await using var camera = await IpCamera("127.0.20.2", "R20IP02");
-        await using var service = await ServiceRun.StartAsync(DiscoverAnywhere(camera.RtspPort), "127.0.20.2");
+        // A USB-to-PoE adapter with a remembered camera brings up the webcam (IpDummyCamera) before the camera answers.
+        var settings = DiscoverAnywhere(20554);
+        settings["LastCameraSerial@PoE_R20POE02"] = "R20IP02";
+        settings["LastCameraModel@PoE_R20POE02"] = "L1";
+        await using var service = await ServiceRun.StartAsync(settings, "127.0.20.2");
+        using var adapter = service.PlugInUsbToPoe("R20POE02");
         const string webcam = "Obrotec&L1&R20IP02";
         await service.WaitForWebcam(webcam);
-
         Assert.Equal("ok", await service.Webcam($"start {webcam} 640 360"));
+        await Wait.Until(() => service.LastFrame(webcam) is { } frame && service.IsPlaceholder(frame), "placeholder frames");
+
+        await using var camera = await IpCamera("127.0.20.2", "R20IP02", rtspPort: 20554);
         await Wait.Until(() => service.LastFrame(webcam) is { } frame && Wait.IsJpeg(frame) && !service.IsPlaceholder(frame),
-            "a camera frame on the webcam");
+            "a camera frame on the webcam", 20);
 
         Assert.Equal("ok", await service.Webcam($"pan {webcam} 40"));
         await Wait.Until(() => camera.State.Pan > 0, "pan on the camera");
@@ -70,10 +76,12 @@ public sealed class ServiceJobTests
     }
 
     [Fact]
-    public async Task Refused_camera_stream_gives_the_webcam_connecting_placeholder_frames()
+    public async Task Refused_camera_stream_gives_the_webcam_connecting_then_disconnected_placeholder_frames()
     {
         await using var camera = await IpCamera("127.0.20.3", "R20IP03", rtspPort: -1);
-        await using var service = await ServiceRun.StartAsync(DiscoverAnywhere(9), "127.0.20.3");
+        var settings = DiscoverAnywhere(9);
+        settings["RemoveSoftDeviceOnCamUnavailable"] = "3000";
+        await using var service = await ServiceRun.StartAsync(settings, "127.0.20.3");
         const string webcam = "Obrotec&L1&R20IP03";
         await service.WaitForWebcam(webcam);
 
@@ -81,6 +89,13 @@ public sealed class ServiceJobTests
         await service.WaitForLog("R20IP03 RTSP stream failed.");
         await Wait.Until(() => service.Frames(webcam) >= 3, "placeholder frames on the webcam");
         Assert.Equal(service.Placeholder("main_baseconnecting_640x360_"), service.LastFrame(webcam));
+
+        // A stream started once the camera has been unreachable longer than RemoveSoftDeviceOnCamUnavailable.
+        Assert.Equal("ok", await service.Webcam($"stop {webcam}"));
+        await Task.Delay(3000);
+        Assert.Equal("ok", await service.Webcam($"start {webcam} 640 360"));
+        var disconnected = service.Placeholder("main_disconnected_640x360_");
+        await Wait.Until(() => service.LastFrame(webcam)?.SequenceEqual(disconnected) == true, "disconnected placeholder frames");
     }
 
     [Fact]
@@ -90,9 +105,7 @@ public sealed class ServiceJobTests
         {
             ["LastCameraSerial@PoE_R20POE04"] = "R20IP04", ["LastCameraModel@PoE_R20POE04"] = "L1", ["RemoveSoftDeviceOnCamUnavailable"] = "3000",
         });
-        var (vid, pid) = DeviceModel.UsbToPoE.GetVidPid();
-        var adapter = UsbBusClient.PlugIn(service.BusSocket,
-            new UsbDeviceSpec(vid, pid, "R20POE04", [new UsbInterfaceSpec(0, UsbClass.VendorSpecific, 0, 0)]), new SilentFunction());
+        var adapter = service.PlugInUsbToPoe("R20POE04");
 
         await service.WaitForLog("AppTelemetryManager resumed.");
         await service.WaitForLog("SoftwareUpdater resumed.");
@@ -150,10 +163,6 @@ public sealed class ServiceJobTests
         Assert.Equal((12, "40404040"), (rate, Convert.ToHexString(levels)));
     }
 
-    private sealed class SilentFunction : IUsbDeviceFunction
-    {
-        public void OnBulkOut(IUsbDevicePort port, byte interfaceNumber, byte[] data) { }
-    }
 }
 
 /// <summary>One run of the service program (the built RalroTia.dll) with the stand-ins.</summary>
@@ -252,6 +261,19 @@ internal sealed class ServiceRun : IAsyncDisposable
         camera.State.StreamActive = streaming;
         await camera.StartAsync();
         return camera;
+    }
+
+    /// <summary>A USB-to-PoE adapter on this run's USB bus (only its descriptors and serial are read).</summary>
+    public IUsbDevicePort PlugInUsbToPoe(string serial)
+    {
+        var (vid, pid) = DeviceModel.UsbToPoE.GetVidPid();
+        return UsbBusClient.PlugIn(BusSocket,
+            new UsbDeviceSpec(vid, pid, serial, [new UsbInterfaceSpec(0, UsbClass.VendorSpecific, 0, 0)]), new SilentFunction());
+    }
+
+    private sealed class SilentFunction : IUsbDeviceFunction
+    {
+        public void OnBulkOut(IUsbDevicePort port, byte interfaceNumber, byte[] data) { }
     }
 
     /// <summary>Sends one command to the virtual camera driver's control socket and returns its answer.</summary>
