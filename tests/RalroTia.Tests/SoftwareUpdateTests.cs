@@ -215,6 +215,7 @@ public class SoftwareUpdateTests
             await UsbCamera.DisposeAsync();
             await _server.DisposeAsync();
             Environment.SetEnvironmentVariable(FirmwareChecker.FirmwareApiUrlSetting, null);
+            Environment.SetEnvironmentVariable(WsDiscovery.PROBE_ADDRESS_VARIABLE, null);
             File.Delete(_caPath);
         }
 
