@@ -121,7 +121,7 @@ public sealed class ServiceJobTests
     [Fact]
     public async Task Second_process_sees_the_usb_camera_through_the_proxy_and_is_refused_a_held_lock()
     {
-        await using var service = await ServiceRun.StartAsync();
+        await using var service = await ServiceRun.StartAsync(usbProxy: true);
         await using var camera = await service.UsbCamera(DeviceModel.IQ, "R20USB05");
         await service.WaitForLog("UsbCamera(Obrotec_IQ_R20USB05) added.");
 
@@ -183,8 +183,11 @@ internal sealed class ServiceRun : IAsyncDisposable
     public string FramesFolder => Path.Combine(Folder, "frames");
     public string Log => string.Join('\n', _lines);
 
-    /// <summary>Writes the service settings and starts the program; returns once its jobs are set up.</summary>
-    public static async Task<ServiceRun> StartAsync(Dictionary<string, string>? settings = null, string? probeAddress = null)
+    /// <summary>
+    /// Writes the service settings and starts the program; returns once its jobs are set up. The USB proxy is off
+    /// unless asked for, so that programs in SDK Auto mode (other test projects running meanwhile) keep to their own bus.
+    /// </summary>
+    public static async Task<ServiceRun> StartAsync(Dictionary<string, string>? settings = null, string? probeAddress = null, bool usbProxy = false)
     {
         var folder = Directory.CreateTempSubdirectory("r20-").FullName;
         Directory.CreateDirectory(Path.Combine(folder, "frames"));
@@ -207,6 +210,7 @@ internal sealed class ServiceRun : IAsyncDisposable
         start.Environment["OBROTEC_WSDISCOVERY_PROBE_ADDRESS"] = probeAddress ?? "127.0.20.250";
         start.Environment["DOTNET_ENVIRONMENT"] = "Production";
         start.Environment["Logging__LogLevel__Default"] = "Debug";
+        start.Environment["DISABLE_USB_PROXY"] = usbProxy ? "false" : "true";
 
         var run = new ServiceRun(folder, Process.Start(start)!);
         run._process.OutputDataReceived += (_, e) => { if (e.Data != null) run._lines.Enqueue(e.Data); };
