@@ -8,7 +8,7 @@ namespace Obrotec.Device.Discovery.Usb.LibUsb.Tests;
 
 /// <summary>
 /// A minimal HLink device for the tests: answers the salute, keeps a saturation value that
-/// color/set_saturation sets and color/get_saturation returns.
+/// color/set_saturation sets and color/get_saturation returns, and answers test/echo with its payload.
 /// </summary>
 internal sealed class HLinkTestDevice : IUsbDeviceFunction
 {
@@ -27,6 +27,7 @@ internal sealed class HLinkTestDevice : IUsbDeviceFunction
         {
             if (name == "color/set_saturation") Saturation = BinaryPrimitives.ReadInt32LittleEndian(payload);
             if (name == "color/get_saturation") port.BulkIn(0, Frame("color/get_saturation_reply", MessagePackSerializer.Serialize(Saturation)));
+            if (name == "test/echo") port.BulkIn(0, Frame("test/echo_reply", payload));
         }
     }
 

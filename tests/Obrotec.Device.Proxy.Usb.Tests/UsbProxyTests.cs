@@ -8,6 +8,7 @@ using Obrotec.Device.Client.Usb;
 using Obrotec.Device.Client.Usb.LibUsb;
 using Obrotec.Device.Client.Usb.Monitoring;
 using Obrotec.Device.Discovery.Usb.LibUsb;
+using Obrotec.Device.Discovery.Usb.LibUsb.Tests;
 using Obrotec.Device.Model;
 using Obrotec.Device.Proxy.Usb.Discovery;
 using Obrotec.Device.Proxy.Usb.Models;
@@ -32,7 +33,7 @@ public sealed class UsbProxyTests : IAsyncLifetime
 
     public UsbProxyTests()
     {
-        _port = UsbBus.Shared.PlugIn(HLinkTestDevice.Spec($"P-{Guid.NewGuid():N}"[..12]), _device);
+        _port = UsbBus.Shared.PlugIn(HLinkTestDevice.Spec(0x1CEF, $"P-{Guid.NewGuid():N}"[..12]), _device);
         var usb = new UsbDotNet.Usb();
         _serverMonitor = new CameraUsbClientMonitor(new LibUsbDiscovery(usb), new LibUsbCameraClientFactory(usb));
     }
