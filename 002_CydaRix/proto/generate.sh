@@ -1,7 +1,6 @@
 #!/usr/bin/env bash
 # Regenerates src/Garlanix/Proto/Generated/ from the .proto files beside this script with protoc
-# from the Grpc.Tools 2.85.0 package (restored into a scratch folder, or taken from
-# GRPC_TOOLS=<path of the package's 2.85.0 folder>). The types that src/Garlanix/Proto/ already
+# from the Grpc.Tools 2.85.0 package (through 014_Obrotec/proto/tools.sh). The types that src/Garlanix/Proto/ already
 # holds (GarlanixSyncLocal.cs: SyncConnectionState, SyncUpdateState; RoomOccupancyMode.cs:
 # RoomOccupancyMode; HudDevice.cs: SetRightSightConfigurationResponse,
 # SetAntiFlickerConfigurationRequest) are cut from the generated files.
@@ -11,32 +10,10 @@ here="$(cd "$(dirname "$0")" && pwd)"
 part="$(dirname "$here")"
 out="$part/src/Garlanix/Proto/Generated"
 
-if [ -z "${GRPC_TOOLS:-}" ]; then
-  scratch="$(mktemp -d)"
-  trap 'rm -rf "$scratch"' EXIT
-  cat > "$scratch/tools.csproj" <<'XML'
-<Project Sdk="Microsoft.NET.Sdk">
-  <PropertyGroup><TargetFramework>net10.0</TargetFramework><ManagePackageVersionsCentrally>false</ManagePackageVersionsCentrally></PropertyGroup>
-  <ItemGroup><PackageReference Include="Grpc.Tools" Version="2.85.0" /></ItemGroup>
-</Project>
-XML
-  echo '<Project/>' > "$scratch/Directory.Build.props"
-  echo '<Project/>' > "$scratch/Directory.Packages.props"
-  dotnet restore "$scratch/tools.csproj" --packages "$scratch/pkgs" >/dev/null
-  GRPC_TOOLS="$scratch/pkgs/grpc.tools/2.85.0"
-fi
-
-case "$(uname -s)-$(uname -m)" in
-  Linux-aarch64|Linux-arm64) platform=linux_arm64 ;;
-  Linux-x86_64) platform=linux_x64 ;;
-  Darwin-*) platform=macosx_universal ;;
-  *) platform=windows_x64 ;;
-esac
-protoc="$GRPC_TOOLS/tools/$platform/protoc"
-chmod +x "$protoc" 2>/dev/null || true
+. "$(dirname "$part")/014_Obrotec/proto/tools.sh"
 
 mkdir -p "$out"
-"$protoc" -I "$here" --csharp_out="$out" \
+"$PROTOC" -I "$here" --csharp_out="$out" \
   "$here/room_occupancy_mode.proto" "$here/garlanix_sync_local.proto" \
   "$here/video_settings_requests.proto" "$here/garlanix_sync_message.proto"
 
