@@ -24,10 +24,10 @@
 //   type 3 BulkIn    device -> bus   payload: one IN transfer for `interface`
 //   type 4 BulkOut   bus -> device   payload: one OUT transfer the host wrote to `interface`
 using System.Buffers.Binary;
+using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
-using System.Threading.Channels;
 
 namespace UsbDotNet.Bus;
 
@@ -121,26 +121,33 @@ public static class UsbBusClient
     }
 }
 
-/// <summary>A device plugged in within this process; OUT transfers reach the function on its own task.</summary>
+/// <summary>
+/// A device plugged in within this process. OUT transfers reach the function on a thread of its own, as a device has
+/// its own processor: a busy thread pool in the host program must not make the device answer late.
+/// </summary>
 internal sealed class LocalPort : IUsbDevicePort
 {
     private readonly UsbBus _bus;
-    private readonly Channel<(byte, byte[])> _out = Channel.CreateUnbounded<(byte, byte[])>(new() { SingleReader = true });
+    private readonly BlockingCollection<(byte, byte[])> _out = new();
     private readonly TaskCompletionSource _unplugged = new(TaskCreationOptions.RunContinuationsAsynchronously);
     internal BusDevice Device { get; }
 
     internal LocalPort(UsbBus bus, UsbDeviceSpec spec, IUsbDeviceFunction function)
     {
         _bus = bus;
-        Device = bus.Attach(spec, (iface, data) => _out.Writer.TryWrite((iface, data)), () => _unplugged.TrySetResult());
-        _ = Task.Run(async () =>
+        Device = bus.Attach(spec, (iface, data) =>
         {
-            await foreach (var (iface, data) in _out.Reader.ReadAllAsync().ConfigureAwait(false))
+            try { _out.Add((iface, data)); }
+            catch (InvalidOperationException) { /* unplugged meanwhile: the transfer is lost, as on a real bus */ }
+        }, () => _unplugged.TrySetResult());
+        new Thread(() =>
+        {
+            foreach (var (iface, data) in _out.GetConsumingEnumerable())
             {
                 try { function.OnBulkOut(this, iface, data); }
                 catch (Exception) { /* a failing device function drops that transfer, like a device that ignores it */ }
             }
-        });
+        }) { IsBackground = true, Name = $"USB device {spec.Serial}" }.Start();
     }
 
     public string DeviceKey => Device.Key;
@@ -150,7 +157,7 @@ internal sealed class LocalPort : IUsbDevicePort
     public void Dispose()
     {
         _bus.Detach(Device);
-        _out.Writer.TryComplete();
+        _out.CompleteAdding();
     }
 }
 
