@@ -25,6 +25,7 @@ builder.Services.AddControllers(o => o.Conventions.Add(new ModelStateInvalidFilt
 builder.Services.AddSingleton<IHandshakeSignatureVerifier, RsaHandshakeSignatureVerifier>();
 builder.Services.AddSingleton<RuntimeJwtIssuer>();
 builder.Services.AddSingleton<NonceReplayGuard>();
+builder.Services.AddSingleton<IRuntimeAuthKeyManager, RuntimeAuthKeyManager>();
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer();
 builder.Services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme)
     .Configure<RuntimeJwtIssuer>((o, issuer) => o.TokenValidationParameters = issuer.ValidationParameters);

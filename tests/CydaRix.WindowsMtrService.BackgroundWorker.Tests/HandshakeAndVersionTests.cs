@@ -59,6 +59,28 @@ public class HandshakeAndVersionTests(WorkerHost host)
     }
 
     [Fact]
+    public async Task Handshake_with_a_runtime_id_carries_the_persisted_auth_key_for_the_backend_only()
+    {
+        using var client = host.CreateClient();
+        var runtimeId = Random.Shared.NextInt64(1, long.MaxValue);
+        var now = DateTimeOffset.UtcNow;
+        var (status, first) = await WorkerHost.PostHandshakeAsync(client,
+            host.Signer.Sign(WorkerHost.BackendIdentity, now, now.AddMinutes(2), Guid.NewGuid().ToString("N"), runtimeId));
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal(runtimeId, first.GetProperty("runtimeId").GetInt64());
+
+        using var backend = RSA.Create();
+        backend.ImportFromPem(File.ReadAllText(Path.Combine(Path.GetDirectoryName(host.Signer.PublicKeyPath)!, HandshakeSigner.BackendSigner.PrivateKeyFileName)));
+        var key = backend.Decrypt(Convert.FromBase64String(first.GetProperty("authKeyBlob").GetString()!), RSAEncryptionPadding.OaepSHA256);
+        Assert.Equal(32, key.Length);
+
+        // Without a runtime id the persisted one is used, with the same key.
+        var (_, second) = await WorkerHost.PostHandshakeAsync(client, host.SignNow());
+        Assert.Equal(runtimeId, second.GetProperty("runtimeId").GetInt64());
+        Assert.Equal(key, backend.Decrypt(Convert.FromBase64String(second.GetProperty("authKeyBlob").GetString()!), RSAEncryptionPadding.OaepSHA256));
+    }
+
+    [Fact]
     public async Task Replayed_nonce_is_refused()
     {
         using var client = host.CreateClient();
