@@ -424,6 +424,15 @@ public sealed class CameraUsbClient : ICameraUsbClient, IUsbPtz, IUsbImageSettin
     }
 
     /// <summary>
+    /// A server-streaming call: the one reply's payload holds every message of the response stream, in order, each
+    /// led by its length as a varint (protobuf's length-delimited form).
+    /// </summary>
+    public async Task<TunneledGrpcResponse?> SendGrpcUnaryStream(string rpcName, byte[] grpcMessage, int timeout)
+    {
+        return await SendFalconRpc(HLinkMessage.GrpcUnaryStream, rpcName, grpcMessage, timeout).ConfigureAwait(false);
+    }
+
+    /// <summary>
     /// The rpc name is prefixed with the fixed service path, so "Foo" is sent as
     /// "/obrotec.ObrotecService/Foo". These calls take no cancellation token, and the query is
     /// bounded only by timeout.
@@ -481,5 +490,27 @@ public sealed class CameraUsbClient : ICameraUsbClient, IUsbPtz, IUsbImageSettin
         var response = await Transport.Query(_session, hLinkMessage.Name, hLinkMessage.ReplyName, timeout, Stream.Null, ct)
                                       .ConfigureAwait(false);
         return hLinkMessage.DeserializeResponse<GetTimeResponse>(response, ct);
+    }
+
+    /// <summary>
+    /// Seconds since the camera started, sent as a raw double rather than MessagePack.
+    /// </summary>
+    public async Task<double> GetUptime(int timeout, CancellationToken ct)
+    {
+        var hLinkMessage = HLinkMessage.CamctrlUptime;
+        var response = await Transport.Query(_session, hLinkMessage.Name, hLinkMessage.ReplyName, timeout, Stream.Null, ct)
+                                      .ConfigureAwait(false);
+        return hLinkMessage.DeserializeResponse<double>(response, ct);
+    }
+
+    /// <summary>
+    /// The camera's error log, whole in one reply; a nonzero Error means the camera could not read it.
+    /// </summary>
+    public async Task<GetLogResponse?> GetLog(int timeout, CancellationToken ct)
+    {
+        var hLinkMessage = HLinkMessage.ErrorLoggerReadSimple;
+        var response = await Transport.Query(_session, hLinkMessage.Name, hLinkMessage.ReplyName, timeout, Stream.Null, ct)
+                                      .ConfigureAwait(false);
+        return hLinkMessage.DeserializeResponse<GetLogResponse>(response, ct);
     }
 }

@@ -78,9 +78,13 @@ namespace Obrotec.Device.Client.Usb
         Task<TunneledGrpcResponse> SendGrpcNormalRpc(string rpcName, byte[] grpcMessage, int timeout);
 
         Task<TunneledGrpcResponse> SendGrpcStreamUnary(string rpcName, byte[] grpcMessage, int timeout);
+
+        Task<TunneledGrpcResponse> SendGrpcUnaryStream(string rpcName, byte[] grpcMessage, int timeout);
         Task<IReadOnlyList<StreamStatus>> GetStreamStatus(int timeout, CancellationToken ct = default);
         Task<SetTimeResponse> SetTime(DateTime time, int timeout, CancellationToken ct = default);
         Task<GetTimeResponse> GetTime(int timeout, CancellationToken ct = default);
+        Task<double> GetUptime(int timeout, CancellationToken ct = default);
+        Task<GetLogResponse> GetLog(int timeout, CancellationToken ct = default);
         Task StartAutozoomSnooping(CancellationToken ct = default);
         Task StopAutozoomSnooping(CancellationToken ct = default);
         Task StartPeopleCount(CancellationToken ct = default);

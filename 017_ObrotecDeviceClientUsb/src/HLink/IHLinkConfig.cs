@@ -18,6 +18,7 @@ namespace Obrotec.Device.Client.Usb.HLink
         public int DefaultGetResponseTimeout { get; }
         public int DefaultSetResponseTimeout { get; }
         public int TunneledGrpcResponseTimeout { get; }
+        public int GetLogsResponseTimeout { get; }
         public int IqGetAutozoomResponseTimeout { get; }
         public int IqSetAutozoomResponseTimeout { get; }
         public int HcpWriteResponseTimeout { get; }
