@@ -295,6 +295,41 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
             linkedCts.Token);
     }
 
+    /// <inheritdoc />
+    public async Task<Uptime> GetUptime(int timeout, System.Threading.CancellationToken ct)
+    {
+        _logger.LogTrace("GetUptime");
+
+        // Timeout is not applied by Grpc.Net, so we have to do it ourselves
+        timeout = timeout == 0 ? 3000 : timeout;
+        using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
+        linkedCts.CancelAfter(timeout);
+
+        return await _protoClient.GetUptimeAsync(
+            new Google.Protobuf.WellKnownTypes.Empty(),
+            null,
+            DeadlineFromTimeout(timeout),
+            linkedCts.Token);
+    }
+
+    /// <inheritdoc />
+    public async Task GetLogFiles(LogFile logFile, Stream outputStream, int timeout, System.Threading.CancellationToken ct)
+    {
+        _logger.LogDebug("GetLogFiles: calling gRPC.GetLogFiles({File}, Timeout={Timeout}).", logFile.File, timeout);
+
+        // The whole file has to arrive within one deadline, so the default is that of the flash
+        // streaming calls rather than 3000.
+        timeout = timeout == 0 ? 42000 : timeout;
+        using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
+        linkedCts.CancelAfter(timeout);
+
+        using var call = _protoClient.GetLogFiles(logFile, null, DeadlineFromTimeout(timeout), linkedCts.Token);
+        await foreach (var chunk in call.ResponseStream.ReadAllAsync(linkedCts.Token).ConfigureAwait(false))
+        {
+            await outputStream.WriteAsync(chunk.Content.Memory, linkedCts.Token).ConfigureAwait(false);
+        }
+    }
+
     /// <inheritdoc/>
     /// <remarks>
     /// Opens <c>UpgradeDevice</c> within the timeout and caller is responsible for

@@ -27,6 +27,12 @@ namespace Obrotec.Device.Client.Grpc
         public Task<CNNStatus> GetCnnFeatureStatus(CnnFeature cnnFeature, int timeout = 0, CancellationToken ct = default);
         public Task<DeviceStatus> SetCnnFeature(CnnFeature cnnFeature, int timeout = 0, CancellationToken ct = default);
         public Task<DeviceStatus> Reboot(int timeout = 0, CancellationToken ct = default);
+        public Task<Uptime> GetUptime(int timeout = 0, CancellationToken ct = default);
+        /// <summary>
+        /// Writes the content of each chunk of the log file to outputStream, in the order the chunks
+        /// arrive. The caller owns the stream.
+        /// </summary>
+        public Task GetLogFiles(LogFile logFile, Stream outputStream, int timeout = 0, CancellationToken ct = default);
         /// <summary>
         /// The returned call streams Chunk messages. The DeviceStatus reply comes only after the
         /// caller completes the request stream.

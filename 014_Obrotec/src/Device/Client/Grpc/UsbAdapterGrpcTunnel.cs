@@ -132,6 +132,27 @@ namespace Obrotec.Device.Client.Grpc
             return  dto.UtcDateTime;
         }
 
+        public async Task<Uptime> GetUptime(int timeout = 0, CancellationToken ct = default)
+        {
+            var response = await _usbClient.SendGrpcNormalRpc("GetUptime", EmptyGrpcMessage, _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
+            return Parse(response, Uptime.Parser);
+        }
+
+        /// <summary>
+        /// The server stream comes back whole in one unary-stream reply, its chunks one after another,
+        /// each led by its length.
+        /// </summary>
+        public async Task GetLogFiles(LogFile logFile, Stream outputStream, int timeout = 0, CancellationToken ct = default)
+        {
+            var response = await _usbClient.SendGrpcUnaryStream("GetLogFiles", logFile.ToByteArray(), _config.TunneledGrpcResponseTimeout).ConfigureAwait(false);
+            ThrowOnError(response);
+            using var chunks = new MemoryStream(response.Payload);
+            while (chunks.Position < chunks.Length)
+            {
+                Chunk.Parser.ParseDelimitedFrom(chunks).Content.WriteTo(outputStream);
+            }
+        }
+
         /// <summary>
         /// Reboot goes through the HLink API over USB, not through this tunnel.
         /// </summary>
@@ -258,8 +279,8 @@ namespace Obrotec.Device.Client.Grpc
         }
 
         /// <summary>
-        /// Server streaming cannot be tunneled, so callers must poll GetFocusAreaPersonList
-        /// instead.
+        /// This endless server stream cannot come back whole in one unary-stream reply, so callers
+        /// must poll GetFocusAreaPersonList instead.
         /// </summary>
         public AsyncServerStreamingCall<FocusAreaPersonListReply> GetFocusAreaPersonStream(CancellationToken ct)
         {
