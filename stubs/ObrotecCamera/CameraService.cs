@@ -1,5 +1,5 @@
 // Stand-in camera: the camera gRPC API (the generated ObrotecService), answered from CameraState. The same instance
-// serves gRPC over IP (Kestrel) and the calls tunnelled through HLink (grpc/normal_rpc, grpc/stream_unary).
+// serves gRPC over IP (Kestrel) and the calls tunnelled through HLink (grpc/normal_rpc, grpc/stream_unary, grpc/unary_stream).
 // Only the rpcs the project's clients call are overridden; the others answer Unimplemented like the generated base.
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -46,6 +46,23 @@ public sealed class CameraService(CameraState state, Action reboot, string? opti
     {
         lock (state.Sync) state.ClockOffset = request.ToDateTime() - DateTime.UtcNow;
         return Ok();
+    }
+
+    public override Task<Uptime> GetUptime(Empty request, ServerCallContext context)
+    {
+        lock (state.Sync)
+            return Task.FromResult(new Uptime { Uptime_ = (float)(DateTime.UtcNow - state.BootedAt).TotalSeconds });
+    }
+
+    /// <summary>The App file is the error log, a line a chunk; the camera keeps no other log file.</summary>
+    public override async Task GetLogFiles(LogFile request, IServerStreamWriter<Chunk> responseStream, ServerCallContext context)
+    {
+        if (request.File != LogFiles.App)
+            throw new RpcException(new Status(Grpc.Core.StatusCode.NotFound, $"No {request.File} log on this camera."));
+        List<string> lines;
+        lock (state.Sync) lines = [.. state.ErrorLog];
+        foreach (var line in lines)
+            await responseStream.WriteAsync(new Chunk { Content = ByteString.CopyFromUtf8(line + "\n") });
     }
 
     public override Task<GetFeatures> GetDeviceFeatures(Empty request, ServerCallContext context)

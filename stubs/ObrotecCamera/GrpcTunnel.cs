@@ -1,6 +1,8 @@
-// Stand-in camera: the camera gRPC API carried through HLink (grpc/normal_rpc and grpc/stream_unary). Each call
-// names its method ("/obrotec.ObrotecService/GetPTZ") and carries the serialized request; it reaches the same
-// CameraService as gRPC over IP, bound through the generated ObrotecService.BindService.
+// Stand-in camera: the camera gRPC API carried through HLink (grpc/normal_rpc, grpc/stream_unary and
+// grpc/unary_stream). Each call names its method ("/obrotec.ObrotecService/GetPTZ") and carries the serialized request;
+// it reaches the same CameraService as gRPC over IP, bound through the generated ObrotecService.BindService.
+// stream_unary takes the request stream as one message; unary_stream answers the whole response stream in one reply,
+// its messages one after another, each led by its length (protobuf's length-delimited form).
 using Google.Protobuf;
 using Grpc.Core;
 using Obrotec.CameraProto;
@@ -14,13 +16,14 @@ public sealed class GrpcTunnel
 
     private readonly Dictionary<string, Handler> _unary = new();
     private readonly Dictionary<string, Handler> _clientStreaming = new();
+    private readonly Dictionary<string, Handler> _serverStreaming = new();
 
     public GrpcTunnel(CameraService service) => ObrotecService.BindService(new Binder(this), service);
 
     /// <summary>Runs one tunnelled call: the response bytes, or the gRPC status code and message of its failure.</summary>
-    public async Task<(byte[] Response, int StatusCode, string Message)> Invoke(string methodName, byte[] request, bool streamUnary, CancellationToken ct)
+    public async Task<(byte[] Response, int StatusCode, string Message)> Invoke(string methodName, byte[] request, string hlinkName, CancellationToken ct)
     {
-        var handlers = streamUnary ? _clientStreaming : _unary;
+        var handlers = hlinkName switch { "grpc/stream_unary" => _clientStreaming, "grpc/unary_stream" => _serverStreaming, _ => _unary };
         if (!handlers.TryGetValue(methodName, out var handler))
             return ([], (int)StatusCode.Unimplemented, $"Method '{methodName}' is not available through this tunnel.");
         try
@@ -60,7 +63,17 @@ public sealed class GrpcTunnel
 
         private static byte[] ToBytes<T>(T message) => ((IMessage)message!).ToByteArray();
 
-        public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, ServerStreamingServerMethod<TRequest, TResponse>? handler) { }
+        /// <summary>unary_stream answers once the handler has written its whole response stream.</summary>
+        public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, ServerStreamingServerMethod<TRequest, TResponse>? handler)
+        {
+            if (handler == null) return;
+            tunnel._serverStreaming[method.FullName] = async (request, context) =>
+            {
+                var writer = new DelimitedWriter<TResponse>();
+                await handler(Parse<TRequest>(request), writer, context).ConfigureAwait(false);
+                return writer.Output.ToArray();
+            };
+        }
 
         public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, DuplexStreamingServerMethod<TRequest, TResponse>? handler) { }
     }
@@ -76,6 +89,18 @@ public sealed class GrpcTunnel
             _read = true;
             Current = message;
             return Task.FromResult(true);
+        }
+    }
+
+    private sealed class DelimitedWriter<T> : IServerStreamWriter<T>
+    {
+        public MemoryStream Output { get; } = new();
+        public WriteOptions? WriteOptions { get; set; }
+
+        public Task WriteAsync(T message)
+        {
+            ((IMessage)message!).WriteDelimitedTo(Output);
+            return Task.CompletedTask;
         }
     }
 

@@ -130,10 +130,10 @@ public sealed class HLinkDevice : IUsbDeviceFunction
         }
 
         // Camera gRPC API through HLink (the service takes the state lock itself)
-        if (name is "grpc/normal_rpc" or "grpc/stream_unary")
+        if (name is "grpc/normal_rpc" or "grpc/stream_unary" or "grpc/unary_stream")
         {
             var call = Read<TunneledGrpcRequest>(payload);
-            var (response, code, error) = _tunnel.Invoke(call.RpcMethodName, call.Payload ?? [], name == "grpc/stream_unary", CancellationToken.None)
+            var (response, code, error) = _tunnel.Invoke(call.RpcMethodName, call.Payload ?? [], name, CancellationToken.None)
                 .GetAwaiter().GetResult();
             Reply(message, new TunneledGrpcResponse { Payload = response, StatusCode = code, StatusErrorMessage = error });
             return;
