@@ -86,16 +86,14 @@ public interface IDevice :
     Task<Result<DateTime>> GetTime(CancellationToken ct = default);
 
     /// <summary>
-    /// Time since the camera started. None of the SDK's device classes reads it yet, so by default
-    /// it answers NotSupported.
+    /// Time since the camera started.
     /// </summary>
-    Task<Result<TimeSpan>> GetUptime(CancellationToken ct = default) => Task.FromResult(Result<TimeSpan>.NotSupported($"{nameof(GetUptime)} is not supported by this device."));
+    Task<Result<TimeSpan>> GetUptime(CancellationToken ct = default);
 
     /// <summary>
-    /// Writes the camera's log to outputStream. None of the SDK's device classes reads it yet, so by
-    /// default it answers NotSupported and writes nothing.
+    /// Writes the camera's log (its App log) to outputStream, which the caller owns.
     /// </summary>
-    Task<Result> GetLog(Stream outputStream, CancellationToken ct = default) => Task.FromResult(Result.NotSupported($"{nameof(GetLog)} is not supported by this device."));
+    Task<Result> GetLog(Stream outputStream, CancellationToken ct = default);
 
     /// <summary>
     /// Set a new camera time using the UTC format. Will return error every 10th times the time is set

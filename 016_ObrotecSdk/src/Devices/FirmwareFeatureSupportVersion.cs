@@ -64,6 +64,9 @@ internal static partial class FirmwareFeatureSupportVersion
     public static void HLinkGetImageSettingsSupportedOrThrow(this DeviceModel model, FirmwareVersion version)
         => model.SupportedInIqVersionOrThrow(version, IqGetImageSettings, "HLink color/exposure get value");
 
+    public static void HLinkErrorLoggerReadSimpleSupportedOrThrow(this DeviceModel model, FirmwareVersion version)
+        => model.SupportedInIqVersionOrThrow(version, IqErrorLoggerReadSimple, "HLink error log read");
+
     // SmartBase HLink commands - support is determined by smartbase firmware version, not camera/device firmware
     public static void HLinkStreamStatusSupportedOrThrow(this DeviceModel model, ConnectionType connectionType, FirmwareVersion firmwareVersion)
     {

@@ -255,6 +255,10 @@ namespace Obrotec.Sdk.Devices
 
         public async Task<Result<DateTime>> GetTime(CancellationToken ct = default) => await _communicator.GetTime(ct).ConfigureAwait(false);
 
+        public async Task<Result<TimeSpan>> GetUptime(CancellationToken ct = default) => await _communicator.GetUptime(ct).ConfigureAwait(false);
+
+        public async Task<Result> GetLog(Stream outputStream, CancellationToken ct = default) => await _communicator.GetLog(outputStream, ct).ConfigureAwait(false);
+
         public async Task<Result<double>> GetBrightness(CancellationToken ct = default) => await _communicator.GetBrightness(ct).ConfigureAwait(false);
 
         public async Task<Result<double>> GetSaturation(CancellationToken ct = default) => await _communicator.GetSaturation(ct).ConfigureAwait(false);

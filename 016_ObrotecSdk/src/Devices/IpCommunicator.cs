@@ -110,6 +110,25 @@ internal class IpCommunicator : IDisposable
         return result;
     }
     
+    public async Task<Result<TimeSpan>> GetUptime(CancellationToken ct)
+    {
+        var result = await ResultHelper.TryExecuteAndWrapAsResult(async () =>
+            TimeSpan.FromSeconds((await _client.GetUptime(ct: ct).ConfigureAwait(false)).Uptime_), OnSuccess).ConfigureAwait(false);
+        return result;
+    }
+
+    /// <summary>
+    /// The camera's App log file. keep_log asks the camera to keep it, since reading the log is not
+    /// clearing it.
+    /// </summary>
+    public async Task<Result> GetLog(Stream outputStream, CancellationToken ct)
+    {
+        var request = new CameraProto.LogFile { File = CameraProto.LogFiles.App, KeepLog = true };
+        var result = await ResultHelper.TryExecuteAndReturnResult(async () =>
+            await _client.GetLogFiles(request, outputStream, ct: ct).ConfigureAwait(false), OnSuccess).ConfigureAwait(false);
+        return result;
+    }
+
     public async Task<Result<double>> GetBrightness(CancellationToken ct)
     {
         var result = await ResultHelper.TryExecuteAndWrapAsResult(async () =>

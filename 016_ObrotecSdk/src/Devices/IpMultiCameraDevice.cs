@@ -299,6 +299,10 @@ public class IpMultiCameraDevice : IIpDevice, IMultiCameraDevice
     /// <returns></returns>
     public async Task<Result<DateTime>> GetTime(CancellationToken ct = default) => await _communicator.GetTime(ct).ConfigureAwait(false);
 
+    public async Task<Result<TimeSpan>> GetUptime(CancellationToken ct = default) => await _communicator.GetUptime(ct).ConfigureAwait(false);
+
+    public async Task<Result> GetLog(Stream outputStream, CancellationToken ct = default) => await _communicator.GetLog(outputStream, ct).ConfigureAwait(false);
+
     /// <summary>
     /// Gets current brightness
     /// </summary>

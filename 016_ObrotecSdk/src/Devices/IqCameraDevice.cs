@@ -239,6 +239,18 @@ public sealed class IqCameraDevice : IUsbDevice, IImageSettings, IPtz, IFramingM
     }
 
     /// <inheritdoc />
+    public async Task<Models.Result<TimeSpan>> GetUptime(CancellationToken ct = default)
+    {
+        return await _communicator.GetUptime(ct).ConfigureAwait(false);
+    }
+
+    /// <inheritdoc />
+    public async Task<Models.Result> GetLog(Stream outputStream, CancellationToken ct = default)
+    {
+        return await _communicator.GetLog(outputStream, ct).ConfigureAwait(false);
+    }
+
+    /// <inheritdoc />
     public async Task<Models.Result> Reboot(CancellationToken ct = default)
     {
         return await _communicator.Reboot(ct).ConfigureAwait(false);

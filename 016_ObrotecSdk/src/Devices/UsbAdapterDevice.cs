@@ -316,6 +316,19 @@ public sealed class UsbAdapterDevice : IUsbDevice, IMultiCameraDevice
         return usbResult;
     }
 
+    /// <summary>
+    /// Uptime and log come through the camera API in the tunnel.
+    /// </summary>
+    public async Task<Obrotec.Sdk.Models.Result<TimeSpan>> GetUptime(CancellationToken ct = default)
+    {
+        return await _ipDevice.GetUptime(ct).ConfigureAwait(false);
+    }
+
+    public async Task<Obrotec.Sdk.Models.Result> GetLog(Stream outputStream, CancellationToken ct = default)
+    {
+        return await _ipDevice.GetLog(outputStream, ct).ConfigureAwait(false);
+    }
+
     public async Task<Obrotec.Sdk.Models.Result<IList<CameraStatus>>> GetConnectedCameras(CancellationToken ct = default)
     {
         // Only the multi-camera IP device, created for Crew, can list connected cameras.

@@ -609,6 +609,32 @@ internal class UsbCommunicator
         ).ConfigureAwait(false);
     }
 
+    public async Task<Result<TimeSpan>> GetUptime(CancellationToken ct)
+    {
+        return await ResultHelper.TryExecuteAndWrapAsResult(
+            async () => TimeSpan.FromSeconds(await _client.GetUptime(_config.DefaultGetResponseTimeout, ct).ConfigureAwait(false)),
+            OnSuccess
+        ).ConfigureAwait(false);
+    }
+
+    public async Task<Result> GetLog(Stream outputStream, CancellationToken ct)
+    {
+        return await ResultHelper.TryExecuteAndReturnResult(
+            async () =>
+            {
+                var firmwareVersion = (await GetFirmwareVersion(ct).ConfigureAwait(false)).GetValueOrThrow();
+                FirmwareFeatureSupportVersion.HLinkErrorLoggerReadSimpleSupportedOrThrow(_client.Model, firmwareVersion);
+
+                var response = await _client.GetLog(_config.GetLogsResponseTimeout, ct).ConfigureAwait(false);
+                if (response.Error != 0)
+                    throw new InternalErrorException($"Could not read log: {response.Error} {response.StatusString}".Trim());
+
+                await outputStream.WriteAsync(response.Log, ct).ConfigureAwait(false);
+            },
+            OnSuccess
+        ).ConfigureAwait(false);
+    }
+
     public static readonly Obrotec.Sdk.Models.Interval PanRange = new(-1d, 1d);
     public static readonly Obrotec.Sdk.Models.Interval TiltRange = new(-1d, 1d);
     /// <summary>

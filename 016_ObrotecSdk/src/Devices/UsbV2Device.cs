@@ -129,6 +129,15 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
     public async Task<Result> SetTime(DateTime value, CancellationToken ct = default)
         => await _communicator.SetTime(value, ct).ConfigureAwait(false);
 
+    /// <summary>
+    /// Uptime and log come through the camera API in the tunnel.
+    /// </summary>
+    public async Task<Result<TimeSpan>> GetUptime(CancellationToken ct = default)
+        => await _ipDevice.GetUptime(ct).ConfigureAwait(false);
+
+    public async Task<Result> GetLog(Stream outputStream, CancellationToken ct = default)
+        => await _ipDevice.GetLog(outputStream, ct).ConfigureAwait(false);
+
     public async Task<Result> Reboot(CancellationToken ct = default)
         => await _communicator.Reboot(ct).ConfigureAwait(false);
 
