@@ -1,23 +1,25 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json;
 
 namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
 
-/// <summary>The camera routes for the stand-in Crew on the in-process USB bus, found by the SDK as Program.cs joins it.</summary>
+/// <summary>The camera routes for the stand-in Crew and IQ on the in-process USB bus, found by the SDK as Program.cs joins it.</summary>
 [Collection(WorkerCollection.Name)]
 public class ObrotecRouteTests(WorkerHost host)
 {
     private const string Serial = "CRUSB0001";
+    private const string IqSerial = "IQUSB0001";
 
     /// <summary>The camera's information once the SDK has found it and it answers.</summary>
-    private async Task<JsonElement> Found()
+    private async Task<JsonElement> Found(string serial = Serial)
     {
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
         while (true)
         {
             var listed = (await host.Client.GetFromJsonAsync<JsonElement>("/api/Obrotec", timeout.Token)).EnumerateArray()
-                .FirstOrDefault(c => c.GetProperty("serial").GetString() == Serial);
+                .FirstOrDefault(c => c.GetProperty("serial").GetString() == serial);
             if (listed.ValueKind == JsonValueKind.Object && listed.GetProperty("firmwareVersion").ValueKind == JsonValueKind.String)
                 return listed;
             await Task.Delay(200, timeout.Token);
@@ -44,13 +46,22 @@ public class ObrotecRouteTests(WorkerHost host)
         await Found();
     }
 
-    [Fact]
-    public async Task Log_is_502_since_the_sdk_reads_no_log_from_usb_cameras()
+    /// <summary>The IQ answers over HLink, the Crew through the camera API in its gRPC tunnel.</summary>
+    [Theory]
+    [InlineData(IqSerial)]
+    [InlineData(Serial)]
+    public async Task Log_is_the_cameras_own_and_its_uptime_is_given(string serial)
     {
-        await Found();
-        var log = await host.Client.GetAsync($"/api/Obrotec/{Serial}/log");
-        Assert.Equal(HttpStatusCode.BadGateway, log.StatusCode);
-        Assert.Contains("not supported", (await log.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("detail").GetString());
+        await Found(serial);
+        var camera = serial == IqSerial ? host.Iq : host.Camera;
+        camera.State.Log("route test: first line");
+        camera.State.Log("route test: last line");
+
+        var info = await host.Client.GetFromJsonAsync<JsonElement>($"/api/Obrotec/{serial}");
+        Assert.True(info.GetProperty("uptimeSeconds").GetDouble() > 0);
+        var log = await host.Client.GetFromJsonAsync<JsonElement>($"/api/Obrotec/{serial}/log");
+        var text = Encoding.UTF8.GetString(Convert.FromBase64String(log.GetProperty("base64").GetString()!));
+        Assert.Equal(camera.State.ErrorLog, text.TrimEnd('\n').Split('\n'));
     }
 
     [Fact]

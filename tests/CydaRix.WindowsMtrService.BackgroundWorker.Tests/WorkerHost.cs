@@ -15,7 +15,7 @@ namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
 /// <summary>
 /// The 001 web host as Program.cs builds it, on Kestrel at 127.0.0.1 on a free port, with the
 /// stand-in backend signer's public key in its settings, the stand-in sync app (sample room)
-/// on its sync port, a stand-in Crew camera on the in-process USB bus and the stand-in Windows
+/// on its sync port, a stand-in Crew and a stand-in IQ on the in-process USB bus and the stand-in Windows
 /// commands first on the PATH, recording to <see cref="CommandsLog"/>. One host serves every test class: the camera SDK and its log factory are
 /// process-wide, so a process holds one such host at a time.
 /// </summary>
@@ -58,6 +58,11 @@ public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
         Model = DeviceModel.Crew, Serial = "CRUSB0001", Address = null, UsbInProcess = true, RebootTime = TimeSpan.FromMilliseconds(300),
     });
 
+    public StandInCamera Iq { get; } = new(new CameraOptions
+    {
+        Model = DeviceModel.IQ, Serial = "IQUSB0001", FirmwareVersion = "1.6.2", Address = null, UsbInProcess = true,
+    });
+
     /// <summary>One signed-in client for the tests (see <see cref="CreateAuthorizedClientAsync"/>).</summary>
     public HttpClient Client { get; private set; } = null!;
 
@@ -65,6 +70,7 @@ public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
     {
         await SyncApp.StartAsync();
         await Camera.StartAsync();
+        await Iq.StartAsync();
         Settings["GarlanixSync:Port"] = SyncApp.Port.ToString();
         Client = await CreateAuthorizedClientAsync();
     }
@@ -73,6 +79,7 @@ public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
     {
         await SyncApp.DisposeAsync();
         await Camera.DisposeAsync();
+        await Iq.DisposeAsync();
     }
 
     public Dictionary<string, string?> Settings { get; }

@@ -132,6 +132,19 @@ public sealed class IpDeviceTests(SdkFixture sdk)
     }
 
     [Fact]
+    public async Task Log_is_the_cameras_own_and_its_uptime_is_given()
+    {
+        var device = await Device();
+        sdk.IpCamera.State.Log("ip device test");
+        using var log = new MemoryStream();
+
+        ResultAssert.Success(await device.GetLog(log));
+
+        Assert.Equal(string.Concat(sdk.IpCamera.State.ErrorLog.Select(line => line + "\n")), Encoding.UTF8.GetString(log.ToArray()));
+        Assert.True(ResultAssert.Success(await device.GetUptime()) > TimeSpan.Zero);
+    }
+
+    [Fact]
     public async Task Xu_control_written_is_read_back()
     {
         var device = await Device();

@@ -123,6 +123,21 @@ public sealed class UsbDeviceTests(SdkFixture sdk)
     }
 
     [Fact]
+    public async Task Iq_log_needs_camera_firmware_1_3_11()
+    {
+        await using var camera = new StandInCamera(new CameraOptions
+        {
+            Model = DeviceModel.IQ, Serial = "IQOLD0001", FirmwareVersion = "1.3.10", Address = null, UsbInProcess = true,
+        });
+        await camera.StartAsync();
+        var device = await sdk.Device<IUsbDevice>("IQOLD0001");
+        using var log = new MemoryStream();
+
+        Assert.Equal(StatusCode.NotSupported, (await device.GetLog(log)).StatusCode);
+        Assert.Equal(0, log.Length);
+    }
+
+    [Fact]
     public async Task Crew_pan_goes_through_the_grpc_tunnel()
     {
         var device = await sdk.Device<IUsbDevice>(CrewSerial);
