@@ -63,8 +63,7 @@ public static class UsbBusClient
             socket.Connect(new UnixDomainSocketEndPoint(socketPath));
             var stream = new NetworkStream(socket, ownsSocket: true);
             BusWire.Write(stream, BusWire.Plug, 0, JsonSerializer.SerializeToUtf8Bytes(spec));
-            var (type, _, key) = BusWire.ReadAsync(stream, CancellationToken.None).AsTask().GetAwaiter().GetResult()
-                ?? throw new IOException("USB bus closed the connection.");
+            var (type, _, key) = BusWire.Read(stream) ?? throw new IOException("USB bus closed the connection.");
             if (type != BusWire.Plugged) throw new IOException($"Unexpected USB bus frame {type}.");
             return new RemotePort(stream, Encoding.UTF8.GetString(key), function);
         }
@@ -86,7 +85,7 @@ public static class UsbBusClient
             _stream = stream;
             DeviceKey = key;
             _function = function;
-            _ = Task.Run(ReceiveLoop);
+            new Thread(ReceiveLoop) { IsBackground = true, Name = $"USB device {key}" }.Start();
         }
 
         public string DeviceKey { get; }
@@ -98,11 +97,11 @@ public static class UsbBusClient
             catch (Exception ex) when (ex is IOException or ObjectDisposedException) { Dispose(); }
         }
 
-        private async Task ReceiveLoop()
+        private void ReceiveLoop()
         {
             try
             {
-                while (await BusWire.ReadAsync(_stream, CancellationToken.None).ConfigureAwait(false) is { } frame)
+                while (BusWire.Read(_stream) is { } frame)
                 {
                     if (frame.Type != BusWire.BulkOut) continue;
                     try { _function.OnBulkOut(this, frame.Interface, frame.Payload); }
@@ -176,12 +175,12 @@ internal static class BusWire
     }
 
     /// <summary>Null at the end of the stream.</summary>
-    internal static async ValueTask<(byte Type, byte Interface, byte[] Payload)?> ReadAsync(Stream stream, CancellationToken ct)
+    internal static (byte Type, byte Interface, byte[] Payload)? Read(Stream stream)
     {
         var head = new byte[6];
-        if (await stream.ReadAtLeastAsync(head, 6, throwOnEndOfStream: false, ct).ConfigureAwait(false) < 6) return null;
+        if (stream.ReadAtLeast(head, 6, throwOnEndOfStream: false) < 6) return null;
         var payload = new byte[BinaryPrimitives.ReadInt32LittleEndian(head.AsSpan(2))];
-        await stream.ReadExactlyAsync(payload, ct).ConfigureAwait(false);
+        stream.ReadExactly(payload);
         return (head[0], head[1], payload);
     }
 }

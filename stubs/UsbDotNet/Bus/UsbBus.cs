@@ -48,19 +48,21 @@ public sealed class UsbBus
                     Socket connection;
                     try { connection = await listener.AcceptAsync().ConfigureAwait(false); }
                     catch (Exception) { return; }
-                    _ = Task.Run(() => ServeDevice(connection, logger));
+                    // Each device's transfers are read on a thread of its own, as the host's USB stack delivers them:
+                    // a busy thread pool in this program must not hold back the device's answers.
+                    new Thread(() => ServeDevice(connection, logger)) { IsBackground = true, Name = "USB bus device" }.Start();
                 }
             });
         }
     }
 
-    private async Task ServeDevice(Socket connection, ILogger? logger)
+    private void ServeDevice(Socket connection, ILogger? logger)
     {
         using var stream = new NetworkStream(connection, ownsSocket: true);
         BusDevice? device = null;
         try
         {
-            var plug = await BusWire.ReadAsync(stream, CancellationToken.None).ConfigureAwait(false);
+            var plug = BusWire.Read(stream);
             if (plug is not { Type: BusWire.Plug } frame) return;
             var spec = JsonSerializer.Deserialize<UsbDeviceSpec>(frame.Payload)!;
             device = Attach(spec, (iface, data) =>
@@ -69,7 +71,7 @@ public sealed class UsbBus
                 catch (Exception) { connection.Dispose(); }
             }, () => connection.Dispose());
             BusWire.Write(stream, BusWire.Plugged, 0, Encoding.UTF8.GetBytes(device.Key));
-            while (await BusWire.ReadAsync(stream, CancellationToken.None).ConfigureAwait(false) is { } data)
+            while (BusWire.Read(stream) is { } data)
             {
                 if (data.Type == BusWire.BulkIn) device.QueueIn(data.Interface, data.Payload);
             }
