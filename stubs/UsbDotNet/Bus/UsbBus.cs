@@ -25,6 +25,15 @@ public sealed class UsbBus
 
     private UsbBus() { }
 
+    /// <summary>Bus number, as the root hub and host controller of the machine's device lists name it.</summary>
+    public const string Number = "001";
+
+    /// <summary>The devices plugged in now, in the order they arrived (what the machine's device lists show).</summary>
+    public IReadOnlyList<UsbDeviceSpec> Devices
+    {
+        get { lock (_lock) return _devices.Values.Select(d => d.Spec).ToList(); }
+    }
+
     /// <summary>Plugs a stand-in device in from this process.</summary>
     public IUsbDevicePort PlugIn(UsbDeviceSpec spec, IUsbDeviceFunction function) => new LocalPort(this, spec, function);
 
@@ -88,7 +97,7 @@ public sealed class UsbBus
     {
         lock (_lock)
         {
-            var device = new BusDevice(spec, $"001-{_nextAddress++:D3}", bulkOut, unplugged);
+            var device = new BusDevice(spec, $"{Number}-{_nextAddress++:D3}", bulkOut, unplugged);
             _devices.Add(device.Key, device);
             Notify(UsbHotplugEventType.Arrived, device);
             return device;
