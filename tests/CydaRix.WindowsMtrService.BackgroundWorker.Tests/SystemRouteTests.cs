@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Obrotec.Device.Model;
 
 namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
 
@@ -21,8 +22,10 @@ public class SystemRouteTests(WorkerHost host)
     public async Task Telemetry_as_json_and_as_text()
     {
         var telemetry = await host.Client.GetFromJsonAsync<JsonElement>("/api/Telemetry");
-        // WMI is missing here, so CPU and memory read as zero; the collection still answers.
         Assert.True(DateTime.UtcNow - telemetry.GetProperty("timestamp").GetDateTime() < TimeSpan.FromMinutes(1));
+        // The WMI stand-in reads this machine's memory, in KB as Win32_OperatingSystem gives it.
+        var memTotal = File.ReadLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:")).Split(' ', StringSplitOptions.RemoveEmptyEntries)[1];
+        Assert.Equal(long.Parse(memTotal), telemetry.GetProperty("memory").GetProperty("totalMemoryBytes").GetInt64());
         Assert.Equal(JsonValueKind.Array, telemetry.GetProperty("networks").ValueKind);
         var text = await host.Client.GetStringAsync("/api/Telemetry/formatted");
         Assert.StartsWith("=== System Telemetry ===", text);
@@ -79,9 +82,15 @@ public class SystemRouteTests(WorkerHost host)
     }
 
     [Fact]
-    public async Task Usb_lists_answer_empty_without_wmi()
+    public async Task Usb_lists_show_the_camera_on_the_bus_with_its_root_hub_and_controller()
     {
-        foreach (var list in new[] { "UsbDetection/devices", "UsbDetection/hubs", "UsbDetection/controllers", "SystemCommands/usb/devices", "SystemCommands/usb/hubs", "SystemCommands/usb/controllers" })
-            Assert.Empty((await host.Client.GetFromJsonAsync<JsonElement>($"/api/{list}")).EnumerateArray());
+        var (vendorId, productId) = DeviceModel.Crew.GetVidPid();
+        foreach (var prefix in new[] { "UsbDetection", "SystemCommands/usb" })
+        {
+            var devices = await host.Client.GetFromJsonAsync<JsonElement>($"/api/{prefix}/devices");
+            Assert.Contains(devices.EnumerateArray(), d => d.GetProperty("vendorId").GetString() == $"{vendorId:X4}" && d.GetProperty("productId").GetString() == $"{productId:X4}");
+            Assert.NotEmpty((await host.Client.GetFromJsonAsync<JsonElement>($"/api/{prefix}/hubs")).EnumerateArray());
+            Assert.NotEmpty((await host.Client.GetFromJsonAsync<JsonElement>($"/api/{prefix}/controllers")).EnumerateArray());
+        }
     }
 }
