@@ -49,13 +49,15 @@ public class SystemRouteTests(WorkerHost host)
     }
 
     [Fact]
-    public async Task Reboot_starts_the_shutdown_command_with_the_delay_and_audio_restart_fails_without_the_service_controller()
+    public async Task Reboot_starts_the_shutdown_command_with_the_delay_and_audio_restart_stops_and_starts_the_audio_service()
     {
         await Post("/api/SystemCommands/reboot?delaySeconds=30", null);
         Assert.Contains("shutdown /r /f /t 30", File.ReadAllLines(host.CommandsLog));
 
-        var audio = await host.Client.PostAsync("/api/SystemCommands/audio/restart", null);
-        Assert.Equal(HttpStatusCode.InternalServerError, audio.StatusCode);
+        await Post("/api/SystemCommands/audio/restart", null);
+        var calls = File.ReadAllLines(host.CommandsLog);
+        Assert.Contains("ServiceController Audiosrv Stop", calls);
+        Assert.True(Array.IndexOf(calls, "ServiceController Audiosrv Start") > Array.IndexOf(calls, "ServiceController Audiosrv Stop"));
     }
 
     [Fact]

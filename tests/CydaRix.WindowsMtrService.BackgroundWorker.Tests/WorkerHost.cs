@@ -16,7 +16,7 @@ namespace CydaRix.WindowsMtrService.BackgroundWorker.Tests;
 /// The 001 web host as Program.cs builds it, on Kestrel at 127.0.0.1 on a free port, with the
 /// stand-in backend signer's public key in its settings, the stand-in sync app (sample room)
 /// on its sync port, a stand-in Crew camera on the in-process USB bus and the stand-in Windows
-/// commands first on the PATH, recording to <see cref="CommandsLog"/>. One host serves every test class: the camera SDK and its log factory are
+/// commands first on the PATH, recording to <see cref="CommandsLog"/> as the stand-in service controller does. One host serves every test class: the camera SDK and its log factory are
 /// process-wide, so a process holds one such host at a time.
 /// </summary>
 public class WorkerHost : WebApplicationFactory<Program>, IAsyncLifetime
