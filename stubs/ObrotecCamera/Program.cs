@@ -26,10 +26,12 @@
 //   --reboot-seconds S      how long a reboot keeps the camera away (default 2)
 //   --secondary-cameras N   further cameras of a multi-camera system (default 2 for Crew, else 0)
 //   --verbose               log at Debug level
-// Example (camera found by the service's WS-Discovery and its USB bus):
-//   OBROTEC_WSDISCOVERY_PROBE_ADDRESS=127.0.0.2 USBDOTNET_BUS_SOCKET=/tmp/obrotec-usb.sock \
-//     dotnet run --project stubs/ObrotecCamera -- --model L1 --serial FT0001 --address 127.0.0.2 \
-//     --option-ca /tmp/obrotec-option-ca.pem
+// Example (one camera per transport, since the SDK names a camera by model and serial: an L1 found by the service's
+// WS-Discovery, an IQ on its USB bus):
+//   OBROTEC_WSDISCOVERY_PROBE_ADDRESS=127.0.0.2 dotnet run --project stubs/ObrotecCamera -- --model L1 --serial FT0001 \
+//     --address 127.0.0.2 --usb-bus "" --option-ca /tmp/obrotec-option-ca.pem
+//   USBDOTNET_BUS_SOCKET=/tmp/obrotec-usb.sock dotnet run --project stubs/ObrotecCamera -- --model IQ --serial IQ0001 \
+//     --address none
 using System.Globalization;
 using System.Net;
 using System.Runtime.InteropServices;
