@@ -199,7 +199,10 @@ public sealed class VirtualCameraDevice
         if (IpCameraDriver.FramesFolder is { } folder)
         {
             Directory.CreateDirectory(folder);
-            File.WriteAllBytes(System.IO.Path.Combine(folder, string.Concat(InstanceId.Split(System.IO.Path.GetInvalidFileNameChars())) + ".jpg"), pushed.Data);
+            // Written beside and renamed over the last one, so a reader never sees a frame half written.
+            var file = System.IO.Path.Combine(folder, string.Concat(InstanceId.Split(System.IO.Path.GetInvalidFileNameChars())) + ".jpg");
+            File.WriteAllBytes(file + ".part", pushed.Data);
+            File.Move(file + ".part", file, overwrite: true);
         }
         FramePushed?.Invoke(this, pushed);
         return IpCameraDriver.StatusSuccess;

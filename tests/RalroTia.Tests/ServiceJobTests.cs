@@ -69,6 +69,8 @@ public sealed class ServiceJobTests
         await Wait.Until(() => service.LastFrame(webcam) is { } frame && Wait.IsJpeg(frame) && !service.IsPlaceholder(frame),
             "a camera frame on the webcam", 20);
 
+        // The soft camera takes PTZ once it knows the camera's framing mode, which it reads after the stream starts.
+        await service.WaitForLog("SoftCamera(Obrotec_L1_R20IP02) framing mode is");
         Assert.Equal("ok", await service.Webcam($"pan {webcam} 40"));
         await Wait.Until(() => camera.State.Pan > 0, "pan on the camera");
         Assert.StartsWith("ok 0", await service.Webcam($"xu {webcam} {XuGuid} 3 set 0A0B"));
