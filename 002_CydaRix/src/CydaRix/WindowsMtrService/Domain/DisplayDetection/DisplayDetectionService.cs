@@ -160,7 +160,7 @@ public class DisplayDetectionService
         
         // If the value cannot be converted to an integer, the exception is caught by the caller's
         // per-entry handler, which then skips this display.
-        var techValue = Convert.ToInt32(technology);
+        var techValue = technology is uint rawValue ? unchecked((int)rawValue) : Convert.ToInt32(technology);
         return techValue switch
         {
             -2 => "Uninitialized",
