@@ -302,7 +302,7 @@ public sealed class GarlanixSyncSession : IAsyncDisposable {
         switch( message.MessageCase ) {
             case GarlanixSyncMessage.MessageOneofCase.Response:
                 // The reply is acked before the waiter is completed.
-                await AckAsync( socket, message.Header.Guid ).ConfigureAwait( false );
+                await AckAsync( socket, message.Header?.Guid ?? string.Empty ).ConfigureAwait( false );
                 Complete( message );
                 break;
             case GarlanixSyncMessage.MessageOneofCase.Pong:
