@@ -177,8 +177,15 @@ public sealed class PipeServerV1 : IPipeServerV1, IAsyncDisposable
         {
             // Runs on every exit path, including cancellation; it is passed the already cancelled
             // token then.
-            if (OnDisconnect is not null)
-                await OnDisconnect(client.Id, ct).ConfigureAwait(false);
+            try
+            {
+                if (OnDisconnect is not null)
+                    await OnDisconnect(client.Id, ct).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                _logger?.LogWarning("OnDisconnect error. {ErrorType}: {ErrorMessage}", ex.GetType().Name, ex.Message);
+            }
 
             // Removal, slot release and disposal happen here in one place; a failure is logged,
             // not thrown.
