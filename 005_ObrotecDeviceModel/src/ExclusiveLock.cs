@@ -51,15 +51,18 @@ namespace Obrotec.Device.Model
         /// <inheritdoc />
         public ExclusiveLockStatus GetStatus(Guid sessionId, string resourceId)
         {
-            // Reads the dictionary without taking _lockObj. An expired or non-exclusive entry
+            // Reads the dictionary under _lockObj. An expired or non-exclusive entry
             // (ExpiryUtc is MinValue) reports Owner None.
-            if (_resourceLocks.TryGetValue(resourceId, out var lockInfo) && lockInfo.ExpiryUtc > DateTime.UtcNow)
+            lock (_lockObj)
             {
-                return new ExclusiveLockStatus(lockInfo.ExpiryUtc, lockInfo.SessionId.Equals(sessionId) ? ExclusiveLockOwner.Caller : ExclusiveLockOwner.Other, lockInfo.Reason);
-            }
-            else
-            {
-                return new ExclusiveLockStatus(DateTime.MinValue, ExclusiveLockOwner.None, string.Empty);
+                if (_resourceLocks.TryGetValue(resourceId, out var lockInfo) && lockInfo.ExpiryUtc > DateTime.UtcNow)
+                {
+                    return new ExclusiveLockStatus(lockInfo.ExpiryUtc, lockInfo.SessionId.Equals(sessionId) ? ExclusiveLockOwner.Caller : ExclusiveLockOwner.Other, lockInfo.Reason);
+                }
+                else
+                {
+                    return new ExclusiveLockStatus(DateTime.MinValue, ExclusiveLockOwner.None, string.Empty);
+                }
             }
         }
 
