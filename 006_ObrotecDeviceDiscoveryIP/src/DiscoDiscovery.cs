@@ -148,9 +148,8 @@ namespace Obrotec.Device.Discovery.IP
       // The socket-level timeout bounds each blocking Receive, so a worker thread never outlives a
       // quiet network by more than this; the token alone cannot interrupt Receive.
       client.Client.ReceiveTimeout = UDP_RX_TIMEOUT;
-      // At most one receive per endpoint probed, so three endpoints allow up to three replies per
-      // round; extra replies wait in the socket until it is disposed at the end of the round.
-      for (var i = 0; i < endPoints.Count && !ct.IsCancellationRequested; i++)
+      // Replies are read until the reply window of the round ends, however many devices answer.
+      while (!ct.IsCancellationRequested)
       {
         // A short receive timeout is configured for the UDP client, in case nothing arrives.
         UdpReceiveResult receiveResult;
