@@ -36,6 +36,7 @@ namespace Obrotec.Device.Discovery.IP
         /// per instance: only one derived discovery of any type can run at once.
         /// </summary>
         private static int isRunning = default;
+        private int isRunningHere = default;
         private readonly Type actualType;
 
         /// <summary>
@@ -90,6 +91,7 @@ namespace Obrotec.Device.Discovery.IP
                 {
                     Cts.CancelAfter(millisecondTimeout);
                 }
+                Interlocked.Exchange(ref isRunningHere, 1);
                 // A fresh seed per run, and the ignore list and device map are cleared so results
                 // from an earlier run don't carry over.
                 ProbeIdSeed = new Random().Next();
@@ -103,6 +105,7 @@ namespace Obrotec.Device.Discovery.IP
             {
                 // Always releases the flag, even when DiscoverAsync throws or is cancelled, so
                 // Start can be called again.
+                Interlocked.Exchange(ref isRunningHere, 0);
                 Interlocked.Exchange(ref isRunning, 0);
                 _logger.LogDebug("{DiscoveryType} stopped.", actualType.Name);
             }
@@ -149,21 +152,19 @@ namespace Obrotec.Device.Discovery.IP
         async Task IDiscovery.Stop(CancellationToken ct)
         {
             _logger.LogDebug("{DiscoveryType} stop requested.", actualType.Name);
-            // Exchange sets the flag to 1 either way; if it was 0 the else branch puts it back to
-            // 0.
-            if (Interlocked.Exchange(ref isRunning, 1) == 1)
+            // Only a run started by this instance is waited on.
+            if (Interlocked.CompareExchange(ref isRunningHere, 0, 0) == 1)
             {
                 Cts?.Cancel();
                 // Polls until Start's finally clears the flag; the delay reuses
                 // DEFAULT_REPROBE_AFTER_S as milliseconds, so it checks about every 10 ms.
-                while (IsRunning())
+                while (Interlocked.CompareExchange(ref isRunningHere, 0, 0) == 1)
                 {
                     await Task.Delay(DEFAULT_REPROBE_AFTER_S, ct).ConfigureAwait(false);
                 }
             }
             else
             {
-                Interlocked.Exchange(ref isRunning, 0);
                 _logger.LogDebug("{DiscoveryType} not running.", actualType.Name);
             }
         }
