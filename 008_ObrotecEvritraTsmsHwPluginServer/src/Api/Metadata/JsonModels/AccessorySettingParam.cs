@@ -14,15 +14,15 @@ namespace Obrotec.Evritra.Tsms.HwPluginServer.Api.Metadata.JsonModels
 		public string TsmsType { get; set; } = "";
 
 		/// <summary>
-		/// The parameter tsms_type has to stay matched to TsmsType by name, ignoring case, for the
+		/// The parameter tsmsType has to stay matched to TsmsType by name, ignoring case, for the
 		/// serializer to bind this constructor when reading.
 		/// </summary>
-		public AccessorySettingParam(string name, string tsms_type)
+		public AccessorySettingParam(string name, string tsmsType)
 		{
 			// Neither value is checked here, so any string, including an empty one, is written as
 			// it is.
 			this.Name = name;
-			this.TsmsType = tsms_type;
+			this.TsmsType = tsmsType;
 		}
 	}
 }
