@@ -146,6 +146,12 @@ namespace Obrotec.Evritra.Tsms.HwPluginServer
 
         private void ErrorInfoSerializeHandler(global::System.Text.Json.Utf8JsonWriter writer, global::Obrotec.Evritra.Tsms.HwPluginServer.Api.Error.JsonModels.ErrorInfo? value)
         {
+            if (value is null)
+            {
+                writer.WriteNullValue();
+                return;
+            }
+
             writer.WriteStartObject();
 
             string? __value_HardwareId = value.HardwareId;
