@@ -224,6 +224,11 @@ internal sealed class ThrottleCommandManager : IDisposable
             // exception still reaches the caller.
             Interlocked.CompareExchange(ref _isRunning, 0, 1);
             SetLastCommandTime();
+            // Commands queued while this batch ran would otherwise wait for another command to arrive.
+            if (!_commandsQueue.IsEmpty && !IsPending())
+            {
+                StartIfNotRunning();
+            }
         }
     }
 
