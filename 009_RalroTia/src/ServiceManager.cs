@@ -137,15 +137,16 @@ namespace RalroTia
             }
         }
 
-        public override Task StopAsync(CancellationToken cancellationToken)
+        public override async Task StopAsync(CancellationToken cancellationToken)
         {
+            await base.StopAsync(cancellationToken);
+
             // Collected before flushing so finalizers that emit telemetry are included in the
             // flush.
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
             _telemetryClient?.Flush();
-            return Task.CompletedTask;
         }
 
         private async Task StartSdkDeviceMonitors(CancellationToken stoppingToken)
