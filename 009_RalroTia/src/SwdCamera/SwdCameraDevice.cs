@@ -34,6 +34,7 @@ public sealed class SwdCameraDevice : ISwdCameraDevice
     private uint _frameSequence;
     private int _bufferSize;
     private nint _cachedBuffer;
+    private readonly object _bufferLock = new();
 
     /// <summary>Whether driver is open and is ready to use.</summary>
     public bool IsOpen => _initialized;
@@ -665,7 +666,15 @@ public sealed class SwdCameraDevice : ISwdCameraDevice
             // StateChange event resets it to zero.
             _frameSequence++;
 
-            PushFrameInternal(buffer, _frameSequence, width, height);
+            lock (_bufferLock)
+            {
+                if (_disposed != 0)
+                {
+                    return;
+                }
+
+                PushFrameInternal(buffer, _frameSequence, width, height);
+            }
         }
         catch (Exception ex)
         {
@@ -697,7 +706,7 @@ public sealed class SwdCameraDevice : ISwdCameraDevice
         header->Size = (uint)buffer.Length;
 
         // The frame is copied before the lock is taken, so the copy does not hold the read lock;
-        // the cached buffer is not guarded by the lock here.
+        // the cached buffer is guarded by _bufferLock, which PushFrame holds.
         System.Runtime.InteropServices.Marshal.Copy(buffer, 0, ptr + headerSize, buffer.Length);
 
         DriverStatus status;
@@ -788,15 +797,18 @@ public sealed class SwdCameraDevice : ISwdCameraDevice
 
         // The write lock waits for any PushFrame that holds the read lock before the frame buffer
         // is freed.
-        _handleLock.EnterWriteLock();
+        lock (_bufferLock)
+        {
+            _handleLock.EnterWriteLock();
 
-        try
-        {
-            FreeBuffer();
-        }
-        finally
-        {
-            _handleLock.ExitWriteLock();
+            try
+            {
+                FreeBuffer();
+            }
+            finally
+            {
+                _handleLock.ExitWriteLock();
+            }
         }
 
 
