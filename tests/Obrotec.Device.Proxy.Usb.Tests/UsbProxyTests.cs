@@ -131,4 +131,16 @@ public sealed class UsbProxyTests : IAsyncLifetime
 
         Assert.Equal(payload, reply);
     }
+
+    [Fact]
+    public async Task Empty_payload_still_carries_the_query_to_the_device()
+    {
+        var served = Assert.Single(_serverMonitor.GetClients());
+        var channel = SocketGrpcClientFactory.CreateChannel(null, _options);
+        using var transport = new HLinkProxyGrpcClient(served.DeviceId, _options, channel, new UsbDeviceProxy.UsbDeviceProxyClient(channel), new HLinkTransportProxy.HLinkTransportProxyClient(channel));
+
+        var reply = await transport.Query(SdkSession.Create("client"), "test/echo", "test/echo_reply", 5000, new MemoryStream(), CancellationToken.None).WaitAsync(Wait);
+
+        Assert.Empty(reply);
+    }
 }

@@ -117,8 +117,8 @@ public sealed class HLinkProxyGrpcClient : IHLinkTransport
 
   public async Task Command(SdkSession session, string messageName, byte[] payload, CancellationToken ct)
   {
-    // The array is wrapped, not copied, and always has a Length; an empty array sends no frame,
-    // unlike the overload without a payload.
+    // The array is wrapped, not copied, and always has a Length; an empty array sends one empty
+    // frame, like the overload without a payload.
     using var ms = new MemoryStream(payload);
     await Command(session, messageName, ms, ct).ConfigureAwait(false);
   }
@@ -149,9 +149,9 @@ public sealed class HLinkProxyGrpcClient : IHLinkTransport
     long bytesSent = 0;
     var chunksSent = 0;
 
-    // Stream.Null is matched by reference, so only that instance sends the single empty frame; any
-    // other empty stream reads zero bytes and sends no request message at all.
-    if (payload == Stream.Null)
+    // Stream.Null and any other zero-length stream send the single empty frame, so the server
+    // still gets the device id and command name.
+    if (payload == Stream.Null || payload.Length == 0)
     {
       await requestStream.WriteAsync(new HLinkCommandRequest { DeviceId = deviceId, Name = commandName, PayloadSize = 0, Payload = ByteString.Empty }, ct).ConfigureAwait(false);
     }
@@ -214,7 +214,7 @@ public sealed class HLinkProxyGrpcClient : IHLinkTransport
     long bytesSent = 0;
     var chunksSent = 0;
 
-    if (payload == Stream.Null)
+    if (payload == Stream.Null || payload.Length == 0)
     {
       await requestStream.WriteAsync(new HLinkQueryRequest { DeviceId = deviceId, QueryName = queryName, ReplyName = replyName, ReplyTimeout = replyTimeout, PayloadSize = 0, Payload = ByteString.Empty }, ct).ConfigureAwait(false);
     }
