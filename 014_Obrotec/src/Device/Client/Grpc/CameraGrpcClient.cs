@@ -342,7 +342,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         // Flash streaming gets a default of 42000 ms rather than 3000, because the whole image
         // transfer has to fit within one deadline.
         timeout = timeout == 0 ? 42000 : timeout;
-        using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
+        var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
         // Opens the streaming call and transfers ownership to the caller.
@@ -362,7 +362,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         _logger.LogDebug("UpgradeFlash: calling gRPC.UpgradeImage(Timeout={Timeout}).", timeout);
 
         timeout = timeout == 0 ? 42000 : timeout;
-        using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
+        var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
         // Opens the streaming call and transfers ownership to the caller.
@@ -382,7 +382,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         _logger.LogDebug("UpgradeVerify: calling gRPC.UpgradeVerify(Timeout={Timeout}).", timeout);
 
         timeout = timeout == 0 ? 42000 : timeout;
-        using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
+        var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
         // Opens the streaming call and transfers ownership to the caller.
