@@ -214,7 +214,7 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
               // The first arm needs the multi-camera flag, so Director or SpeakerCentricDirector
               // with multi-camera off falls through to the third arm and is available. Arm order
               // matters: moving the third arm above the first would make the first unreachable.
-              // GalleryView and any other mode throw NotSupportedException, which
+              // Any other mode throws NotSupportedException, which
               // TryExecuteAndWrapAsResult turns into a failed result for the whole status call.
               framingZoneStatus = currentFramingMode switch
               {
@@ -223,7 +223,7 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
                       => new FeatureStatus(Available: false, Reason: FeatureUnavailableReason.NotAvailableInMultiCameraDirectorMode),
                   // ... or when Framing Mode is set to Manual
                   FramingMode.Manual => new FeatureStatus(Available: false, Reason: FeatureUnavailableReason.NotAvailableInManualFraming),
-                  FramingMode.GeniusFraming or FramingMode.Director or FramingMode.SpeakerCentricDirector
+                  FramingMode.GeniusFraming or FramingMode.GalleryView or FramingMode.Director or FramingMode.SpeakerCentricDirector
                       => new FeatureStatus(Available: true, Reason: FeatureUnavailableReason.None),
                   _ => throw new NotSupportedException(),
               };
