@@ -21,10 +21,12 @@ internal static class ThreadingExtension
                 var completedTask = await Task.WhenAny(task, Task.Delay(timeout, timeoutCts.Token)).ConfigureAwait(false);
                 if (completedTask != task)
                 {
-                    // A faulted or cancelled task that finishes in time does not rethrow here,
-                    // because only completion is checked, not the outcome.
+                    // A faulted or cancelled task that finishes in time rethrows below,
+                    // where its outcome is awaited.
                     throw new TimeoutException();
                 }
+
+                await task.ConfigureAwait(false);
             }
             finally
             {
