@@ -53,34 +53,57 @@ namespace Obrotec.Sdk.FramingSubscribers;
 
             // The two feeds run independently, so their items interleave in arrival order, with no
             // ordering between the feeds.
-            _ = Task.Run(async () => {
-                    await foreach (var frame in GetGeniusFramings(linkedCt).ConfigureAwait(false))
+            var geniusTask = Task.Run(async () => {
+                    try
                     {
-                        await channel.Writer.WriteAsync(frame, linkedCt).ConfigureAwait(false);
+                        await foreach (var frame in GetGeniusFramings(linkedCt).ConfigureAwait(false))
+                        {
+                            await channel.Writer.WriteAsync(frame, linkedCt).ConfigureAwait(false);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        channel.Writer.TryComplete(ex);
                     }
                 }, linkedCt);
 
-            _ = Task.Run(async () => {
-                    await foreach (var frame in GetGalleryViewFramings(linkedCt).ConfigureAwait(false))
+            var galleryTask = Task.Run(async () => {
+                    try
                     {
-                        await channel.Writer.WriteAsync(frame, linkedCt).ConfigureAwait(false);
+                        await foreach (var frame in GetGalleryViewFramings(linkedCt).ConfigureAwait(false))
+                        {
+                            await channel.Writer.WriteAsync(frame, linkedCt).ConfigureAwait(false);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        channel.Writer.TryComplete(ex);
                     }
                 }, linkedCt);
 
-            await foreach (var frame in channel.Reader.ReadAllAsync(linkedCt).ConfigureAwait(false))
+            _ = Task.WhenAll(geniusTask, galleryTask)
+                .ContinueWith(_ => channel.Writer.TryComplete(), TaskScheduler.Default);
+
+            try
             {
-                yield return frame;
+                await foreach (var frame in channel.Reader.ReadAllAsync(linkedCt).ConfigureAwait(false))
+                {
+                    yield return frame;
+                }
+            }
+            finally
+            {
+                linkedCts.Cancel();
             }
         }
 
         private async IAsyncEnumerable<Framings> GetGeniusFramings([EnumeratorCancellation] CancellationToken ct = default)
         {
             var hLinkMessage = HLinkMessage.AutozoomFraming;
-            // Distinct drops any framing that the comparer judges equal to one already seen in
-            // this subscription, not only back-to-back repeats.
+            // DistinctUntilChanged drops only back-to-back framings that the comparer judges equal.
             await foreach (var frame in _client
                                .GetSubscriptionStream<Framing>(hLinkMessage.Name, ct: ct)
-                               .Distinct(new FramingComparer())
+                               .DistinctUntilChanged(new FramingComparer())
                                .WithCancellation(ct)
                                .ConfigureAwait(false))
             {
@@ -93,7 +116,7 @@ namespace Obrotec.Sdk.FramingSubscribers;
             var hLinkMessage = HLinkMessage.AutozoomPlazaFraming;
             await foreach (var frame in _client
                                 .GetSubscriptionStream<GalleryViewFramings>(hLinkMessage.Name, ct: ct)
-                                .Distinct(new GalleryViewFramingComparer())
+                                .DistinctUntilChanged(new GalleryViewFramingComparer())
                                 .WithCancellation(ct)
                                 .ConfigureAwait(false))
             {
