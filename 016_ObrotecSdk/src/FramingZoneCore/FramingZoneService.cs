@@ -206,40 +206,45 @@ internal class FramingZoneService
 
         // The pattern match also ends the loop once ct is cancelled; the stop call below therefore
         // never receives ct, so the detector can still be switched off after cancellation.
-        while (ct is not { IsCancellationRequested: true })
+        try
         {
-            FocusAreaPersonListReply? reply = null;
-
-            try
+            while (ct is not { IsCancellationRequested: true })
             {
-                // The 500 ms delay sets the polling rate, so a caller sees at most about two
-                // snapshots per second. A cancelled delay throws, which records loopEx and ends
-                // the loop.
-                await Task.Delay(500, ct).ConfigureAwait(false);
-                reply = await _client.GetFocusAreaPersonList(0, ct).ConfigureAwait(false);
-            }
-            catch (Exception ex)
-            {
-                // Any failure, including cancellation, is held here rather than thrown, so the
-                // detector is still stopped before the exception reaches the caller.
-                loopEx = ex;
-            }
+                FocusAreaPersonListReply? reply = null;
 
-            // reply stays null only when the try block threw, so in practice this branch always
-            // breaks; continue is reached only if the call itself returned null without throwing.
-            if (reply is null)
-            {
-                if (loopEx is not null || ct.IsCancellationRequested) break;
-                continue;
-            }
+                try
+                {
+                    // The 500 ms delay sets the polling rate, so a caller sees at most about two
+                    // snapshots per second. A cancelled delay throws, which records loopEx and ends
+                    // the loop.
+                    await Task.Delay(500, ct).ConfigureAwait(false);
+                    reply = await _client.GetFocusAreaPersonList(0, ct).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    // Any failure, including cancellation, is held here rather than thrown, so the
+                    // detector is still stopped before the exception reaches the caller.
+                    loopEx = ex;
+                }
 
-            // Each poll yields a fresh list, so an empty list means no people were detected in
-            // that poll, not that the stream has ended.
-            yield return reply.PersonCoords.Select(pc => pc.ToFramingZonePersonDetection()).ToList();
+                // reply stays null only when the try block threw, so in practice this branch always
+                // breaks; continue is reached only if the call itself returned null without throwing.
+                if (reply is null)
+                {
+                    if (loopEx is not null || ct.IsCancellationRequested) break;
+                    continue;
+                }
+
+                // Each poll yields a fresh list, so an empty list means no people were detected in
+                // that poll, not that the stream has ended.
+                yield return reply.PersonCoords.Select(pc => pc.ToFramingZonePersonDetection()).ToList();
+            }
         }
-
-        // Ignore cancelled calls to keep detector isolated from FZ detector enumeration cancellation.
-        await StopFramingZoneDetector().ConfigureAwait(false);
+        finally
+        {
+            // Ignore cancelled calls to keep detector isolated from FZ detector enumeration cancellation.
+            await StopFramingZoneDetector().ConfigureAwait(false);
+        }
 
         /* re-raise the exception after stopping to preserve original intent.
          *  calls awaited higher up the stack can handle this */
