@@ -232,9 +232,16 @@ namespace Obrotec.Sdk
                     monitor.DeviceConnected -= OnDeviceConnected;
                     monitor.DeviceDisconnected -= OnDeviceDisconnected;
                 }
-                // Blocks until every start task has finished; a failing task lands in the catch,
-                // skips the monitor disposal and is only logged.
-                Task.WhenAll(_monitorTasks).GetAwaiter().GetResult();
+                // Blocks until every start task has finished; a failing task is only logged and
+                // the monitors are still disposed.
+                try
+                {
+                    Task.WhenAll(_monitorTasks).GetAwaiter().GetResult();
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Monitor start task failed: {ErrorMessage}", ex.Message);
+                }
                 foreach (var monitor in _monitors)
                 {
                     monitor.Dispose();
