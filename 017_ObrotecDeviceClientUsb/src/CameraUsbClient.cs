@@ -385,6 +385,7 @@ public sealed class CameraUsbClient : ICameraUsbClient, IUsbPtz, IUsbImageSettin
         // The linked source lets the timeout and the caller's ct both cancel the subscribe call,
         // the receive calls and the deserialization through one token.
         using var combinedCt = CancellationTokenSource.CreateLinkedTokenSource(ct);
+        timeout = timeout == 0 ? HLinkConfig.Default.DefaultReceiveTimeout : timeout;
         combinedCt.CancelAfter(timeout);
 
         var subscriptionCt = combinedCt.Token;
