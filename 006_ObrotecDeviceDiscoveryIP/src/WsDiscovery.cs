@@ -117,53 +117,55 @@ public sealed class WsDiscovery : IDiscovery
         {
             // probeCt ends at the reprobe tick. The run token is passed to the handler so that
             // handling a found device is not cut off by the tick.
-            var probeResponse = await Probe(endPoint, probeCt).ConfigureAwait(false);
-            var device = ProcessResponse(probeResponse, endPoint.ProbeMessageId);
-
-            if (device == null || device.IPAddress.Equals(IPAddress.None)) return;
-
-            // A Obrotec device with an unrecognised model is warned about once per IP. It still
-            // goes through the filters below and can be reported.
-            if (((device.Manufacturer == Manufacturer.Obrotec)
-                    || device.DisplayName.Contains("Obrotec", StringComparison.OrdinalIgnoreCase))
-                && device.Model == DeviceModel.Unknown)
+            await foreach (var probeResponse in Probe(endPoint, probeCt).ConfigureAwait(false))
             {
-                _lifecycle.RunOnce.RunOnceThenIgnore(() =>
+                var device = ProcessResponse(probeResponse, endPoint.ProbeMessageId);
+
+                if (device == null || device.IPAddress.Equals(IPAddress.None)) continue;
+
+                // A Obrotec device with an unrecognised model is warned about once per IP. It still
+                // goes through the filters below and can be reported.
+                if (((device.Manufacturer == Manufacturer.Obrotec)
+                        || device.DisplayName.Contains("Obrotec", StringComparison.OrdinalIgnoreCase))
+                    && device.Model == DeviceModel.Unknown)
                 {
-                    var model = IpDeviceDescriptor.ParseOnvifScopeValue(_logger, device.Scopes, "hardware");
-                    var name = IpDeviceDescriptor.ParseOnvifScopeValue(_logger, device.Scopes, "name");
-                    var displayName = IpDeviceDescriptor.ParseOnvifScopeValue(_logger, device.Scopes, "display_name");
-                    _logger.LogWarning(
-                        "Unknown Obrotec device found. MAC={MacAddress}, Serial={Serial}, Model='{Model}', Name='{Name}', DisplayName='{DisplayName}'.",
-                        device.MacAddress, device.Serial, model, name, displayName);
-                }, device.IPAddress, "UnknownObrotecDevice");
-            }
+                    _lifecycle.RunOnce.RunOnceThenIgnore(() =>
+                    {
+                        var model = IpDeviceDescriptor.ParseOnvifScopeValue(_logger, device.Scopes, "hardware");
+                        var name = IpDeviceDescriptor.ParseOnvifScopeValue(_logger, device.Scopes, "name");
+                        var displayName = IpDeviceDescriptor.ParseOnvifScopeValue(_logger, device.Scopes, "display_name");
+                        _logger.LogWarning(
+                            "Unknown Obrotec device found. MAC={MacAddress}, Serial={Serial}, Model='{Model}', Name='{Name}', DisplayName='{DisplayName}'.",
+                            device.MacAddress, device.Serial, model, name, displayName);
+                    }, device.IPAddress, "UnknownObrotecDevice");
+                }
 
-            // Both filters use the same ignore key, so each device IP is logged once for whichever
-            // filter rejected it first.
-            if (discoveryOptions.HasFlag(DiscoveryOptions.LinkLocalOnly)
-                && !device.IPAddress.IsLinkLocal())
-            {
-                _lifecycle.RunOnce.RunOnceThenIgnore(
-                    () => _logger.LogDebug("Non-LinkLocal device ignored. IP={IpAddress}.", device.IPAddress),
-                    device.IPAddress,
-                    "NonLinkLocalOrObrotec");
-            }
-            else if (discoveryOptions.HasFlag(DiscoveryOptions.ObrotecDevicesOnly)
-                     && device.Manufacturer != Manufacturer.Obrotec)
-            {
-                _lifecycle.RunOnce.RunOnceThenIgnore(
-                    () => _logger.LogDebug("Non-Obrotec device ignored. IP={IpAddress}.", device.IPAddress),
-                    device.IPAddress,
-                    "NonLinkLocalOrObrotec");
-            }
-            else
-            {
-                // A successful result re-arms these warnings for this endpoint's local address, so
-                // a later failure on it is logged again.
-                _lifecycle.RunOnce.RemoveFromIgnoreList(endPoint.Address, "NonLinkLocalOrObrotec");
-                _lifecycle.RunOnce.RemoveFromIgnoreList(endPoint.Address, "WsDiscoveryProbeFailed");
-                HandleDiscoveredDevice(device, runCt);
+                // Both filters use the same ignore key, so each device IP is logged once for whichever
+                // filter rejected it first.
+                if (discoveryOptions.HasFlag(DiscoveryOptions.LinkLocalOnly)
+                    && !device.IPAddress.IsLinkLocal())
+                {
+                    _lifecycle.RunOnce.RunOnceThenIgnore(
+                        () => _logger.LogDebug("Non-LinkLocal device ignored. IP={IpAddress}.", device.IPAddress),
+                        device.IPAddress,
+                        "NonLinkLocalOrObrotec");
+                }
+                else if (discoveryOptions.HasFlag(DiscoveryOptions.ObrotecDevicesOnly)
+                         && device.Manufacturer != Manufacturer.Obrotec)
+                {
+                    _lifecycle.RunOnce.RunOnceThenIgnore(
+                        () => _logger.LogDebug("Non-Obrotec device ignored. IP={IpAddress}.", device.IPAddress),
+                        device.IPAddress,
+                        "NonLinkLocalOrObrotec");
+                }
+                else
+                {
+                    // A successful result re-arms these warnings for this endpoint's local address, so
+                    // a later failure on it is logged again.
+                    _lifecycle.RunOnce.RemoveFromIgnoreList(endPoint.Address, "NonLinkLocalOrObrotec");
+                    _lifecycle.RunOnce.RemoveFromIgnoreList(endPoint.Address, "WsDiscoveryProbeFailed");
+                    HandleDiscoveredDevice(device, runCt);
+                }
             }
         }
         catch (SocketException)
@@ -184,9 +186,9 @@ public sealed class WsDiscovery : IDiscovery
         }
     }
 
-    private async Task<UdpReceiveResult> Probe(
+    private async IAsyncEnumerable<UdpReceiveResult> Probe(
         DiscoveryEndPoint endPoint,
-        CancellationToken ct)
+        [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken ct)
     {
         using var client = endPoint.CreateUdpClient();
         var probeMessage = CreateProbeMessage(endPoint.ProbeMessageId);
@@ -195,9 +197,13 @@ public sealed class WsDiscovery : IDiscovery
                 ? WS_MULTICAST_IPV6
                 : WS_MULTICAST_IPV4), 3702);
         await client.SendAsync(probeMessage, probeMessage.Length, remoteEndPoint).ConfigureAwait(false);
-        // Only the first datagram within 500 ms is read. Later replies to the same probe on this
-        // socket are dropped when the client is disposed.
-        return await AsyncUdpReceive(client, 500, ct).ConfigureAwait(false);
+        // Datagrams are read until 500 ms pass without one, so every device that answers the probe
+        // on this socket is seen.
+        UdpReceiveResult reply;
+        while ((reply = await AsyncUdpReceive(client, 500, ct).ConfigureAwait(false)).Buffer.Length > 0)
+        {
+            yield return reply;
+        }
     }
 
     private static async Task<UdpReceiveResult> AsyncUdpReceive(UdpClient client, int receiveTimeout, CancellationToken ct)

@@ -59,6 +59,21 @@ public class WsDiscoveryTests
         Assert.True(second.LastSeen > first.LastSeen);
     }
 
+    [Fact]
+    public async Task EveryCameraAnsweringOneProbeIsReported()
+    {
+        using var camera = new ProbeResponder(ProbeMatchTests.L1Scopes, secondCamera: IPAddress.Parse("127.0.60.7"));
+        using IDiscovery discovery = new WsDiscovery();
+        var found = new System.Collections.Concurrent.ConcurrentDictionary<IPAddress, string>();
+        discovery.DeviceConnect += (_, e) => found[e.Descriptor.IPAddress] = e.Descriptor.Serial;
+
+        await discovery.Start(DiscoveryOptions.IPv4, 1);
+        await camera.Answered(2).WaitAsync(Bound);
+        await discovery.Stop();
+
+        Assert.Equal(["FT1234", "FT5678"], found.Values.Order());
+    }
+
     [Theory]
     [InlineData(ProbeMatchTests.L1Scopes, DefaultOptions, true, false)] // 127.0.60.6 is not link-local
     [InlineData(ForeignScopes, DiscoveryOptions.IPv4 | DiscoveryOptions.ObrotecDevicesOnly, true, false)]
@@ -79,16 +94,18 @@ public class WsDiscoveryTests
         Assert.Equal(reported, connected > 0);
     }
 
-    /// <summary>A camera answering WS-Discovery probes on CameraAddress:3702.</summary>
+    /// <summary>A camera answering WS-Discovery probes on CameraAddress:3702; a second camera, when given, answers the same probe from its own address.</summary>
     private sealed class ProbeResponder : IDisposable
     {
         private static readonly XNamespace Addressing = "http://schemas.xmlsoap.org/ws/2004/08/addressing";
         private readonly UdpClient _udp = new(new IPEndPoint(CameraAddress, 3702));
+        private readonly UdpClient? _second;
         private readonly CancellationTokenSource _cts = new();
         private int _answered;
 
-        public ProbeResponder(string scopes, bool relatesToProbe = true)
+        public ProbeResponder(string scopes, bool relatesToProbe = true, IPAddress? secondCamera = null)
         {
+            _second = secondCamera is null ? null : new UdpClient(new IPEndPoint(secondCamera, 0));
             _ = Task.Run(async () =>
             {
                 while (!_cts.IsCancellationRequested)
@@ -97,6 +114,8 @@ public class WsDiscoveryTests
                     var messageId = XDocument.Parse(Encoding.UTF8.GetString(probe.Buffer)).Descendants(Addressing + "MessageID").Single().Value;
                     var reply = Encoding.UTF8.GetBytes(ProbeMatchTests.Reply(relatesToProbe ? messageId : $"uuid:{Guid.NewGuid()}", scopes));
                     await _udp.SendAsync(reply, probe.RemoteEndPoint, _cts.Token);
+                    if (_second is not null)
+                        await _second.SendAsync(Encoding.UTF8.GetBytes(ProbeMatchTests.Reply(messageId, scopes.Replace("FT1234", "FT5678"))), probe.RemoteEndPoint, _cts.Token);
                     Interlocked.Increment(ref _answered);
                 }
             });
@@ -111,6 +130,7 @@ public class WsDiscoveryTests
         {
             _cts.Cancel();
             _udp.Dispose();
+            _second?.Dispose();
         }
     }
 }
