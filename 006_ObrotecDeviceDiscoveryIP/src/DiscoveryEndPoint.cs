@@ -31,8 +31,8 @@ public class DiscoveryEndPoint
         var seedString = $"Obrotec_Discovery_{probeIdSeed}_{adapterName}_{address}";
         // Only the first 16 bytes of the 32-byte SHA-256 digest are used, because a Guid needs
         // exactly 16 bytes.
-        var md5Hash = SHA256.HashData(Encoding.Default.GetBytes(seedString));
-        ProbeMessageId = new Guid(md5Hash.Take(16).ToArray());
+        var sha256Hash = SHA256.HashData(Encoding.Default.GetBytes(seedString));
+        ProbeMessageId = new Guid(sha256Hash.Take(16).ToArray());
     }
 
     public UdpClient CreateUdpClient()

@@ -174,10 +174,10 @@ public static class SdkServiceCollectionExtensions
         // elsewhere.
         builder.Services
             .AddOptions<UsbDotNetOptions>()
-            .PostConfigure<ILoggerFactory>((q, loggerFactory) =>
+            .PostConfigure<ILoggerFactory>((usbDotNetOptions, loggerFactory) =>
             {
                 ILogger<IDeviceMonitor> logger = loggerFactory.CreateLogger<IDeviceMonitor>();
-                q.NativeLibraryLogLevel = logger.IsEnabled(LogLevel.Trace) ? LogLevel.Trace : LogLevel.None;
+                usbDotNetOptions.NativeLibraryLogLevel = logger.IsEnabled(LogLevel.Trace) ? LogLevel.Trace : LogLevel.None;
             });
 
         builder.Services.AddSingleton<ICameraUsbClientFactory, LibUsbCameraClientFactory>();

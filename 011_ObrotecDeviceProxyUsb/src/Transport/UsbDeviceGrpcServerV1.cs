@@ -89,19 +89,19 @@ public class UsbDeviceGrpcServerV1 : UsbDeviceProxyBase
 
         try
         {
-            var (timeoutEpoch, owner, processName) = await _clientMonitor
+            var (expiryUtc, owner, reason) = await _clientMonitor
                 .GetHLinkTransportOrThrow(request.DeviceId)
                 .DeviceLockStatusQuery(sdkSession, context.CancellationToken)
                 .ConfigureAwait(false);
 
             // An expired timeout is reported as unlocked; the owner and reason from the device are
             // dropped in that case.
-            if (DateTime.UtcNow <= timeoutEpoch)
+            if (DateTime.UtcNow <= expiryUtc)
             {
                 return new DeviceLockStatusResponse
                 {
-                    TimeoutEpoch = new DateTimeOffset(timeoutEpoch).ToUnixTimeMilliseconds(),
-                    Reason = processName,
+                    TimeoutEpoch = new DateTimeOffset(expiryUtc).ToUnixTimeMilliseconds(),
+                    Reason = reason,
                     Owner = owner.ToProtoV1()
                 };
             }
