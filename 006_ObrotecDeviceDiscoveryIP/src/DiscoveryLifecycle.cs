@@ -182,8 +182,7 @@ internal sealed class DiscoveryLifecycle : IDisposable
     /// </summary>
     private void ResetProbeState()
     {
-        var random = new Random();
-        ProbeIdSeed = random.Next();
+        ProbeIdSeed = new Random().Next();
         RunOnce.Clear();
         _discoveredDevices.Clear();
     }

@@ -317,15 +317,13 @@ public class Settings : ISettings
 
     public void SetIPAddress(string key, IPAddress value)
     {
-        // PhysicalAddress.ToString below writes bare hex digits with no separators;
-        // PhysicalAddress.Parse reads that form back.
-        var ip = value.ToString();
-        SetString(key, ip);
+        SetString(key, value.ToString());
     }
 
     public void SetMacAddress(string key, PhysicalAddress value)
     {
-        var mac = value.ToString();
-        SetString(key, mac);
+        // PhysicalAddress.ToString writes bare hex digits with no separators;
+        // PhysicalAddress.Parse reads that form back.
+        SetString(key, value.ToString());
     }
 }

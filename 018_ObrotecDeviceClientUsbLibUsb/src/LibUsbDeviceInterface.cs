@@ -77,7 +77,7 @@ namespace Obrotec.Device.Client.Usb.LibUsb
                 // Vendor-specific class 0xFF, interface subclass 0x00, any protocol.
                 claimedInterface = device.ClaimInterface(
                     UsbClass.VendorSpecific,
-                    subclass: (byte)0,
+                    subclass: 0,
                     protocol: null);
 
                 // State is assigned only after the claim succeeds, so a failed Open leaves the

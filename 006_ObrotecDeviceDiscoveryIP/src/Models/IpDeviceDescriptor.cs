@@ -112,8 +112,8 @@ public class IpDeviceDescriptor : IDiscoveredDevice
 
         // Timestamps default to the current UTC time, and FirstSeen is clamped so it never lies
         // after LastSeen.
-        LastSeen = (DateTime)(lastSeen.HasValue ? lastSeen : DateTime.UtcNow);
-        FirstSeen = (DateTime)(firstSeen.HasValue ? firstSeen : LastSeen);
+        LastSeen = lastSeen ?? DateTime.UtcNow;
+        FirstSeen = firstSeen ?? LastSeen;
         if (FirstSeen > LastSeen) FirstSeen = LastSeen;
 
         // Id is computed after the null defaults above, so it never sees null serial, MAC or IP.

@@ -23,8 +23,6 @@ internal static class CameraUsbClientMonitorExtension
         var client = clientMonitor.GetUsbClientOrThrow(deviceId) as CameraUsbClient
             ?? throw new RpcException(new Grpc.Core.Status(StatusCode.Internal, "Invalid CameraUsbClient interface implementation."));
         
-        var transport = client.Transport;
-        
-        return transport;
+        return client.Transport;
     }
 }

@@ -10,8 +10,7 @@ internal static class ChannelWriterExtension
     /// </summary>
     public static void SyncWrite<T>(this ChannelWriter<T> writer, T item)
     {
-        var writeOk = writer.TryWrite(item);
-        if (!writeOk)
+        if (!writer.TryWrite(item))
         {
             throw new InvalidOperationException("Failed to write to channel.");            
         }

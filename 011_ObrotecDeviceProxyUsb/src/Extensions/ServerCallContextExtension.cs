@@ -25,8 +25,7 @@ public static class ServerCallContextExtension
     public static string GetSessionInfo(this ServerCallContext context)
     {
         // No logger is passed, so problems reading session headers are not logged from here.
-        SdkSession session = context.GetSdkSession(null);
-        return session.GetSessionInfo();
+        return context.GetSdkSession(null).GetSessionInfo();
     }
     public static string GetSessionDetails(this ServerCallContext context, ILogger logger)
     {
@@ -42,7 +41,6 @@ public static class ServerCallContextExtension
             ? ""
             : ", peer='" + context.Peer + "'";
 
-        SdkSession session = context.GetSdkSession(logger);
-        return session.GetSessionDetails(agentSpec + peerSpec);
+        return context.GetSdkSession(logger).GetSessionDetails(agentSpec + peerSpec);
     }
 }

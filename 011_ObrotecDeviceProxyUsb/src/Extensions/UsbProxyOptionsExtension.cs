@@ -13,8 +13,7 @@ internal static class UsbProxyOptionsExtension
         // A timeout of -1 means no deadline, so null is returned.
         if (timeout != -1)
         {
-            DateTime currentTime = DateTime.UtcNow;
-            return currentTime.AddMilliseconds(timeout);
+            return DateTime.UtcNow.AddMilliseconds(timeout);
         }
         return null;
     }

@@ -269,9 +269,8 @@ public class HLinkProxyGrpcServerV1 : HLinkTransportProxy.HLinkTransportProxyBas
             var ct = context.CancellationToken;
 
             var subscription = transport.GetSubscription(context.GetSdkSession(_logger), request.Topic);
-            // The subscription is cast to IAsyncDisposable so it can be disposed asynchronously
-            // without blocking on the context.
-            await using var subscriptionDisposal = ((IAsyncDisposable)subscription).ConfigureAwait(false);
+            // The subscription is disposed asynchronously, without blocking on the context.
+            await using var subscriptionDisposal = subscription.ConfigureAwait(false);
             await subscription.Subscribe(ct).ConfigureAwait(false);
 
             // Use SUBSCRIBED_SUCCESS message to indicate that subscription succeeded before adding the subscription
