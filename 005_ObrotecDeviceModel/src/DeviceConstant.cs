@@ -32,8 +32,8 @@ namespace Obrotec.Device.Model
         {
             // A device counts as supported when GetDeviceModel names a model other than Unknown or
             // UsbToPoE, so any new model added there is supported unless listed here.
-            var deviceType = GetDeviceModel(vid, pid);
-            return deviceType switch
+            var model = GetDeviceModel(vid, pid);
+            return model switch
             {
                 DeviceModel.Unknown => false,
                 DeviceModel.UsbToPoE => false,

@@ -27,7 +27,7 @@ namespace Obrotec.Device.Model
         /// A session with this ID can take over or release any unexpired exclusive lock; when it is
         /// null, no Guid compares equal to it.
         /// </summary>
-        readonly Guid? _bypassExclusiveLock;
+        readonly Guid? _bypassSessionId;
 
         /// <summary>
         /// The limit is given in milliseconds.
@@ -35,7 +35,7 @@ namespace Obrotec.Device.Model
         public ExclusiveLock(double maxExclusiveLockTime, Guid? bypassExclusiveLock = default)
         {
             _maxLockTime = TimeSpan.FromMilliseconds(maxExclusiveLockTime);
-            _bypassExclusiveLock = bypassExclusiveLock;
+            _bypassSessionId = bypassExclusiveLock;
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace Obrotec.Device.Model
                         // Only the owner or the bypass session may reach an unexpired entry. A
                         // plain GetLock from the owner keeps its current expiry because
                         // exclusiveUntil is null.
-                        if (lockInfo.SessionId == sessionId || sessionId == _bypassExclusiveLock)
+                        if (lockInfo.SessionId == sessionId || sessionId == _bypassSessionId)
                         {
                             if (exclusiveUntil.HasValue)
                             {
@@ -169,7 +169,7 @@ namespace Obrotec.Device.Model
                     throw new ExclusiveLockException("Lock already released or expired, resource ID '" + resourceId + "'.");
                 }
 
-                if (lockInfo.SessionId != sessionId && sessionId != _bypassExclusiveLock)
+                if (lockInfo.SessionId != sessionId && sessionId != _bypassSessionId)
                 {
                     var suffix = string.IsNullOrEmpty(lockInfo.Reason) ? "" : " Reason: '" + lockInfo.Reason + "'.";
                     throw new ExclusiveLockException($"Resource '{resourceId}' locked until {lockInfo.ExpiryUtc:yyyy-MM-ddTHH:mm:ssZ}." + suffix);

@@ -70,8 +70,8 @@ namespace Obrotec.Device.Client.Usb.LibUsb
             // and the transport created on success.
             return await RetryHelper.LogarithmicRetry(
                 _ => Task.FromResult(CreateHLinkTransport(descriptor, ct)),
-                (Exception ex) => ex is UsbException udex
-                    && (udex.Code == UsbResult.ERROR_NOT_SUPPORTED || udex.Code == UsbResult.ERROR_BUSY || udex.Code == UsbResult.ERROR_NOT_FOUND),
+                (Exception ex) => ex is UsbException usbEx
+                    && (usbEx.Code == UsbResult.ERROR_NOT_SUPPORTED || usbEx.Code == UsbResult.ERROR_BUSY || usbEx.Code == UsbResult.ERROR_NOT_FOUND),
                 attempts,
                 minDelay: 25,
                 maxDelay: 1000,

@@ -17,10 +17,10 @@ namespace Obrotec.Device.Model.Extensions
         {
             // The hex string parses to a 48-bit value, for example 90E2FC900001 gives
             // 0x90E2FC900001. None becomes 0, which lies outside the range.
-            var val = mac.Equals(PhysicalAddress.None) ? 0 : Convert.ToUInt64(mac.ToString(), 16);
+            var macValue = mac.Equals(PhysicalAddress.None) ? 0 : Convert.ToUInt64(mac.ToString(), 16);
             var (Low, High) = DeviceConstant.Obrotec.MacAddressRange;
             // Both bounds are inclusive.
-            return val >= Low && val <= High;
+            return macValue >= Low && macValue <= High;
         }
     }
 }

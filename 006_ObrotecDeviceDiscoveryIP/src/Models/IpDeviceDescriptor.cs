@@ -136,14 +136,14 @@ public class IpDeviceDescriptor : IDiscoveredDevice
 
         var cameraModeString = ParseOnvifScopeValue(logger, scopes, "camera_mode");
 
-        var model = IpDeviceModelParser.FromFalconModelName(hardwareModel, GetCameraModeForWsDiscovery(cameraModeString));
+        var modelInfo = IpDeviceModelParser.FromFalconModelName(hardwareModel, GetCameraModeForWsDiscovery(cameraModeString));
 
         var name = ParseOnvifScopeValue(logger, scopes, "name");
         // display_name wins over name, and an empty string is used when neither scope is present.
         var displayName = ParseOnvifScopeValue(logger, scopes, "display_name") ?? name ?? "";
 
         // Only the display name is passed as the name, so hardwareModel becomes ModelName only.
-        return new IpDeviceDescriptor(displayName, mac, ip, serial ?? "", scopes: scopes, model: model.Model, hardwareModel ?? string.Empty, manufacturer);
+        return new IpDeviceDescriptor(displayName, mac, ip, serial ?? "", scopes: scopes, model: modelInfo.Model, hardwareModel ?? string.Empty, manufacturer);
     }
 
     private static CameraMode GetCameraModeForWsDiscovery(string cameraMode)

@@ -17,7 +17,7 @@ public sealed partial class UsbDiscoveryGrpcClient
             _deviceConnectedTask = SubscribeDeviceConnectedStream(session, streamsCts.Token);
             _deviceDisconnectedTask = SubscribeDeviceDisconnectedStream(session, streamsCts.Token);
 
-            await _semaphore.WaitAsync(ct).ConfigureAwait(false);
+            await _connectedStreamEnded.WaitAsync(ct).ConfigureAwait(false);
 
             await streamsCts.CancelAsync().ConfigureAwait(false);
             await _deviceDisconnectedTask.ConfigureAwait(false);

@@ -24,7 +24,7 @@ public sealed partial class UsbDiscoveryGrpcClient : IUsbDiscovery
     /// Starts at zero with a maximum of one: the connected-stream subscription releases it when it
     /// ends, and a second release before a wait would throw SemaphoreFullException.
     /// </summary>
-    private readonly SemaphoreSlim _semaphore = new(0, 1);
+    private readonly SemaphoreSlim _connectedStreamEnded = new(0, 1);
     /// <summary>
     /// Keyed by device ID; it drops duplicate connect events and lets disconnects, which come from
     /// the server by ID, be matched to the device object that was announced.
@@ -199,7 +199,7 @@ public sealed partial class UsbDiscoveryGrpcClient : IUsbDiscovery
             _logger.LogDebug("USB discovery server DeviceConnected subscription ended.");
             // Released on every exit path, so anything waiting on this subscription always wakes
             // up.
-            _semaphore.Release();
+            _connectedStreamEnded.Release();
         }
     }
 
@@ -352,6 +352,6 @@ public sealed partial class UsbDiscoveryGrpcClient : IUsbDiscovery
     {
         _channel?.Dispose();
         _cts?.Dispose();
-        _semaphore.Dispose();
+        _connectedStreamEnded.Dispose();
     }
 }

@@ -16,11 +16,11 @@ internal static class DeviceInfoExtension
             pid: (ushort)device.ProductId,
             discoveredAt: DateTime.UtcNow,
             serial: device.Serial,
-            manufacturer: device.Manufacturer.CastTo<Manufacturer>(),
-            model: device.Model.CastTo<DeviceModel>());
+            manufacturer: device.Manufacturer.ParseEnum<Manufacturer>(),
+            model: device.Model.ParseEnum<DeviceModel>());
     }
 
-    private static T CastTo<T>(this string enumString) where T : Enum
+    private static T ParseEnum<T>(this string enumString) where T : Enum
     {
         // An empty string maps to the zero value only if the enum defines one; otherwise
         // Enum.Parse throws ArgumentException.

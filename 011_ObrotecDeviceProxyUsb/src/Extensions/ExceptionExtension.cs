@@ -27,10 +27,10 @@ internal static class ExceptionExtension
     
     public static bool IsSocketException(this Exception ex, out SocketError? actualErrorCode, params SocketError[] errorCode)
     {
-        if (ex is SocketException sex)
+        if (ex is SocketException socketEx)
         {
-            actualErrorCode = sex.SocketErrorCode;
-            return (errorCode is null || errorCode.Any(c => c == sex.SocketErrorCode));
+            actualErrorCode = socketEx.SocketErrorCode;
+            return (errorCode is null || errorCode.Any(c => c == socketEx.SocketErrorCode));
         }
         actualErrorCode = null;
         return false;
