@@ -146,11 +146,9 @@ public class Config
     {
       // Either link-local restriction adds the IPv4 link-local filter (006 always receives
       // broadcasts and probes the local subnet, so those have no option there).
-      DiscoveryOptions discoverFilter = DiscoverLinkLocalOnly || DiscoverOnUsbToPoeNetworkOnly
+      return DiscoverLinkLocalOnly || DiscoverOnUsbToPoeNetworkOnly
         ? DiscoveryOptions.IPv4 | DiscoveryOptions.LinkLocalOnly
         : DiscoveryOptions.None;
-
-      return discoverFilter;
     }
   }
 

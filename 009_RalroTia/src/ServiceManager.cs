@@ -49,10 +49,10 @@ namespace RalroTia
                 IEnumerable<IDeviceMonitor> deviceMonitors,
                 IDeviceConnectivityMonitor connectivityMonitor,
                 IJpegVideoFrameLoader jpegVideoFrameLoader,
-                ICameraManager softDeviceManager,
+                ICameraManager cameraManager,
                 IAppTelemetryManager appTelemetryManager,
                 ISoftwareUpdater softwareUpdater,
-                ISwdCameraDriver softCameraDriver,
+                ISwdCameraDriver swdCameraDriver,
                 ITsmsHwPluginServerV1 tsmsHwPluginServerV1)
         {
             _logger = LogFactory.CreateLogger<ServiceManager>();
@@ -70,10 +70,10 @@ namespace RalroTia
             _ipDeviceMonitor = deviceMonitors.OfType<IIpDeviceMonitor>().First();
             _connectivityMonitor = connectivityMonitor;
             _jpegVideoFrameLoader = jpegVideoFrameLoader;
-            _cameraManager = softDeviceManager;
+            _cameraManager = cameraManager;
             _appTelemetryManager = appTelemetryManager;
             _softwareUpdater = softwareUpdater;
-            _swdCameraDriver = softCameraDriver;
+            _swdCameraDriver = swdCameraDriver;
             _tsmsHwPluginServerV1 = tsmsHwPluginServerV1;
         }
 

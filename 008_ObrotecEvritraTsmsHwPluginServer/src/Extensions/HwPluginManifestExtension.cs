@@ -17,7 +17,7 @@ internal static partial class HwPluginManifestExtension
 
         var deviceModels = manifest.Products.Select(ParseVidPid)
             .Select(vp => DeviceConstant.GetDeviceModel(vp.vid, vp.pid))
-            .Where(m => m != 0);
+            .Where(m => m != DeviceModel.Unknown);
 
         foreach (var model in deviceModels)
             result.Add(model);

@@ -67,10 +67,7 @@ internal sealed class CameraSvcPipe
 
             // A JSON literal null deserializes to null, which is reported as a client JSON error
             // rather than returned.
-            CameraSvcResponse<TResponse> result =
-                JsonSerializer.Deserialize<CameraSvcResponse<TResponse>>(resp) ?? new CameraSvcResponse<TResponse>(CameraSvcStatus.CLIENT_JSON_ERROR, default!);
-
-            return result;
+            return JsonSerializer.Deserialize<CameraSvcResponse<TResponse>>(resp) ?? new CameraSvcResponse<TResponse>(CameraSvcStatus.CLIENT_JSON_ERROR, default!);
         }
         catch (Exception ex)
         {

@@ -108,15 +108,15 @@ internal sealed class CameraManager : ICameraManager, IDisposable
 
     private SoftCamera CreateSoftCamera(IIpCameraDevice ipCamera, CancellationToken ownerCt)
     {
-        var loggerFactory = LogFactory.CreateLogger<SoftCamera>();
+        var logger = LogFactory.CreateLogger<SoftCamera>();
         // Feature and PTZ queries run before the camera is built; a failed query falls back to the
         // default setting instead of failing the add.
-        var supportedFeatures = ipCamera.Device.GetSupportedFeaturesSync(loggerFactory, ownerCt);
+        var supportedFeatures = ipCamera.Device.GetSupportedFeaturesSync(logger, ownerCt);
 
-        var framingModeResult = ipCamera.Device.GetFramingModeSync(loggerFactory, ownerCt);
-        var panResult = ipCamera.Device.GetPanSync(loggerFactory, ownerCt);
-        var tiltResult = ipCamera.Device.GetTiltSync(loggerFactory, ownerCt);
-        var zoomResult = ipCamera.Device.GetZoomSync(loggerFactory, ownerCt);
+        var framingModeResult = ipCamera.Device.GetFramingModeSync(logger, ownerCt);
+        var panResult = ipCamera.Device.GetPanSync(logger, ownerCt);
+        var tiltResult = ipCamera.Device.GetTiltSync(logger, ownerCt);
+        var zoomResult = ipCamera.Device.GetZoomSync(logger, ownerCt);
 
         var softDevice = _swdCameraDriver.CreateSwdCamera(
             ipCamera.Device.SoftDeviceEnumerator(),

@@ -120,12 +120,12 @@ public sealed class SoftCamera : IDisposable
         _ = Task.Run(() => HeartbeatLoop(_heartbeatCts.Token), _heartbeatCts.Token);
     }
 
-    private void VideoOutput_Removing(object? sender, EventArgs b)
+    private void VideoOutput_Removing(object? sender, EventArgs e)
     {
         RemovalRequest?.Invoke(this, RemovalSource.Driver);
     }
 
-    private void VideoOutput_StreamStateChanged(object? b, StreamInfo streamInfo)
+    private void VideoOutput_StreamStateChanged(object? sender, StreamInfo streamInfo)
     {
         _logger.LogInformation("SoftCamera({DeviceId}) state change '{StreamState}' request received.", Id, streamInfo);
         // Any state other than Started is treated as a stop request.
@@ -177,7 +177,7 @@ public sealed class SoftCamera : IDisposable
         return await InputDevice.ReportAudioOutputLevel(Config.SpeakerVolumeSampleRate, samples, _ownerCt);
     }
     
-    private void VideoOutput_AutoZoomChanged(object? b, bool autoZoom)
+    private void VideoOutput_AutoZoomChanged(object? sender, bool autoZoom)
     {
         if (Config.UserPTZEnabled)
         {
@@ -195,7 +195,7 @@ public sealed class SoftCamera : IDisposable
         }
     }
     
-    private void VideoOutput_PanChanged(object? b, SwdPan pan)
+    private void VideoOutput_PanChanged(object? sender, SwdPan pan)
     {
         var supportedFeatures = GetPtzSupported(nameof(InputDevice.SetPan), pan.Value);
         if (supportedFeatures == null) return;
@@ -204,13 +204,13 @@ public sealed class SoftCamera : IDisposable
         _commandManager.ExecuteCommand(async () => await InputDevice.SetPanAndLogResult(_logger, "SoftCamera", pan, supportedFeatures, _ownerCt), nameof(InputDevice.SetPan));
     }
     
-    private void VideoOutput_TiltChanged(object? b, SwdTilt tilt)
+    private void VideoOutput_TiltChanged(object? sender, SwdTilt tilt)
     {
         var supportedFeatures = GetPtzSupported(nameof(InputDevice.SetTilt), tilt.Value);
         if (supportedFeatures == null) return;
         _commandManager.ExecuteCommand(async () => await InputDevice.SetTiltAndLogResult(_logger, "SoftCamera", tilt, supportedFeatures, _ownerCt), nameof(InputDevice.SetTilt));
     }
-    private void VideoOutput_ZoomChanged(object? b, SwdZoom zoom)
+    private void VideoOutput_ZoomChanged(object? sender, SwdZoom zoom)
     {
         var supportedFeatures = GetPtzSupported(nameof(InputDevice.SetZoom), zoom.Value);
         if (supportedFeatures == null) return;
@@ -248,7 +248,7 @@ public sealed class SoftCamera : IDisposable
 
     public static readonly Guid SupportedXuGuid = Guid.Parse("a8bd5df2-1a98-474e-8dd0-d92672d194fa");
 
-    private void VideoOutput_XuReceive(object? b, DriverXu driverXu)
+    private void VideoOutput_XuReceive(object? sender, DriverXu driverXu)
     {
         // ReSharper disable once AsyncVoidLambda
         _ = Task.Run(async () =>

@@ -18,7 +18,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using RalroTia.Telemetry;
-using Log4Ne = Microsoft.Extensions.Logging.Log4NetExtensions;
 using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Primitives;
@@ -240,7 +239,7 @@ public static class ServiceConfigExtensions {
             ThreadContext.Properties["asyncId"] = asyncId;
             ThreadContext.Properties["threadId"] = threadId;
             ThreadContext.Properties["processId"] = Environment.ProcessId;
-            var log4NetLevel = logLevel switch {
+            return logLevel switch {
                 LogLevel.Trace => log4net.Core.Level.Trace,
                 LogLevel.Debug => log4net.Core.Level.Debug,
                 LogLevel.Information => log4net.Core.Level.Info,
@@ -250,8 +249,6 @@ public static class ServiceConfigExtensions {
                 LogLevel.None => log4net.Core.Level.Off,
                 _ => log4net.Core.Level.Error // Default to Error if the value is not recognized
             };
-
-            return log4NetLevel;
         }
     }
 }

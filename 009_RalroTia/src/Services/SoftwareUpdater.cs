@@ -390,11 +390,11 @@ namespace RalroTia.Services
                 return null;
             }
 
-            FileSource applicationDataFile = GetLocalFirmwareSource(latestVersion.Value.FilePath);
+            FileSource firmwareSource = GetLocalFirmwareSource(latestVersion.Value.FilePath);
             _logger.LogDebug(
                 "The latest local {DeviceModel} firmware source is '{FirmwareSource}' and the version is {FirmwareVersion}.",
                 device.Model,
-                applicationDataFile,
+                firmwareSource,
                 latestVersion.Value.FirmwareVersion);
             // Local firmware is returned only if it is strictly newer than the given version. An
             // equal version yields null.
@@ -402,7 +402,7 @@ namespace RalroTia.Services
                 ? new FirmwarePathInfo(
                     latestVersion.Value.FirmwareVersion,
                     latestVersion.Value.FilePath,
-                    applicationDataFile)
+                    firmwareSource)
                 : null;
         }
 

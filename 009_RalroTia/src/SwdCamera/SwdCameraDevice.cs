@@ -752,10 +752,10 @@ public sealed class SwdCameraDevice : ISwdCameraDevice
             FreeBuffer();
 
             // Alignment of at least 64KB to minimize paging issues.
-            var padding = (size + 0x10000) & ~0xFFFF;
+            var alignedSize = (size + 0x10000) & ~0xFFFF;
 
-            _cachedBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(padding);
-            _bufferSize = padding;
+            _cachedBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(alignedSize);
+            _bufferSize = alignedSize;
         }
 
         return _cachedBuffer;

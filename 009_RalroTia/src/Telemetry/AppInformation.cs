@@ -16,8 +16,7 @@ public static class AppInformation
     {
         try
         {
-            var regValue = GetRegistryLocalMachineKeyValue(MicrosoftDriverFlightingKeyName, "TargetRing");
-            return regValue;
+            return GetRegistryLocalMachineKeyValue(MicrosoftDriverFlightingKeyName, "TargetRing");
         }
         catch (Exception ex)
         {

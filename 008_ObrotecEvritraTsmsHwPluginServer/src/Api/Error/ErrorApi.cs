@@ -18,7 +18,7 @@ internal sealed class ErrorApi(ILogger<ErrorApi> _logger) : IErrorApi
         // A null result means no single device was named, so every stored error is returned.
         string? specifiedId = HardwareId.FromJsonToString(hardwareId);
 
-        var Result = new GetErrorResponse()
+        var response = new GetErrorResponse()
         {
             Source = "ObrotecHWPlugin",
             ReturnCode = ReturnCode.Success,
@@ -27,7 +27,7 @@ internal sealed class ErrorApi(ILogger<ErrorApi> _logger) : IErrorApi
 
         // The call completes synchronously and always reports Success, even when no error is
         // stored for the requested device.
-        return Task.FromResult(JsonSerializer.SerializeToUtf8Bytes(Result, TsmsJsonContext.Default.GetErrorResponse));
+        return Task.FromResult(JsonSerializer.SerializeToUtf8Bytes(response, TsmsJsonContext.Default.GetErrorResponse));
     }
 
     //

@@ -503,11 +503,11 @@ internal static class DeviceExtension
     {
         // The zone depth is shown as "length", rounded to one decimal. It defaults to 6.0 when the
         // zone could not be read. The allowed range is 0.6 to 15.0 in steps of 0.2.
-        var currentMax = framingZone is not null ? Math.Round(framingZone.Value.Depth, 1) : 6.0;
+        var currentValue = framingZone is not null ? Math.Round(framingZone.Value.Depth, 1) : 6.0;
         return new AccessorySettingParam
         {
             Name = paramName,
-            CurrentValue = JsonSerializer.SerializeToElement(currentMax, TsmsJsonContext.Default.Double),
+            CurrentValue = JsonSerializer.SerializeToElement(currentValue, TsmsJsonContext.Default.Double),
             DefaultValue = JsonSerializer.SerializeToElement(6.0, TsmsJsonContext.Default.Double),
             Limits = new AccessorySettingParamLimits
             {
@@ -535,11 +535,11 @@ internal static class DeviceExtension
     {
         // The left extent is rounded to one decimal and defaults to 3.0 when unread. The allowed
         // range is 0.2 to 7.0.
-        var currentMax = framingZone is not null ? Math.Round(framingZone.Value.Left, 1) : 3.0;
+        var currentValue = framingZone is not null ? Math.Round(framingZone.Value.Left, 1) : 3.0;
         return new AccessorySettingParam
         {
             Name = paramName,
-            CurrentValue = JsonSerializer.SerializeToElement(currentMax, TsmsJsonContext.Default.Double),
+            CurrentValue = JsonSerializer.SerializeToElement(currentValue, TsmsJsonContext.Default.Double),
             DefaultValue = JsonSerializer.SerializeToElement(3.0, TsmsJsonContext.Default.Double),
             Limits = new AccessorySettingParamLimits
             {
@@ -578,11 +578,11 @@ internal static class DeviceExtension
     {
         // The right extent uses the same rules as left: one decimal, a default of 3.0 and a range
         // of 0.2 to 7.0.
-        var currentMax = framingZone is not null ? Math.Round(framingZone.Value.Right, 1) : 3.0;
+        var currentValue = framingZone is not null ? Math.Round(framingZone.Value.Right, 1) : 3.0;
         return new AccessorySettingParam
         {
             Name = paramName,
-            CurrentValue = JsonSerializer.SerializeToElement(currentMax, TsmsJsonContext.Default.Double),
+            CurrentValue = JsonSerializer.SerializeToElement(currentValue, TsmsJsonContext.Default.Double),
             DefaultValue = JsonSerializer.SerializeToElement(3.0, TsmsJsonContext.Default.Double),
             Limits = new AccessorySettingParamLimits
             {
@@ -603,13 +603,13 @@ internal static class DeviceExtension
     {
         // Each missing side falls back to 3.0, so an unread zone shows a width of 6.0, matching
         // the default.
-        var currentMax = Math.Round(
+        var currentValue = Math.Round(
             (framingZone?.Left ?? 3.0) + (framingZone?.Right ?? 3.0),
             1);
         return new AccessorySettingParam
         {
             Name = paramName,
-            CurrentValue = JsonSerializer.SerializeToElement(currentMax, TsmsJsonContext.Default.Double),
+            CurrentValue = JsonSerializer.SerializeToElement(currentValue, TsmsJsonContext.Default.Double),
             DefaultValue = JsonSerializer.SerializeToElement(6.0, TsmsJsonContext.Default.Double),
             Limits = new AccessorySettingParamLimits
             {

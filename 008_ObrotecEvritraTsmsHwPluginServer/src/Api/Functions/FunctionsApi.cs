@@ -156,13 +156,12 @@ internal sealed class FunctionsApi(
 
         // Responses gathered before an exception are still returned next to the failing return
         // code, so callers may see partial results.
-        var json = JsonSerializer.SerializeToUtf8Bytes(new ExecuteFunctionResponse
+        return JsonSerializer.SerializeToUtf8Bytes(new ExecuteFunctionResponse
         {
             Source = "ObrotecHWPlugin",
             ReturnCode = returnCode,
             Function = function,
             Responses = responses
         }, TsmsJsonContext.Default.ExecuteFunctionResponse);
-        return json;
     }
 }

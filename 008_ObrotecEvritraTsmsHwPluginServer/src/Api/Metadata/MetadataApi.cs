@@ -33,19 +33,18 @@ internal sealed class MetadataApi(ILogger<MetadataApi>? _logger, ISdk _sdk) : IM
         getMetadataResponse.Accessories = accessories;
         // Serializes through the source-generated context, so every type reached must be
         // registered there.
-        var json = JsonSerializer.SerializeToUtf8Bytes(
+        return JsonSerializer.SerializeToUtf8Bytes(
             getMetadataResponse,
             TsmsJsonContext.Default.GetMetadataResponse);
-        return json;
     }
     
     private async Task<List<AccessoryMetadata>> GetAccessoryMetadataList(ClientContext context, string hardwareId, CancellationToken ct)
     {
         // With ThrowForSpecific, an unknown specific hardware id throws rather than yielding an
         // empty list.
-        var tsmsDevies = _sdk.GetTsmsDevices(_logger, context, NotFoundBehavior.ThrowForSpecific, "GetMetadata", hardwareId);
+        var tsmsDevices = _sdk.GetTsmsDevices(_logger, context, NotFoundBehavior.ThrowForSpecific, "GetMetadata", hardwareId);
         var accessoryMetadataList = new List<AccessoryMetadata>();
-        foreach (var device in tsmsDevies)
+        foreach (var device in tsmsDevices)
         {
             var deviceFeaturesResult = await device.GetSupportedFeatures(ct).ConfigureAwait(false);
             // A device whose features cannot be read is left out of the result, recorded as an
