@@ -77,7 +77,7 @@ public class WindowsHostIdGenerator : IHostIdGenerator
         try
         {
             using var searcher = new ManagementObjectSearcher("SELECT UUID FROM Win32_ComputerSystemProduct");
-            foreach (ManagementObject obj in searcher.Get().Cast<ManagementObject>())
+            foreach (ManagementObject obj in searcher.Get())
             {
                 // A null UUID property makes this throw, which the catch turns into a null result.
                 string? uuid = obj["UUID"].ToString()?.Trim();

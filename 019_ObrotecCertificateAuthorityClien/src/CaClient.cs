@@ -61,11 +61,10 @@ namespace Obrotec.CertificateAuthority.Client
 
         internal static RefitSettings GetRefitSettings()
         {
-            var settings = new RefitSettings
+            return new RefitSettings
             {
                 ContentSerializer = new SystemTextJsonContentSerializer(JSON_OPTIONS)
             };
-            return settings;
         }
 
         public async Task<IOptionCertificatesResult> GetOptionCertificates(string serialNumber, CancellationToken ct = default)

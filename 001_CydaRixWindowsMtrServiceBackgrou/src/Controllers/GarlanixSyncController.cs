@@ -239,9 +239,9 @@ public class GarlanixSyncController : ControllerBase
             var seconds = (int)Math.Ceiling(ex.RetryAfter.TotalSeconds);
             // The header and the `retryAfterSeconds` body field use the same clamped value, so
             // they always agree.
-            Response.Headers.RetryAfter = ((int)Math.Max(1, seconds)).ToString();
+            Response.Headers.RetryAfter = Math.Max(1, seconds).ToString();
             return StatusCode(StatusCodes.Status429TooManyRequests,
-                new { error = ex.Message, kind = "rate-limited", ex.RequestKind, retryAfterSeconds = (int)Math.Max(1, seconds) });
+                new { error = ex.Message, kind = "rate-limited", ex.RequestKind, retryAfterSeconds = Math.Max(1, seconds) });
         }
         catch (GarlanixSyncOverloadedException ex)
         {

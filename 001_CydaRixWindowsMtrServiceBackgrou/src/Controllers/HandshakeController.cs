@@ -251,9 +251,9 @@ public sealed class HandshakeController : ControllerBase
 		}
 
 		// Compare scheme + authority so Referer paths still match the origin.
-		foreach (var a in allowed)
+		foreach (var allowedOrigin in allowed)
 		{
-			if (string.Equals(a, candidate.GetLeftPart(UriPartial.Authority), StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(allowedOrigin, candidate.GetLeftPart(UriPartial.Authority), StringComparison.OrdinalIgnoreCase))
 			{
 				return true;
 			}

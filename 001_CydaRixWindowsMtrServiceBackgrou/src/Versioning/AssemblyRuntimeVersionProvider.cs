@@ -22,11 +22,11 @@ public sealed class AssemblyRuntimeVersionProvider : IRuntimeVersionProvider
 
         string? buildMetadata = null;
         var semver = informational;
-        var plus = informational?.IndexOf('+') ?? -1;
-        if (plus >= 0)
+        var plusIndex = informational?.IndexOf('+') ?? -1;
+        if (plusIndex >= 0)
         {
-            semver = informational![..plus];
-            buildMetadata = informational[(plus + 1)..];
+            semver = informational![..plusIndex];
+            buildMetadata = informational[(plusIndex + 1)..];
         }
 
         VersionInfo = new RuntimeVersionInfo

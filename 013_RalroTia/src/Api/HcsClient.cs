@@ -63,13 +63,13 @@ public sealed class HcsClient : IHcsClient
 
 
         // Both fields are written together so that a half-disabled state ends fully off.
-        var enabled = new TelemetryStatusWrite
+        var statusWrite = new TelemetryStatusWrite
         {
             EventsEnabled = false,
             LogLevel = LogLevel.None,
         };
 
-        return await SetTelemetryStatus(enabled, requestTimeout, ct).ConfigureAwait(false);
+        return await SetTelemetryStatus(statusWrite, requestTimeout, ct).ConfigureAwait(false);
     }
 
     public async Task<Result> EnableOptionalTelemetry(
@@ -92,12 +92,12 @@ public sealed class HcsClient : IHcsClient
         if (current!.EventsEnabled && current.LogLevel >= LogLevel.Information && current.LogLevel <= LogLevel.None)
             return Result.Success();
 
-        var enabled = new TelemetryStatusWrite
+        var statusWrite = new TelemetryStatusWrite
         {
             EventsEnabled = true,
             LogLevel = LogLevel.Information,
         };
-        return await SetTelemetryStatus(enabled, requestTimeout, ct).ConfigureAwait(false);
+        return await SetTelemetryStatus(statusWrite, requestTimeout, ct).ConfigureAwait(false);
     }
 
     public async Task<Result<Microsoft.Extensions.Logging.LogLevel>> GetTelemetryLogLevel(
@@ -124,11 +124,11 @@ public sealed class HcsClient : IHcsClient
         int requestTimeout = IHcsClient.DefaultRequestTimeout,
         CancellationToken ct = default)
     {
-        var enabled = new TelemetryStatusWrite
+        var statusWrite = new TelemetryStatusWrite
         {
             LogLevel = GetHcsLogLevel(logLevel),
         };
-        return await SetTelemetryStatus(enabled, requestTimeout, ct).ConfigureAwait(false);
+        return await SetTelemetryStatus(statusWrite, requestTimeout, ct).ConfigureAwait(false);
     }
 
     public async Task<Result> DisableSoftwareUpdate(
@@ -286,7 +286,7 @@ public sealed class HcsClient : IHcsClient
     /// Unlike the getters, this catches its own exceptions and always returns a Result.
     /// </summary>
     private async Task<Result> SetTelemetryStatus(
-        TelemetryStatusWrite elemetryStatus,
+        TelemetryStatusWrite telemetryStatus,
         int requestTimeout = IHcsClient.DefaultRequestTimeout, 
         CancellationToken ct = default)
     {
@@ -295,7 +295,7 @@ public sealed class HcsClient : IHcsClient
             using var cts = CancellationTokenSource.CreateLinkedTokenSource(ct);
             cts.CancelAfter(requestTimeout);
             await _protoClient.SetTelemetryStatusAsync(
-                request: elemetryStatus,
+                request: telemetryStatus,
                 headers: null,
                 deadline: DateTime.UtcNow.AddMilliseconds(requestTimeout),
                 cancellationToken: cts.Token).ConfigureAwait(false);

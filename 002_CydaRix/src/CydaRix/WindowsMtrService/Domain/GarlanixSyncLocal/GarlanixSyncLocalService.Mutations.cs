@@ -212,11 +212,11 @@ public sealed partial class GarlanixSyncLocalService
 
         // Accept the enum name with or without underscores, ignoring case.
         var candidate = value.Replace("_", string.Empty, StringComparison.Ordinal);
-        foreach (var name in Enum.GetValues<T>())
+        foreach (var member in Enum.GetValues<T>())
         {
-            if (string.Equals(name.ToString(), candidate, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(member.ToString(), candidate, StringComparison.OrdinalIgnoreCase))
             {
-                return name;
+                return member;
             }
         }
 

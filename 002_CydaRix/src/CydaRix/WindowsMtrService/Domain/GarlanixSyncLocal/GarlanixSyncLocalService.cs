@@ -329,15 +329,15 @@ public sealed partial class GarlanixSyncLocalService : IGarlanixSyncLocalService
 
     private static void EnsureNoErrors(IEnumerable<Error> errors, string operation)
     {
-        var info = GarlanixSyncMapper.ToErrors(errors);
-        if (info.Count == 0)
+        var syncErrors = GarlanixSyncMapper.ToErrors(errors);
+        if (syncErrors.Count == 0)
         {
             return;
         }
 
         throw new GarlanixSyncRemoteException(
-            $"Logitech Sync failed to {operation}. {GarlanixSyncErrorCodes.Describe(info)}",
-            info);
+            $"Logitech Sync failed to {operation}. {GarlanixSyncErrorCodes.Describe(syncErrors)}",
+            syncErrors);
     }
 
     /// <summary>

@@ -98,7 +98,7 @@ public sealed class ObrotecService : IObrotecService, IHostedService, IDisposabl
     // Process enumeration is advisory diagnostics only. Process.ProcessName can throw
     // InvalidOperationException when the process exits while being inspected,
     // Win32Exception on access-denied, and SecurityException when CAS blocks inspection.
-    private static IReadOnlyList<string> SafeFindProcesses(string namePrefix)
+    private static IReadOnlyList<string> SafeFindProcesses(string nameFragment)
     {
         try
         {
@@ -110,7 +110,7 @@ public sealed class ObrotecService : IObrotecService, IHostedService, IDisposabl
                     try { return p.ProcessName; }
                     catch (InvalidOperationException) { return null; }
                 })
-                .Where(name => name != null && name.Contains(namePrefix, StringComparison.OrdinalIgnoreCase))
+                .Where(name => name != null && name.Contains(nameFragment, StringComparison.OrdinalIgnoreCase))
                 .Select(name => name!)
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .ToList();

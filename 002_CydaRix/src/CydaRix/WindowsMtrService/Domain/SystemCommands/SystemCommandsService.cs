@@ -46,14 +46,14 @@ namespace CydaRix.WindowsMtrService.Domain.SystemCommands {
             _logger.LogWarning("Starting system reboot in {DelaySeconds} second(s)", delaySeconds);
             using var process = Process.Start(startInfo)
                 ?? throw new InvalidOperationException("The shutdown command could not be started");
-            var error = process.StandardError.ReadToEndAsync();
+            var standardErrorTask = process.StandardError.ReadToEndAsync();
             if (!process.WaitForExit(CommandTimeout)) {
                 _logger.LogError("The shutdown command did not finish within {Timeout}", CommandTimeout);
                 return false;
             }
 
             if (process.ExitCode != 0) {
-                _logger.LogError("The shutdown command failed with exit code {ExitCode}: {Error}", process.ExitCode, error.Result.Trim());
+                _logger.LogError("The shutdown command failed with exit code {ExitCode}: {Error}", process.ExitCode, standardErrorTask.Result.Trim());
                 return false;
             }
 
