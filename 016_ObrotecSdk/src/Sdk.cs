@@ -69,8 +69,8 @@ namespace Obrotec.Sdk
 
             // Taken before any state is built; if anything below throws, the catch hands the slot
             // back so a failed constructor never leaves the SDK locked.
-            var sem = OwnerSemaphore.Wait(TimeSpan.FromMilliseconds(waitForDispose));
-            if (!sem)
+            var acquired = OwnerSemaphore.Wait(TimeSpan.FromMilliseconds(waitForDispose));
+            if (!acquired)
             {
                 if (waitForDispose > 0)
                     throw new TimeoutException("Operation timed out waiting for the SDK to be released");

@@ -384,11 +384,11 @@ public sealed class CameraUsbClient : ICameraUsbClient, IUsbPtz, IUsbImageSettin
         await using var _ = subscription.ConfigureAwait(false);
         // The linked source lets the timeout and the caller's ct both cancel the subscribe call,
         // the receive calls and the deserialization through one token.
-        using var combinedCt = CancellationTokenSource.CreateLinkedTokenSource(ct);
+        using var combinedCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
         timeout = timeout == 0 ? HLinkConfig.Default.DefaultReceiveTimeout : timeout;
-        combinedCt.CancelAfter(timeout);
+        combinedCts.CancelAfter(timeout);
 
-        var subscriptionCt = combinedCt.Token;
+        var subscriptionCt = combinedCts.Token;
         await subscription.Subscribe(subscriptionCt).ConfigureAwait(false);
 
         _logger.LogDebug("SubscriptionStream started, topic '{Topic}'. PID: 0x{PID:X4}, Serial: '{Serial}'.",

@@ -46,8 +46,7 @@ internal class DeviceCache<T> : IDisposable
             {
                 // If the factory throws, Previous and the timestamp stay unchanged, and the
                 // finally still releases the semaphore.
-                var val = await _updateFunction(ct).ConfigureAwait(false);
-                Previous = val;
+                Previous = await _updateFunction(ct).ConfigureAwait(false);
                 _lastUpdated = DateTime.UtcNow;
             }
             return Previous;

@@ -140,7 +140,7 @@ internal static partial class FirmwareFeatureSupportVersion
     
     private static void SupportedInSmartbaseVersionOrThrow(this DeviceModel model,
         ConnectionType connectionType, FirmwareVersion firmwareVersionToTest,
-        SemVersion cameraVersionThatSupportsFeature, string featureName)
+        SemVersion adapterVersionThatSupportsFeature, string featureName)
     {
         // Only these four models on USB pass on to the version check; any other model or
         // connection type throws, even with new enough firmware.
@@ -153,12 +153,10 @@ internal static partial class FirmwareFeatureSupportVersion
                 throw new NotSupportedException($"{connectionType} connected {model} does not support {featureName}.");
         }
 
-        // Although the parameter is named for the camera, the threshold is compared against the
-        // main device, meaning the adapter, version.
-        if (!firmwareVersionToTest.MainDeviceVersionGreaterThanOrEqualTo(cameraVersionThatSupportsFeature))
+        if (!firmwareVersionToTest.MainDeviceVersionGreaterThanOrEqualTo(adapterVersionThatSupportsFeature))
         {
             throw new NotSupportedException($"USB adapter v{firmwareVersionToTest} does not support {featureName}. " +
-                $"Update to v{cameraVersionThatSupportsFeature} or later.");
+                $"Update to v{adapterVersionThatSupportsFeature} or later.");
         }
     }
 }

@@ -155,8 +155,7 @@ namespace Obrotec.Sdk.Devices
             return await ResultHelper.TryExecuteAndWrapAsResult(async () =>
             {
                 // First refresh the cached features if needed 
-                var f = _supportedFeatures.GetCached(ct).ConfigureAwait(false);
-                var features = await f;
+                var features = await _supportedFeatures.GetCached(ct).ConfigureAwait(false);
 
                 // The pan, tilt and zoom limits are static per communicator, not read from the
                 // camera, so every IP camera reports the same ranges.

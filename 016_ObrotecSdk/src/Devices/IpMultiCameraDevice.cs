@@ -286,8 +286,7 @@ public class IpMultiCameraDevice : IIpDevice, IMultiCameraDevice
     {
         // The upgrader talks to the device by IP address on its own, not through Client or the
         // communicator, and the token is not used.
-        IFirmwareUpgrader upgrader = IpUpgrader.Create(firmwarePath, IpAddress);
-        return Task.FromResult(upgrader);
+        return Task.FromResult(IpUpgrader.Create(firmwarePath, IpAddress));
     }
 
     public async Task<Result> Reboot(CancellationToken ct = default) => await _communicator.Reboot(ct).ConfigureAwait(false);

@@ -149,11 +149,11 @@ public sealed class UsbAdapterDevice : IUsbDevice, IMultiCameraDevice
             var ipVersion = await _ipDevice.GetFirmwareVersion(ct).ConfigureAwait(false);
             if (ipVersion.IsSuccess)
             {
-                var value = ipVersion.Value.MainDevice;
-                _logger.LogWarning("Failed to get sub device version from USB Adapter, using gRPC API value: {FirmwareVersion}.", value);
+                var subDeviceVersion = ipVersion.Value.MainDevice;
+                _logger.LogWarning("Failed to get sub device version from USB Adapter, using gRPC API value: {FirmwareVersion}.", subDeviceVersion);
                 // The USB main version and firmware state are kept, and only the sub-device slot
                 // is taken from gRPC.
-                return Obrotec.Sdk.Models.Result<FirmwareVersion>.Success(new(version.Value.MainDevice, value, version.Value.DeviceFirmwareState));
+                return Obrotec.Sdk.Models.Result<FirmwareVersion>.Success(new(version.Value.MainDevice, subDeviceVersion, version.Value.DeviceFirmwareState));
             }
             else
             {
@@ -169,7 +169,7 @@ public sealed class UsbAdapterDevice : IUsbDevice, IMultiCameraDevice
     {
         // The upgrader gets this device and the monitor, so upgrade progress can be followed
         // across reconnects.
-        return Task.FromResult<IFirmwareUpgrader>(UsbAdapterUpgrader.Create(_config, firmwarePath, this, _monitor));
+        return Task.FromResult(UsbAdapterUpgrader.Create(_config, firmwarePath, this, _monitor));
     }
 
     public async Task<Obrotec.Sdk.Models.Result<FramingMode>> GetFramingMode(CancellationToken ct = default)

@@ -65,7 +65,6 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
         Client = client;
         _monitor = monitor;
         _grpcTunnel = new(config, Client, LogFactory.CreateLogger<UsbAdapterGrpcTunnel>());
-        var model = client.Model;
         // The IP device reaches the camera through the USB gRPC tunnel. IPAddress.None and
         // PhysicalAddress.None are placeholders because no network address exists for a USB
         // device. Image, PTZ and feature-option calls are delegated here.
@@ -148,7 +147,7 @@ public sealed class UsbV2Device : IUsbDevice, IMultiCameraDevice
     /// The upgrader receives this device and the monitor.
     /// </summary>
     public Task<IFirmwareUpgrader> GetFirmwareUpgrader(string firmwarePath, CancellationToken ct = default)
-        => Task.FromResult((IFirmwareUpgrader) UsbV2Upgrader.Create(_config, firmwarePath, this, _monitor));
+        => Task.FromResult(UsbV2Upgrader.Create(_config, firmwarePath, this, _monitor));
 
     public async Task<Result<StreamStatusContainer>> GetStreamStatus(CancellationToken ct = default)
         => await _communicator.GetStreamStatus(ct).ConfigureAwait(false);

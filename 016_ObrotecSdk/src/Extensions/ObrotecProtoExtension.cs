@@ -80,10 +80,10 @@ internal static class ObrotecProtoExtension
     return DateTimeOffset.FromUnixTimeMilliseconds((long)Math.Round(timestamp * 1000)).UtcDateTime;
   }
 
-  public static FramingMode ToFramingMode(this DirectorMode framingMode)
+  public static FramingMode ToFramingMode(this DirectorMode directorMode)
   {
     // Unknown modes fall back to Director.
-    return framingMode.Mode switch
+    return directorMode.Mode switch
     {
       "default" => FramingMode.Director,
       "speaker-centric" => FramingMode.SpeakerCentricDirector,

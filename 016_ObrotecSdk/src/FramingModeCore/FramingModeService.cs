@@ -129,14 +129,14 @@ namespace Obrotec.Sdk.FramingModeCore
 
             // Distinct matters because Director and SpeakerCentricDirector both map to
             // Feature.Director on some models; without it the same feature would be reset twice.
-            foreach (var regularFramingMode in supportedFramingModes.Select(ToFramingFeature).Distinct())
+            foreach (var framingFeature in supportedFramingModes.Select(ToFramingFeature).Distinct())
             {
                 // Each automatic feature is stopped; Manual is simply the state with
                 // none of them started.
                 var status = await _client.SetCnnFeature(new CnnFeature
                 {
                     Mode = Mode.Stop,
-                    Feature = regularFramingMode
+                    Feature = framingFeature
                 }, ct: ct).ConfigureAwait(false);
 
                 // Stops at the first failure, so features handled earlier stay stopped while later

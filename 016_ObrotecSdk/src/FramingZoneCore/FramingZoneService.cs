@@ -60,12 +60,12 @@ internal class FramingZoneService
 
     public async Task<Result<Toggle>> GetFramingZoneToggle(CancellationToken ct)
     {
-        var frmAvailable = await IsFramingZoneSupported(ct).ConfigureAwait(false);
+        var framingZoneSupported = await IsFramingZoneSupported(ct).ConfigureAwait(false);
         // A failed lookup passes its status through unchanged, while a successful lookup that is
         // false maps to NotSupported naming this method.
-        if (!frmAvailable.IsSuccess)
-            return new Result<Toggle>(frmAvailable.StatusCode, frmAvailable.Error);
-        if (!frmAvailable.Value) return NotSupportedResult<Toggle>();
+        if (!framingZoneSupported.IsSuccess)
+            return new Result<Toggle>(framingZoneSupported.StatusCode, framingZoneSupported.Error);
+        if (!framingZoneSupported.Value) return NotSupportedResult<Toggle>();
 
         var cnnFeature = new CnnFeature
         {
@@ -89,9 +89,9 @@ internal class FramingZoneService
             _ => throw new ArgumentOutOfRangeException(nameof(toggle))
         };
 
-        var frmAvailable = await IsFramingZoneSupported(ct).ConfigureAwait(false);
-        if (!frmAvailable.IsSuccess) return new Result(frmAvailable.StatusCode, frmAvailable.Error);
-        if (!frmAvailable.Value) return NotSupportedResult();
+        var framingZoneSupported = await IsFramingZoneSupported(ct).ConfigureAwait(false);
+        if (!framingZoneSupported.IsSuccess) return new Result(framingZoneSupported.StatusCode, framingZoneSupported.Error);
+        if (!framingZoneSupported.Value) return NotSupportedResult();
 
         var cnnFeature = new CnnFeature
         {
@@ -123,9 +123,9 @@ internal class FramingZoneService
                 "FramingZone.Right value is not within the valid range " +
                 $"of {FramingZoneRightRange.Min} to {FramingZoneRightRange.Max}.");
 
-        var frmAvailable = await IsFramingZoneSupported(ct).ConfigureAwait(false);
-        if (!frmAvailable.IsSuccess) return new Result(frmAvailable.StatusCode, frmAvailable.Error);
-        if (!frmAvailable.Value) return NotSupportedResult();
+        var framingZoneSupported = await IsFramingZoneSupported(ct).ConfigureAwait(false);
+        if (!framingZoneSupported.IsSuccess) return new Result(framingZoneSupported.StatusCode, framingZoneSupported.Error);
+        if (!framingZoneSupported.Value) return NotSupportedResult();
 
         return await ResultHelper.TryExecuteAndReturnResult(
             async () => await SetFramingZoneInternal(value, ct).ConfigureAwait(false),
@@ -149,9 +149,9 @@ internal class FramingZoneService
 
     public async Task<Result<FramingZone>> GetFramingZone(CancellationToken ct)
     {
-        var frmAvailable = await IsFramingZoneSupported(ct).ConfigureAwait(false);
-        if (!frmAvailable.IsSuccess) return new Result<FramingZone>(frmAvailable.StatusCode, frmAvailable.Error);
-        if (!frmAvailable.Value) return NotSupportedResult<FramingZone>();
+        var framingZoneSupported = await IsFramingZoneSupported(ct).ConfigureAwait(false);
+        if (!framingZoneSupported.IsSuccess) return new Result<FramingZone>(framingZoneSupported.StatusCode, framingZoneSupported.Error);
+        if (!framingZoneSupported.Value) return NotSupportedResult<FramingZone>();
 
         return await ResultHelper.TryExecuteAndWrapAsResult(async () =>
             await GetFramingZoneInternal(ct).ConfigureAwait(false), _onSuccess).ConfigureAwait(false);

@@ -112,10 +112,10 @@ internal sealed class HLinkReader : IHLinkReader, IDisposable
                     stream.Seek(0, SeekOrigin.Begin);
                     byte[] saluteBytes = new byte[_config.SaluteResponse.Length];
                     stream.Read(saluteBytes);
-                    string s = Encoding.UTF8.GetString(saluteBytes);
-                    if (s != _config.SaluteResponse)
+                    string receivedSalute = Encoding.UTF8.GetString(saluteBytes);
+                    if (receivedSalute != _config.SaluteResponse)
                     {
-                        throw new UsbReadException($"HLink device '{_deviceId}' salute receive failed. Unexpected response: '{s}'.");
+                        throw new UsbReadException($"HLink device '{_deviceId}' salute receive failed. Unexpected response: '{receivedSalute}'.");
                     }
                     _logger.LogDebug("{DeviceId}: salute received on attempt {SaluteAttempts}.",
                         _deviceId, saluteResponseAttemptCount);

@@ -372,7 +372,7 @@ internal sealed class HLinkTransport : IHLinkTransport, IDisposable, ISubscribab
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(_masterCt, ct);
 
         await WaitForHLinkReady("Query", cts.Token).ConfigureAwait(false);
-        using var stopwatch = new DebugTimeElapsedLogger(_logger, LogLevel.Warning, replyTimeout, operation: $"Send query '{queryName}'", device: _device.DeviceId, session: session);
+        using var elapsedLogger = new DebugTimeElapsedLogger(_logger, LogLevel.Warning, replyTimeout, operation: $"Send query '{queryName}'", device: _device.DeviceId, session: session);
 
         // The reply subscription is created before the query is written, so a fast reply cannot
         // arrive before anyone is listening.

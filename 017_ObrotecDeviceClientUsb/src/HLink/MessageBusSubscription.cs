@@ -71,7 +71,7 @@ namespace Obrotec.Device.Client.Usb.HLink
         /// Async void event handler: every exception must be caught here, or it would end up
         /// outside any caller.
         /// </summary>
-        private async void OnDataReceived(object m, DataReceivedEventArgs e)
+        private async void OnDataReceived(object sender, DataReceivedEventArgs e)
         {
             if (_cts.IsCancellationRequested)
                 return;

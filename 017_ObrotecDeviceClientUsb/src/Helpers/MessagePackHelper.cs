@@ -15,14 +15,14 @@ namespace Obrotec.Device.Client.Usb.Helpers
         public static Stream SerializeToMultiStream(HcpWriteRequest header, Stream dataStream,
             bool closeSourceStream = false)
         {
-            var type = HLinkMessage.HcpWrite;
+            var hLinkMessage = HLinkMessage.HcpWrite;
 
             // data with no header
             var msgPackTemplate = new HcpWriteRequest
             {
                 Name = header.Name
             };
-            var template = type.SerializeRequest(msgPackTemplate, CancellationToken.None);
+            var template = hLinkMessage.SerializeRequest(msgPackTemplate, CancellationToken.None);
 
             // combine serialized template with data
             var templateStream = new MemoryStream();

@@ -51,14 +51,14 @@ namespace Obrotec.Sdk.Upgraders.Usb
         internal static IFirmwareUpgrader Create(IHLinkConfig config, string hpkFilePath, UsbAdapterDevice device, IDeviceMonitor deviceMonitor)
         {
             var fullPath = Path.GetFullPath(hpkFilePath);
-            var hpkVerfication = HpkReader.Verify(fullPath);
-            if(hpkVerfication.Result != HpkVerificationResult.Valid)
+            var hpkVerification = HpkReader.Verify(fullPath);
+            if(hpkVerification.Result != HpkVerificationResult.Valid)
             {
-                throw new ArgumentException($"Invalid HPK file, {hpkVerfication.Result}: {hpkFilePath}.", nameof(hpkFilePath));
+                throw new ArgumentException($"Invalid HPK file, {hpkVerification.Result}: {hpkFilePath}.", nameof(hpkFilePath));
             }
 
             // A package without a version is compared as version zero.
-            return new UsbAdapterUpgrader(config, fullPath, device, hpkVerfication.Version ?? FirmwareVersion.Zero, deviceMonitor);
+            return new UsbAdapterUpgrader(config, fullPath, device, hpkVerification.Version ?? FirmwareVersion.Zero, deviceMonitor);
         }
 
         public async Task<Result> Execute(CancellationToken ct = default)
