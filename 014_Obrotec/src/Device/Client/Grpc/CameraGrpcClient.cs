@@ -119,11 +119,10 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
             Nanos = (int)(dtOffset.ToUnixTimeMilliseconds() % 1000) * 1000000
         };
 
-        var reply = await _protoClient.SetTimeAsync(ts,
+        return await _protoClient.SetTimeAsync(ts,
             null,
             DeadlineFromTimeout(timeout),
             linkedCts.Token);
-        return reply;
     }
 
     /// <inheritdoc />
@@ -223,11 +222,10 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
-        var response = await _protoClient.SetPTZAsync(ptz,
+        return await _protoClient.SetPTZAsync(ptz,
             null,
             DeadlineFromTimeout(timeout),
             linkedCts.Token);
-        return response;
     }
 
     /// <inheritdoc />
@@ -401,12 +399,11 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
-        var response = await _protoClient.VerifyIntegrityAsync(
+        return await _protoClient.VerifyIntegrityAsync(
             verificationRequest,
             null,
             DeadlineFromTimeout(timeout),
             linkedCts.Token);
-        return response;
     }
 
     /// <inheritdoc />
@@ -461,11 +458,10 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
-        var response = await _protoClient.SetBrightnessAsync(brightness,
+        return await _protoClient.SetBrightnessAsync(brightness,
             null,
             DeadlineFromTimeout(timeout),
             linkedCts.Token);
-        return response;
     }
 
     /// <inheritdoc />
@@ -520,11 +516,10 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
-        var response = await _protoClient.SetSaturationAsync(saturation,
+        return await _protoClient.SetSaturationAsync(saturation,
             null,
             DeadlineFromTimeout(timeout),
             linkedCts.Token);
-        return response;
     }
 
     /// <inheritdoc/>
@@ -535,7 +530,7 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
         using var linkedCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(ct);
         linkedCts.CancelAfter(timeout);
 
-        var response = await _protoClient.FarEndSpeakerStatusAsync(
+        return await _protoClient.FarEndSpeakerStatusAsync(
             new SpeakerStatus
                 {
                     SampleRate = sampleRate,
@@ -544,7 +539,6 @@ public sealed class CameraGrpcClient : ICameraGrpcClient, IGrpcPtz, IGrpcImageSe
             null,
             DeadlineFromTimeout(timeout),
             linkedCts.Token);
-        return response;
     }
 
     /// <inheritdoc />
