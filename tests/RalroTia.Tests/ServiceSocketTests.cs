@@ -92,7 +92,9 @@ public sealed class ServiceSocketTests : IAsyncLifetime
             new FwUpdateSchedule { DaysOfWeek = "Monday", HourOfDay = 24, StartDelayMaxSeconds = 60 }, deadline: DateTime.UtcNow.AddSeconds(5));
         Assert.Equal(FwUpdateScheduleStatusCodes.Failed, status.Code);
         Assert.Contains("HourOfDay", status.Message);
-        Assert.Equal(5, (await client.GetSoftwareUpdateSchedule()).Value.HourOfDay);
+        schedule = (await client.GetSoftwareUpdateSchedule()).Value;
+        Assert.Equal(5, schedule.HourOfDay);
+        Assert.Equal([DayOfWeek.Monday, DayOfWeek.Friday], schedule.DaysOfWeek);
     }
 
     [DllImport("libc", SetLastError = true)]

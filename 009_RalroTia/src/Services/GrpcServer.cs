@@ -37,16 +37,18 @@ namespace RalroTia.Services
             _logger.LogInformation("gRPC: SetFwUpdateSchedule(Days: {Days}, Hour: {Hour}, Delay: {Delay})", request.DaysOfWeek, request.HourOfDay, request.StartDelayMaxSeconds);
             try
             {
-                // Every field is written before any validation throws, so an out-of-range hour or
-                // delay leaves the new days already stored and, when the hour is bad, the old
-                // delay kept.
-                Config.SoftwareUpdateDaysOfWeek = Config.ConfigStringToEnumSet<DayOfWeek>(request.DaysOfWeek);
+                // Every field is validated before any is written, so an out-of-range hour or delay
+                // leaves the stored schedule as it was.
+                var daysOfWeek = Config.ConfigStringToEnumSet<DayOfWeek>(request.DaysOfWeek);
                 // -1 is the stored marker for a disabled schedule; GetFwUpdateSchedule reads it
                 // back as Disabled with HourOfDay 0.
-                Config.SoftwareUpdateHourOfDay = request.Disabled ? -1 : GetHourOfDay(request);
+                var hourOfDay = request.Disabled ? -1 : GetHourOfDay(request);
                 // Runs even when disabled, so a disabled request still needs a delay in range or
                 // the call reports Error.
-                Config.SoftwareUpdateRandomStartSeconds = GetRandomStartSeconds(request);
+                var randomStartSeconds = GetRandomStartSeconds(request);
+                Config.SoftwareUpdateDaysOfWeek = daysOfWeek;
+                Config.SoftwareUpdateHourOfDay = hourOfDay;
+                Config.SoftwareUpdateRandomStartSeconds = randomStartSeconds;
 
                 if (request.Disabled)
                 {

@@ -54,17 +54,25 @@ internal sealed class UsbDetector : IDetector
     private async Task StartDetections()
     {
         // Only one enumeration may run at a time; a second call throws while the first is active,
-        // and the counter is reset only when that call's enumeration stops.
+        // and the counter is reset when that call's enumeration stops or its start fails.
         if (Interlocked.Increment(ref _isRunning) > 1)
             throw new InvalidOperationException("Is already running.");
 
-        await _client.StartAutozoomSnooping(_cts.Token).ConfigureAwait(false);
-
-        // People counting is started only in AlwaysOn mode, and StopDetections stops it under the
-        // same condition.
-        if (Options.Mode == DetectorMode.AlwaysOn)
+        try
         {
-            await _client.StartPeopleCount(_cts.Token).ConfigureAwait(false);
+            await _client.StartAutozoomSnooping(_cts.Token).ConfigureAwait(false);
+
+            // People counting is started only in AlwaysOn mode, and StopDetections stops it under
+            // the same condition.
+            if (Options.Mode == DetectorMode.AlwaysOn)
+            {
+                await _client.StartPeopleCount(_cts.Token).ConfigureAwait(false);
+            }
+        }
+        catch
+        {
+            await StopDetections().ConfigureAwait(false);
+            throw;
         }
     }
 
