@@ -69,5 +69,6 @@ public sealed class FirmwareCheckerTests : IDisposable
         Assert.Equal((paths[1], "1.10.0-rel.1+sha.bbbbbbb"), (latest.Value!.FilePath, latest.Value.FirmwareVersion.MainDevice.ToString()));
         Assert.Equal(StatusCode.Unavailable, (await checker.GetLatestLocalVersion([paths[3]])).StatusCode);
         Assert.Equal(StatusCode.NotSupported, (await new FirmwareChecker(ConnectionType.IP, DeviceModel.Unknown).GetLatestLocalVersion(paths)).StatusCode);
+        Assert.Equal(paths[1], new Obrotec.Sdk.Upgraders.Ip.IpFirmwareParser().GetMostRecentFirmware(paths)?.Item1);
     }
 }

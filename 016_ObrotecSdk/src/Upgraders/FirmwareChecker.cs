@@ -114,7 +114,9 @@ public class FirmwareChecker : IFirmwareChecker
     }
 
     public Task<Result<LocalFirmwareInfo>> GetLatestLocalVersion(IEnumerable<string> filePaths, CancellationToken ct = default)
-        => GetLatestLocalVersion(_connection, _model, filePaths, GetVersion, ct);
+        => _model == DeviceModel.Unknown
+            ? Task.FromResult(Result<LocalFirmwareInfo>.NotSupported($"Device model '{_model}' not supported."))
+            : GetLatestLocalVersion(_connection, _model, filePaths, GetVersion, ct);
 
     /// <summary>
     /// Invalid or unreadable files are skipped rather than failing the whole search. Only when no
@@ -122,8 +124,6 @@ public class FirmwareChecker : IFirmwareChecker
     /// </summary>
     internal static async Task<Result<LocalFirmwareInfo>> GetLatestLocalVersion(ConnectionType connection, DeviceModel model, IEnumerable<string> firmwarePaths, Func<string, CancellationToken, Task<Result<FirmwareVersion>>> getVersion, CancellationToken ct = default)
     {
-        if (model == DeviceModel.Unknown) return Result<LocalFirmwareInfo>.NotSupported($"Device model '{model}' not supported.");
-
         // Blank paths are dropped and exact duplicates are read once, so each file is opened at
         // most once.
         var latest = await System.Linq.AsyncEnumerable.ToAsyncEnumerable(firmwarePaths.Where(path => !string.IsNullOrWhiteSpace(path)).Distinct(StringComparer.InvariantCulture))
